@@ -314,4 +314,13 @@ namespace PUB_TEST_FUNC_DLL
         public const string M1Log_user = "log_user";
         public const string M1Log_pass = "<LOG_PASSWORD>";
     }
+
+    /// <summary>
+    /// 自動化站的設備廠商
+    /// </summary>
+    public enum VenderIDItem
+    {
+        DALBENO = TConst.VENDER_CHROMA,
+        EVNOMEX = TConst.VENDER_BOJAY
+    }
 }

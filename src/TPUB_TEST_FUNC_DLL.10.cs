@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Net.Sockets;
 using BaseTools.Log;
 using BaseTools.DBControl;
-using FISLink;
 using FISTools;
 
 

@@ -6,13 +6,11 @@ using System.Security.Principal;
 
 using BaseTools.ParseString;
 using BaseTools.DBControl;
-using FISTools.StationControl.ToolKit;
 
 using BaseTools.Log;
 
 using Print_Connect;
 using System.Windows.Forms;
-using Limit6;
 using System.Data.Sql;
 
 namespace PUB_TEST_FUNC_DLL
@@ -855,7 +853,7 @@ namespace PUB_TEST_FUNC_DLL
         /// 分配CustomerSN
         /// </summary>
         /// <date>2020/05/25</date>
-        public bool AllocatePosSelneliaCustomerSN(String aSNO, out String oCSN, out String oCSNDetail,out String oMsg)
+        public bool AllocateTorvaNiaCustomerSN(String aSNO, out String oCSN, out String oCSNDetail,out String oMsg)
         {
             oMsg = "";
             oCSN = "";
@@ -1017,8 +1015,8 @@ namespace PUB_TEST_FUNC_DLL
                             TAttributeCollection.PdLine,
                             aSNO,
                             1,
-                            out vBTID,
-                            out oMsg
+                            ref vBTID,
+                            ref oMsg
                             );
                
                 if (!vResult || vBTID == "")
@@ -1119,8 +1117,8 @@ namespace PUB_TEST_FUNC_DLL
                                                                        aSNO,
                                                                        "FA" + vFAOrderID,
                                                                        vInterfaceType,
-                                                                      out vMAC,
-                                                                      out oMsg);
+                                                                      ref vMAC,
+                                                                      ref oMsg);
                         if (!vResult || vMAC == "")
                         {
                             // This replaces any message the allocator returned, so the caller sees

@@ -3,7 +3,6 @@ using System.Data.Common;
 using System.IO;
 using System.Runtime.InteropServices; 
 using System.Text;
-using BaseTools.Attrib;
 using BaseTools.DBControl;
 using BaseTools.Log;
 using System.Runtime.Remoting.Messaging;
@@ -265,7 +264,7 @@ namespace PUB_TEST_FUNC_DLL
                     Directory.CreateDirectory(ics_MiLog_dir);
                 }
 
-                GetCurrTime(ref ics_str_time);
+                GetCurrTime(out ics_str_time);
                 GetYYMMDD(ics_str_time, ref ics_yymmdd_str);
                 ics_MiLog_dir = ics_MiLog_dir + "\\" + ics_yymmdd_str;
 
@@ -311,7 +310,7 @@ namespace PUB_TEST_FUNC_DLL
                         Directory.CreateDirectory(ics_MiLog_dir);
                     }
 
-                    GetCurrTime(ref ics_str_time);
+                    GetCurrTime(out ics_str_time);
                     GetYYMMDD(ics_str_time, ref ics_yymmdd_str);
                     ics_MiLog_dir = ics_MiLog_dir + "\\" + ics_yymmdd_str;
 
@@ -374,7 +373,7 @@ namespace PUB_TEST_FUNC_DLL
                     return false;
                 }
 
-                GetCurrTime(ref ls_curr_time);
+                GetCurrTime(out ls_curr_time);
                 ls_CDT = ldt_data.Rows[0]["CDT"].ToString();
                 lts_tmp = new TimeSpan();
                 lts_tmp = Convert.ToDateTime(ls_curr_time) - Convert.ToDateTime(ls_CDT);
@@ -417,7 +416,7 @@ namespace PUB_TEST_FUNC_DLL
                         return 0;
                 }
 
-                tmp = pFENSATIA_Interp_SendMsg2Peer(Buffer);
+                tmp = pIACJ_Interp_SendMsg2Peer(Buffer);
 
                 return tmp;
             }

@@ -1,27 +1,16 @@
 using System;
 using BaseTools;
 using BaseTools.Log;
-using BaseTools.DataProcess;
 using System.Windows.Forms;
 using BaseTools.DBControl;
 using System.Data;
 using BaseTools.FileOperation;
-using PUB_TEST_FUNC_DLL.BAK_FUNC;
-using BaseTools.DataBaseTranslation;
 
 namespace PUB_TEST_FUNC_DLL
 {
     ////////////////////////////////////////////////////////////////////////////
     public partial class TPUB_TEST_FUNC_DLL : TPUB_TEST_FUNC_DLLInterface
     {
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlText(string aValue)
-        {
-            return aValue == null ? null : aValue.Replace("'", "''");
-        }
-
         #region
         private bool CheckSNOFAC(string aSNO, out string oFACID, out string oErrorMsg)
         {

@@ -1,6 +1,5 @@
 using BaseTools;
 using FISTools;
-using AllocateNumber;
 
 using System;
 using System.Data;

@@ -4,14 +4,9 @@ using System.Data;
 
 using System.Reflection;
 using BaseTools.ParseString;
-using BaseTools.XML;
 using BaseTools.Log;
 using BaseTools.DBControl;
 using PUB_TEST_FUNC_DLL;
-using PUB_TEST_FUNC_NG;
-using PUB_TEST_FUNC;
-using PUB_TEST_FUNC_WSMODE;
-using PUB_TEST_FUNC_GZ;
 
 namespace PUB_TEST_FUNC_DLL
 {

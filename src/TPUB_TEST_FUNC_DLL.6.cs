@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Linq;
 using BaseTools;
 using BaseTools.DBControl;
-using BaseTools.RegEdit;
 using BaseTools.Log;
 using BaseTools.ParseString;
 
@@ -15,12 +14,6 @@ namespace PUB_TEST_FUNC_DLL
 {
     public partial class TPUB_TEST_FUNC_DLL : TPUB_TEST_FUNC_DLLInterface
     {
-        //處理SQL字串中的單引號
-        private static string EscapeSqlText(string aValue)
-        {
-            return aValue == null ? aValue : aValue.Replace("'", "''");
-        }
-
         //保存NG結果
         public bool SaveNGResult(string aSNO, int aSaveFlag, string aDefectCodeIDList, string aDefPos
                                 , int aTestTypeID, out string oErrorMsg)

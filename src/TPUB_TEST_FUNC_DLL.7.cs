@@ -11,14 +11,6 @@ namespace PUB_TEST_FUNC_DLL
     public partial class TPUB_TEST_FUNC_DLL : TPUB_TEST_FUNC_DLLInterface
     {
         #region method
-        private static string SqlText(string aValue)
-        {
-            // Doubles each single quote so a value can sit inside a quoted SQL literal, for
-            // example O'Neil becomes O''Neil. A null stays null, and concatenation turns it into
-            // an empty literal.
-            return aValue == null ? null : aValue.Replace("'", "''");
-        }
-
         /// <summary>
         /// Records a passing test for aSNO and books the unit against assembly order aWnID in one
         /// transaction. It returns false with a message in oMsg for every rejection, and returns
@@ -607,8 +599,8 @@ namespace PUB_TEST_FUNC_DLL
             oErrMsg = "";
             string mProductDB = TAttributeCollection.ProductDB;//--output database
             int mProductID = int.Parse(TAttributeCollection.ProductID);//--產品編號
-            var mLoginID = TFISAttributeCollection.LoginID;//--login id
-            var mPdline = TFISAttributeCollection.PdLine;//--pd line
+            var mLoginID = TAttributeCollection.LoginID;//--login id
+            var mPdline = TAttributeCollection.PdLine;//--pd line
 
             //--//check data
             try

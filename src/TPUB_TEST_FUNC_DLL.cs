@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Data;
-using TPUB_TEST_FUNC_DLL;
 using System.Reflection;
 using System.Net;
 using BaseTools.Log;

@@ -1,0 +1,2 @@
+-- Stand-in schema of the FIS database FIS_LOG (SQLite).
+CREATE TABLE PUBDLL_LOG (SNO TEXT, ProductID TEXT, WS TEXT, TestResult TEXT, WnID TEXT, RevNo TEXT, Pdline TEXT, LoginID TEXT, IP TEXT, ComputerName TEXT, FunctionName TEXT, Remark TEXT, Cdt TEXT DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')));
