@@ -429,9 +429,6 @@ namespace PUB_TEST_FUNC_DLL
             
         public bool LotAbort(string aLotNum, out string oMsg)
         {
-            // The transaction starts before the empty check, and the early return at line 424
-            // leaves it neither committed nor rolled back.
-            mDB.StartTransaction("LotAbort");
             try
             {
                 oMsg = "";
@@ -440,6 +437,7 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "LotNum為空！";
                     return false;
                 }
+                mDB.StartTransaction("LotAbort");
                 // Abort sets LotStatus to 1, the same value as "completed", so
                 // CheckIfAllocateLotNum and SaveLotInfo treat an aborted lot like a full one and
                 // move on to a new lot.
