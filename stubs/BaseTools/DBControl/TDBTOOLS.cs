@@ -1,7 +1,8 @@
 // Stand-in for the in-house BaseTools.DBControl library: the FIS SQL Server is replaced by SQLite files in a folder (see README.md).
 // Database X is the file x.db in TProperty.serverName; fisdb is "main", every other database is ATTACHed under its name.
 // The T-SQL the project sends is mapped to SQLite (X..T names, nolock, TOP, '+' on strings, date functions, T-SQL LIKE);
-// "exec X..name args" runs FisDb/<name>.sql, whose first line lists its parameters: "-- params: @A, @B".
+// "exec X..name args" runs FisDb/<name>.sql, whose first line lists its parameters: "-- params: @A, @B";
+// a line "-- table {T}: select ..." puts the table that the query names (as X..T) in place of {T}.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -328,6 +329,16 @@ namespace BaseTools.DBControl
                 else if (pos++ < names.Count && !isVar) pars[names[pos - 1]] = ArgValue(text, aLits);
             }
             string db = parts.Count > 1 ? parts[0] : "fisdb";
+            // "-- table {T}: select ..." names a table that the procedure reads, found by a query (T-SQL's dynamic SQL)
+            foreach (Match t in Regex.Matches(body, @"^--\s*table\s*(\{\w+\})\s*:(.*)$", RegexOptions.Multiline | CI))
+            {
+                int n = 0;
+                DataTable found = aAttachOnly ? null : RunBatch(t.Groups[2].Value, pars, false, ref n);
+                string table = found != null && found.Rows.Count > 0 ? found.Rows[0][0].ToString() : "";
+                if (!aAttachOnly && !Regex.IsMatch(table, @"^\w+\.\.\w+$"))
+                    throw new InvalidOperationException("Stored procedure " + parts.Last() + ": no table for " + t.Groups[1].Value);
+                body = body.Replace(t.Groups[1].Value, table);
+            }
             return RunBatch(body.Replace("{db}", db), pars, aAttachOnly, ref aAffected);
         }
 
