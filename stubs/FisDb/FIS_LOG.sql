@@ -1,2 +1,4 @@
 -- Stand-in schema of the FIS database FIS_LOG (SQLite).
 CREATE TABLE PUBDLL_LOG (SNO TEXT, ProductID TEXT, WS TEXT, TestResult TEXT, WnID TEXT, RevNo TEXT, Pdline TEXT, LoginID TEXT, IP TEXT, ComputerName TEXT, FunctionName TEXT, Remark TEXT, Cdt TEXT DEFAULT (strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')));
+CREATE TABLE IMPLEMENT_LOCK_LOG (ID INTEGER PRIMARY KEY, ProductID INTEGER, WS TEXT COLLATE NOCASE, ImplementName TEXT COLLATE NOCASE, LockFlag TEXT);
+CREATE TABLE PANEL_MB_UNCOMBINE (MBSn TEXT COLLATE NOCASE, Flag TEXT);
