@@ -89,7 +89,7 @@ namespace Tests
             Assert.True(vDll.GetWelraNixRealtimeDefectRate(out string vRate, out int vTotal, out int vNg, out string vWarning, out string vMsg));
             Assert.Equal(new object[] { "", 0, 0, "治具FIX-01在此站沒有測試記錄" }, new object[] { vRate, vTotal, vNg, vMsg });
             foreach (var (vFixture, vPass, vHours) in new[] { ("FIX-01", 1, 1), ("FIX-01", 0, 2), ("FIX-01", 1, 3), ("FIX-01", 1, 4), ("FIX-01", 0, 30), ("FIX-01", 0, 100), ("FIX-02", 0, 1) })
-                Sql($"insert into fis_pub..WelraNix_TestData(ProductID, WS, ImplementName, SNO, Pass, Cdt) values(900, '2A', '{vFixture}', 'S', {vPass}, dateadd(hour, -{vHours}, getdate()))");
+                Sql($"insert into {ProductDB}..SA_TEST(SNO, Pass, Rework, Cdt, ImplementID) values('S', {vPass}, 0, dateadd(hour, -{vHours}, getdate()), {(vFixture == "FIX-01" ? 1 : 2)})");
             Sql("insert into fisdb..SYSPARAM(KeyWord, KeyValue) values('WELRANIX_DEFECT_WARNING', '30.00%')");
             Assert.True(vDll.GetWelraNixRealtimeDefectRate(out vRate, out vTotal, out vNg, out vWarning, out vMsg));
             Assert.Equal(new object[] { "50.00%", 6, 3, "30.00%" }, new object[] { vRate, vTotal, vNg, vWarning });

@@ -1,9 +1,10 @@
 -- params: @ProductID, @WS, @ImplementName
--- Stand-in of fis_pub's procedure: msg1 '0' with the defect rate of the fixture's last 100 tests at the station
+-- table {TestTable}: select p.DatabaseName || '..' || w.Test_TableName from fisdb..Product p, fisdb..wsfunc w where p.ProductID = @ProductID and w.WS = @WS
+-- Stand-in of fis_pub's procedure: msg1 '0' with the defect rate of the fixture's last 100 tests in the station's test table
 -- (msg3), their count (msg4), their NG count (msg5) and the warning rate fisdb's SYSPARAM WELRANIX_DEFECT_WARNING (msg6);
 -- msg1 '1' with the reason in msg2 when the fixture has no test there.
 select case when count(*) = 0 then '1' else '0' end as msg1,
   case when count(*) = 0 then '治具' || @ImplementName || '在此站沒有測試記錄' else '治具' || @ImplementName || '最近' || count(*) || '次測試' end as msg2,
   printf('%.2f%%', 100.0 * sum(1 - Pass) / count(*)) as msg3, count(*) as msg4, ifnull(sum(1 - Pass), 0) as msg5,
   ifnull((select KeyValue from fisdb..SYSPARAM where KeyWord = 'WELRANIX_DEFECT_WARNING'), '') as msg6
-from (select Pass from {db}..WelraNix_TestData where ProductID = @ProductID and WS = @WS and ImplementName = @ImplementName order by Cdt desc limit 100)
+from (select Pass from {TestTable} where ImplementID = (select ImplementID from fisdb..PUB_IMPLEMENT where ImplementName = @ImplementName) order by Cdt desc limit 100)

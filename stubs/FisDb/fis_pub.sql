@@ -1,5 +1,3 @@
 -- Stand-in schema of the FIS database fis_pub (fixture defect statistics, SQLite).
--- WelraNix_TestData: each fixture's test results at a station, which the defect-rate procedures read;
 -- WelraNix_DefectStat: the statistics SP_mwm_DefectStat_WelraNix_InRealTime records.
-CREATE TABLE WelraNix_TestData (ProductID INTEGER, WS TEXT COLLATE NOCASE, ImplementName TEXT COLLATE NOCASE, SNO TEXT COLLATE NOCASE, Pass INTEGER, Cdt TEXT);
 CREATE TABLE WelraNix_DefectStat (ProductID INTEGER, WS TEXT COLLATE NOCASE, ImplementName TEXT COLLATE NOCASE, TestQty INTEGER, NgQty INTEGER, DefectRate TEXT, Cdt TEXT);
