@@ -42,6 +42,10 @@ namespace Tests
             Assert.Equal("S404: 號碼無效！", vMsg);
             Assert.False(vDll.SaveXMProvision("S003", "", "", out vMsg));
             Assert.Equal("Provision和CPUSN為空！", vMsg);
+            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S005', '2A')");
+            Sql("insert into P900..PSID(SNO) values('S005')");
+            Assert.True(vDll.SaveWIFI("S005", "AA:05", out vMsg));
+            Assert.Equal("AA:05", Scalar("select MAC from P900..PSID where SNO = 'S005'"));
             Assert.False(vDll.SaveWIFI("S404", "AA:99", out vMsg));
             Assert.Equal("CheckSNOAndWS失敗！", vMsg);
             Assert.Equal(0, Scalar("select count(*) from P900..PSID where MAC = 'AA:99'"));
