@@ -28,9 +28,7 @@ namespace Tests
         protected TestBase()
         {
             Directory.CreateDirectory(Folder);
-            Type vAttributes = typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection");
-            foreach (FieldInfo vField in vAttributes.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral))
-                vField.SetValue(null, vField.FieldType == typeof(bool) ? (object)false : "");
+            ResetSettings();
             TProperty.serverName = Folder;
             Sql("insert into fisdb..wsfunc(WS, FunctionName, Test_SPName, Test_TableName, ProcessID) values('2A', 'SA Test', '', 'SA_TEST', 1)");
             Sql("insert into fisdb..PUB_IMPLEMENT(ImplementID, ImplementName) values(1, 'FIX-01')");
@@ -43,6 +41,16 @@ namespace Tests
         {
             mStop = true;
             mCloser.Join();
+        }
+
+        /// <summary>
+        /// Clears the library's process-wide settings, so the next instance loads Param.tmp afresh.
+        /// </summary>
+        protected static void ResetSettings()
+        {
+            Type vAttributes = typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection");
+            foreach (FieldInfo vField in vAttributes.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral))
+                vField.SetValue(null, vField.FieldType == typeof(bool) ? (object)false : "");
         }
 
         /// <summary>
@@ -88,7 +96,8 @@ namespace Tests
                     try
                     {
                         lock (Shown)
-                            Shown.Add(string.Join(" ", vForm.Controls.Cast<Control>().Select(c => c.Text)));
+                            Shown.Add(vForm.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(vForm)
+                                + " " + string.Join(" ", vForm.Controls.Cast<Control>().Select(c => c.Text)));
                         vForm.Invoke(new Action(vForm.Close));
                     }
                     catch (Exception)
