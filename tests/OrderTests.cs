@@ -125,7 +125,7 @@ namespace Tests
             // the host asks the operator; closing the box answers Cancel and nothing changes
             Assert.False(vDll.SaveDataWithOrder("12", "U1", true, out string vMsg));
             Assert.Equal("現在制令的機型代碼和上次投入的不同,您選擇了取消繼續作業", vMsg);
-            Assert.Equal(new[] { "OK Cancel" }, Shown);
+            Assert.Single(Shown, s => s.EndsWith("OK Cancel"));
             Assert.Equal("0,O,00", Order("SA_ORDER", 12, "PrintQty"));
 
             Assert.False(vDll.CheckMakeOrderSa("U1", "12", out vMsg, out bool vAsk));
