@@ -41,6 +41,7 @@ namespace Tests
         {
             mStop = true;
             mCloser.Join();
+            Directory.Delete(Folder, true);
         }
 
         /// <summary>
