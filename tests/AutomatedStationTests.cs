@@ -42,13 +42,6 @@ namespace Tests
             Sql("insert into " + ProductDB + "..PSID(SNO, FSN, CPUID) values('" + aSNO + "', 'F" + aSNO + "', 'CPU-" + aSNO + "')");
         }
 
-        private PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL Reopen(double aAgeSeconds = 0)
-        {
-            ResetSettings();
-            Login(aAgeSeconds: aAgeSeconds);
-            return new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL();
-        }
-
         private string[] Peer() => File.Exists(mPeerFile) ? File.ReadAllLines(mPeerFile) : new string[0];
 
         private int Count(string aTable, string aWhere) => Convert.ToInt32(Scalar("select count(*) from " + ProductDB + ".." + aTable + " where " + aWhere));
@@ -129,10 +122,10 @@ namespace Tests
             Assert.True(vDll.SaveData("SN5", true, out vMsg));
             Assert.Empty(Peer());
             Assert.False(Directory.Exists(Path.Combine(Folder, "FIS_AUTO_EXCHANGE")));
-            Assert.False(Reopen(2100).CheckOnLine(out vMsg));
+            Assert.False(Reopen(aAgeSeconds: 2100).CheckOnLine(out vMsg));
             // an automated station does not look at the login's age
             Sql("update FIS_AT..PRODUCTION_LINE set IPSegment = '" + TSystem.GetLocalIP().Substring(0, TSystem.GetLocalIP().LastIndexOf('.')) + "'");
-            Assert.True(Reopen(2100).CheckOnLine(out vMsg));
+            Assert.True(Reopen(aAgeSeconds: 2100).CheckOnLine(out vMsg));
         }
 
         [Fact]

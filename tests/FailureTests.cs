@@ -84,7 +84,7 @@ namespace Tests
             Assert.Equal("傳入的SNO為空！", vMsg);
             Assert.False(vDll.SaveDefect("U2", "N1", "", out vMsg));
             Assert.Equal("站別錯誤！當前站別:2B，不能投入2A站", vMsg);
-            typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection").GetField("LastLoginDate").SetValue(null, "2020/01/01 00:00:00");
+            SetAttribute("LastLoginDate", "2020/01/01 00:00:00");
             Assert.False(new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL().SaveDefect("U1", "N1", "", out vMsg));
             Assert.Equal("禁止線外操作！", vMsg);
             Assert.Equal(0, Count(ProductDB + "..DEFECT_RETEST_RATE", "1 = 1"));

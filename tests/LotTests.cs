@@ -16,16 +16,6 @@ namespace Tests
             Sql("insert into fisdb..LotNum_Setting(ProductID, LotQty, SampleQty, AQLID, LevelID) values(900, 2, 1, 3, 4)");
         }
 
-        // a new session at another station or product (Param.tmp is read once per process)
-        private PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL Reopen(string aWS, string aProductID = "900")
-        {
-            Login(aWS, aProductID: aProductID);
-            Type vAttributes = typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection");
-            vAttributes.GetField("WS").SetValue(null, aWS);
-            vAttributes.GetField("ProductID").SetValue(null, aProductID);
-            return new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL();
-        }
-
         private int Save(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL aDll, string aLot, string aSNO)
         {
             return aDll.SaveLotInfo(aLot, aSNO, out string vMsg);

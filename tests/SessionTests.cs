@@ -35,6 +35,7 @@ namespace Tests
             Login(aAgeSeconds: 2100);
             Assert.False(new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL("a1").CheckOnLine(out vMsg));
 
+            ResetSettings();
             Login(aProductDB: null);
             Assert.False(new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL().CheckOnLine(out vMsg));
         }

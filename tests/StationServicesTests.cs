@@ -8,11 +8,6 @@ namespace Tests
     /// </summary>
     public class StationServicesTests : TestBase
     {
-        private static void SetAttribute(string aName, string aValue)
-        {
-            typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection").GetField(aName).SetValue(null, aValue);
-        }
-
         [Fact]
         public void RightsNeedAKnownEnabledLoginHoldingWD25()
         {

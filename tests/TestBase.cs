@@ -49,9 +49,21 @@ namespace Tests
         /// </summary>
         protected static void ResetSettings()
         {
-            Type vAttributes = typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection");
-            foreach (FieldInfo vField in vAttributes.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral))
+            foreach (FieldInfo vField in Attributes.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral))
                 vField.SetValue(null, vField.FieldType == typeof(bool) ? (object)false : "");
+        }
+
+        /// <summary>
+        /// Sets one of the library's process-wide settings.
+        /// </summary>
+        protected static void SetAttribute(string aName, string aValue)
+        {
+            Attributes.GetField(aName).SetValue(null, aValue);
+        }
+
+        private static Type Attributes
+        {
+            get { return typeof(PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL).Assembly.GetType("PUB_TEST_FUNC_DLL.TAttributeCollection"); }
         }
 
         /// <summary>
@@ -69,6 +81,16 @@ namespace Tests
         protected PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL Open(string aWS = "2A")
         {
             Login(aWS);
+            return new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL();
+        }
+
+        /// <summary>
+        /// A new session in the same process: the settings are cleared, so Param.tmp is read again.
+        /// </summary>
+        protected PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL Reopen(string aWS = "2A", string aProductID = "900", double aAgeSeconds = 0)
+        {
+            ResetSettings();
+            Login(aWS, aAgeSeconds: aAgeSeconds, aProductID: aProductID);
             return new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL();
         }
 
