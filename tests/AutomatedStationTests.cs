@@ -44,8 +44,6 @@ namespace Tests
 
         private string[] Peer() => File.Exists(mPeerFile) ? File.ReadAllLines(mPeerFile) : new string[0];
 
-        private int Count(string aTable, string aWhere) => Convert.ToInt32(Scalar("select count(*) from " + ProductDB + ".." + aTable + " where " + aWhere));
-
         [Fact]
         public void AutomatedPassIsReportedToThePeer()
         {
@@ -54,7 +52,7 @@ namespace Tests
             Assert.True(vDll.SaveData("FSN1", true, out string vMsg));
             Assert.Equal("投入成功！", vMsg);
             Assert.Equal(new[] { "RESULT=FSN1:pass" }, Peer());
-            Assert.Equal(1, Count("SA_TEST", "SNO = 'SN1' and Pass = 1"));
+            Assert.Equal(1, Count(ProductDB + "..SA_TEST", "SNO = 'SN1' and Pass = 1"));
             Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from FIS_LOG..PUBDLL_LOG where instr(Remark, '是否自動化=[YES]') > 0")));
         }
 
@@ -97,17 +95,17 @@ namespace Tests
             Unit("SN3");
             var vDll = Open();
             Assert.True(vDll.SaveDefect("FSN3", "CAM", "camera", out string vMsg));
-            Assert.Equal(0, Count("DEFECT", "SNO = 'SN3'"));
+            Assert.Equal(0, Count(ProductDB + "..DEFECT", "SNO = 'SN3'"));
             Assert.True(vDll.SaveDefect("FSN3", "CAM", "camera", out vMsg));
-            Assert.Equal(1, Count("DEFECT", "SNO = 'SN3' and DefectCode = 'AB10'"));
-            Assert.Equal(1, Count("PRODUCT_STATUS", "SNO = 'SN3' and WS = '2R'"));
+            Assert.Equal(1, Count(ProductDB + "..DEFECT", "SNO = 'SN3' and DefectCode = 'AB10'"));
+            Assert.Equal(1, Count(ProductDB + "..PRODUCT_STATUS", "SNO = 'SN3' and WS = '2R'"));
             Assert.Equal(new[] { "RESULT=FSN3:fail", "RESULT=FSN3:fail" }, Peer());
 
             Unit("SN4");
             Sql("update FIS_AT..WS_Test_RetryCfg set Test_RetryAttempts = 0");
             Sql("insert into " + ProductDB + "..SYSPARAM(KeyWord, KeyValue) values('LOG_FOR_PUB_TEST_FUNC_DLL', '1')");
             Assert.True(Reopen().SaveDefect("FSN4", "CAM", "", out vMsg));
-            Assert.Equal(1, Count("DEFECT", "SNO = 'SN4'"));
+            Assert.Equal(1, Count(ProductDB + "..DEFECT", "SNO = 'SN4'"));
             Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from FIS_LOG..PUBDLL_LOG where instr(Remark, 'retestCount=1,NG_COUNT_LIMIT=1,') > 0")));
         }
 

@@ -22,8 +22,6 @@ namespace Tests
 
         private void Unit(string aSNO, string aWS = "2A") => Sql("insert into " + PS + "(SNO, WS, ModelID) values('" + aSNO + "', '" + aWS + "', 5)");
 
-        private int Count(string aTable, string aWhere) => Convert.ToInt32(Scalar("select count(*) from " + aTable + " where " + aWhere));
-
         private string Code(string aName) => Scalar("select DefectCode from fisdb..Defect where DefectName = '" + aName + "'").ToString();
 
         [Fact]

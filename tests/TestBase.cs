@@ -105,6 +105,11 @@ namespace Tests
             return Sql(aSql).Rows[0][0];
         }
 
+        protected int Count(string aTable, string aWhere)
+        {
+            return Convert.ToInt32(Scalar("select count(*) from " + aTable + " where " + aWhere));
+        }
+
         protected static T Field<T>(object aObject, string aName)
         {
             return (T)aObject.GetType().GetField(aName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(aObject);

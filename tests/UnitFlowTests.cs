@@ -29,8 +29,6 @@ namespace Tests
 
         private string WS(string aSNO) => Scalar("select WS from " + PS + " where SNO = '" + aSNO + "'").ToString();
 
-        private int Count(string aTable, string aWhere) => Convert.ToInt32(Scalar("select count(*) from " + aTable + " where " + aWhere));
-
         [Fact]
         public void UnitWaitingAtStationIsCheckedSavedAndMovedOn()
         {
