@@ -7,6 +7,7 @@ using System;
 using System.Data;
 using System.Linq;
 using BaseTools.DBControl;
+using FISTools;
 
 namespace AllocateNumberN
 {
@@ -110,7 +111,7 @@ namespace AllocateNumberN
         {
             TProperty.serverName = aServer;
             mDB = new TDBTOOLS(new TProperty(), true, "AllocateNumberN");
-            DataTable vProduct = mDB.ExecuteQueryCommand("select DatabaseName from fisdb..Product where ProductID = @p0", int.Parse(aProductID)).Tables[0];
+            DataTable vProduct = new TData().GetProductInfo(aProductID);
             if (vProduct.Rows.Count == 0)
             {
                 oMsg = "產品" + aProductID + "不存在！";

@@ -33,6 +33,7 @@ namespace BaseTools.DBControl
     {
         const RegexOptions CI = RegexOptions.IgnoreCase;
         const string LIT = "\u0001\\d+\u0002";   // a masked string literal
+        const string DATE_FORMAT = "yyyy-MM-dd HH:mm:ss.fff";   // dates are stored as this text
         static readonly CultureInfo INV = CultureInfo.InvariantCulture;
         static readonly string[] mFixedDbs = { "fis_log", "fis_at", "fis_pe", "fis_pub" };
         static readonly object mLock = new object();
@@ -469,7 +470,7 @@ namespace BaseTools.DBControl
 
         static void RegisterFunctions(SqliteConnection c)
         {
-            c.CreateFunction("getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", INV));
+            c.CreateFunction("getdate", () => DateTime.Now.ToString(DATE_FORMAT, INV));
             c.CreateFunction("t_isnull", (object a, object b) => IsNull(a) ? b : a, true);
             c.CreateFunction("len", (object a) => IsNull(a) ? null : (object)Convert.ToString(a, INV).TrimEnd(' ').Length, true);
             c.CreateFunction("t_left", (object a, object n) => IsNull(a) || IsNull(n) ? null : Left(Convert.ToString(a, INV), Convert.ToInt32(n), false), true);
@@ -568,7 +569,7 @@ namespace BaseTools.DBControl
                 case "millisecond": d = d.AddMilliseconds(n); break;
                 default: d = d.AddDays(n); break;
             }
-            return d.ToString("yyyy-MM-dd HH:mm:ss.fff", INV);
+            return d.ToString(DATE_FORMAT, INV);
         }
 
         // T-SQL LIKE: case-insensitive, % _ [abc] [a-z] [^a]
