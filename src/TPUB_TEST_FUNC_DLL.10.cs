@@ -595,7 +595,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
                   bRtn = pAllocateCustomerSN(out oAllocatedCustomerSN, out oErrMsg, ref iErrType);
                 }
               }
-              if (iErrType == 1 && i == 6)
+              if (iErrType == 1 && i == 5)
               {
                 throw new Exception(oErrMsg);
               }

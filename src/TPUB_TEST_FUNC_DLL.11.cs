@@ -631,6 +631,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     vResult = false;
                     oErrorMsg = "此SNO(" + aSNO + ")不存在！";
+                    return vResult;
                 }
 
 
@@ -692,6 +693,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     vResult = false;
                     oErrorMsg = "此SNO(" + aSNO + ")不存在！";
+                    return vResult;
                 }
 
 

@@ -67,7 +67,7 @@ namespace PUB_TEST_FUNC_DLL
                         if (!vResult) return vResult;
                     }
 
-                    var vDefectCount = vDefectCodeList.Length;
+                    var vDefectCount = vDefectCodeList.Length - 1;
                     if (!vDefectCount.Equals(0))
                     {
                         mDB.StartTransaction("SaveNGResult");

@@ -160,8 +160,8 @@ namespace PUB_TEST_FUNC_DLL
 
                     ldtbResult = mDB.ExecuteQueryCommand(lsSql).Tables[0];
 
-                    // When no PACK_MO row joins, sModelID keeps the value from the previous item,
-                    // or "" on the first item.
+                    // When no PACK_MO row joins, sModelID is "" for this item.
+                    sModelID = "";
                     if (ldtbResult.Rows.Count > 0)
                     {
                         sModelID = ldtbResult.Rows[0]["ModelID"].ToString();

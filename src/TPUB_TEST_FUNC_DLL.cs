@@ -311,7 +311,7 @@ namespace PUB_TEST_FUNC_DLL
                 // of the parameter-file load alone.
                 if (m_pub_data.Auto_WS_Flag)
                 {
-                    // do nothing
+                    mIf_Online = true;
                 }
                 else
                 {
@@ -948,8 +948,7 @@ namespace PUB_TEST_FUNC_DLL
                     //通過判斷 TAttributeCollection.LastLoginDate 來判斷 是線上還是線外
                     if (!CheckDateSecondsInterval_2(TPasswordUtils.Descrypt(TAttributeCollection.LastLoginDate), TParseString.ConvertDateTimeToString(DateTime.Now)))
                     {
-                        // This message prints LastLoginDate as stored, without decrypting it.
-                        MessageBox.Show("LastLoginDate:" + TAttributeCollection.LastLoginDate
+                        MessageBox.Show("LastLoginDate:" + TPasswordUtils.Descrypt(TAttributeCollection.LastLoginDate)
                             + "  now: " + DateTime.Now.ToString());
                         mIf_Online = false;
                         TAttributeCollection.If_Online = false;
@@ -957,6 +956,10 @@ namespace PUB_TEST_FUNC_DLL
                     }
                     mIf_Online = true;
                     TAttributeCollection.If_Online = true;
+                }
+                else
+                {
+                    mIf_Online = true;
                 }
 
                 //until the paramater is retrived from ini file, then the TDBTOOLS class can be instantiate 
@@ -985,7 +988,7 @@ namespace PUB_TEST_FUNC_DLL
         }
 
         /// <summary>
-        /// Deletes the parameter file only when mAppFullPath names an existing file;
+        /// Deletes the parameter file when it exists in the startup folder;
         /// TAttributeCollection keeps any values already loaded.
         /// </summary>
         public void ReleasePUB_TEST_FUNC_DLL()
@@ -997,7 +1000,7 @@ namespace PUB_TEST_FUNC_DLL
                 mAppFullPath = System.Windows.Forms.Application.StartupPath;
                 SetExceptionParam();
 
-                if (File.Exists(mAppFullPath))
+                if (File.Exists(TAttributeCollection.INI_File_Name))
                 {
                     mFisPubTools.DeleteParamFile(mAppFullPath);
                 }

@@ -789,9 +789,9 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         Results = InsertNewLotNum(out oLotNum, out oMsg, out mInsertResStatus);
                         // Returns false here when the settings row is missing or a non-duplicate
-                        // error occurred. oRes=1 also returns false, so the retry branch below is
-                        // reached only when Results is true.
-                        if (!Results) return false;
+                        // error occurred. oRes=1 (another station took the number) goes on to the
+                        // retry branch below.
+                        if (!Results && mInsertResStatus != 1) return false;
                         else
                         {
                             if(mInsertResStatus == 0)

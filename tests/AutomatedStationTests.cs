@@ -124,6 +124,7 @@ namespace Tests
             // an automated station does not look at the login's age
             Sql("update FIS_AT..PRODUCTION_LINE set IPSegment = '" + TSystem.GetLocalIP().Substring(0, TSystem.GetLocalIP().LastIndexOf('.')) + "'");
             Assert.True(Reopen(aAgeSeconds: 2100).CheckOnLine(out vMsg));
+            Assert.True(new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL().CheckOnLine(out vMsg));
         }
 
         [Fact]

@@ -129,6 +129,8 @@ namespace Tests
             Assert.Equal("輸入的不良點位:U3格式有誤", vMsg);
             Assert.False(vDll.SaveNGResult("U1", 1, "101;109;", "U12_05;U3_1;", 2, out vMsg));
             Assert.Equal(" 109:在FIS中不存在 ", vMsg);
+            Assert.False(vDll.SaveNGResult("U1", 1, "", "", 2, out vMsg));
+            Assert.Equal(" NG的SNO必須輸入不良代碼! ", vMsg);
             Assert.Equal(3, Count(ProductDB + "..smt2_test", "1 = 1"));
             Assert.Equal(3, Count(ProductDB + "..SA_TEST", "1 = 1"));
         }

@@ -21,6 +21,8 @@ namespace Tests
             Assert.True(vDll.SetMultiThreadFlag(1, out vMsg));
             Assert.Equal("SA_TEST", Field<string>(vDll, "mTest_Table"));
             Assert.Equal(7, Field<int>(vDll, "m_CustomerID"));
+            vDll.ReleasePUB_TEST_FUNC_DLL();
+            Assert.False(File.Exists(Path.Combine(Application.StartupPath, "Param.tmp")));
         }
 
         [Fact]
@@ -47,6 +49,8 @@ namespace Tests
             var vDll = new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL("a1");
             Assert.True(vDll.CheckOnLine(out string vMsg));
             Assert.Equal("SA_TEST", Field<string>(vDll, "mTest_Table"));
+            // a later object in the same process is online too
+            Assert.True(new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL("a1").CheckOnLine(out vMsg));
             Assert.True(vDll.CheckDateSecondsInterval_2("2026/01/01 10:00:00", "2026/01/01 10:33:20"));
             Assert.False(vDll.CheckDateSecondsInterval_2("2026/01/01 10:00:00", "2026/01/01 10:33:21"));
             Assert.False(vDll.CheckDateSecondsInterval_2("not a date", "2026/01/01 10:00:00"));

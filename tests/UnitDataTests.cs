@@ -68,7 +68,11 @@ namespace Tests
             Assert.Equal(Look(true, "S002"), Look(vDll.GetSNOByCustomerSN("CSN2", out vSNO, out vMsg), vSNO));
             Assert.Equal(Look(true, "S001", "AA:01"), Look(vDll.GetSnoMacByEISN("EI1", out vSNO, out vMAC, out vMsg), vSNO, vMAC));
             Assert.Equal(Look(true, "CSN2"), Look(vDll.GetCustomerSNBySNO("S002", out vCSN, out vMsg), vCSN));
-            Assert.Equal(Look(false, "此SNO(S404)未對應BTID！"), Look(vDll.GetBTIDBySNO("S404", out string vBTID, out vMsg), vMsg));
+            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S006', '2A')");
+            Assert.Equal(Look(false, "此SNO(S006)未對應BTID！"), Look(vDll.GetBTIDBySNO("S006", out string vBTID, out vMsg), vMsg));
+            Sql("insert into P900..PSID(SNO, BTID, CustomerSN) values('S404', 'BT4', 'CSN4')");
+            Assert.Equal(Look(false, "此SNO(S404)不存在！"), Look(vDll.GetBTIDBySNO("S404", out vBTID, out vMsg), vMsg));
+            Assert.Equal(Look(false, "此SNO(S404)不存在！"), Look(vDll.GetCustomerSNBySNO("S404", out vCSN, out vMsg), vMsg));
             Assert.Equal(Look(true, "AK1"), Look(vDll.GetAKey("S001", out string vKey, out vMsg), vKey));
             Assert.Equal(Look(true, "123456"), Look(vDll.GetSPCCode("S001", out vKey, out vMsg), vKey));
             Assert.Equal(Look(false, "沒有符合條件的記錄！"), Look(vDll.GetSPCCode("S002", out vKey, out vMsg), vMsg));
@@ -154,8 +158,8 @@ namespace Tests
             Sql("insert into fisdb..template(TemplateID, ProductID, WS, ListIndex) values(900, 900, '6L', 5)");
             Sql("insert into fisdb..template(TemplateID, ProductID, WS, ListIndex) values(900, 900, '7A', 7)");
             Sql("update P900..PSID set PSID = null");
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S003', '6N')");
-            Sql("insert into P900..PSID(SNO, CPUID) values('S003', 'CPU-C')");
+            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S003', '6N'), ('S004', '6N')");
+            Sql("insert into P900..PSID(SNO, CPUID) values('S003', 'CPU-C'), ('S004', 'CPU-D')");
             foreach (string vRow in new[] { "'S001', 'M1'", "'S003', 'M3'" })
                 Sql("insert into P900..PA_INPUT(SNO, PackMO) values(" + vRow + ")");
             Sql("insert into P900..PACK_MO(PackMO, ModelID) values('M1', 11)");
@@ -166,6 +170,8 @@ namespace Tests
             Assert.Equal(Look(false, "CPUID不存在( CPU-X)"), Look(vDll.CheckCPUID("CPU-A, CPU-X", out vPath, out vMsg), vMsg));
             Assert.Equal(Look(false, "CheckCPUID失敗！(CPU-B),該機器必須要重流到DownLoad站之前"), Look(vDll.CheckCPUID("CPU-B", out vPath, out vMsg), vMsg));
             Assert.Equal(Look(false, "ImagePath沒有設定"), Look(vDll.CheckCPUID("CPU-A,CPU-C", out vPath, out vMsg), vMsg));
+            // a unit without a pack order has no model, also after one that has
+            Assert.Equal(Look(false, "ImagePath沒有設定"), Look(vDll.CheckCPUID("CPU-A,CPU-D", out vPath, out vMsg), vMsg));
             Sql("insert into P900..EXPAND_FIELD_VALUE(TableName, FieldName, KeyName, KeyValue, FieldValue) values('model', 'ImagePathFAC', 'modelid', '12', 'IMG2')");
             Assert.Equal(Look(false, "設置的版本路徑不一致,請聯繫PE檢查!"), Look(vDll.CheckCPUID("CPU-A,CPU-C", out vPath, out vMsg), vMsg));
             Sql("insert into P900..PSID(SNO, CPUID) values('S009', 'CPU-C')");
