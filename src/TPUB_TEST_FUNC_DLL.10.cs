@@ -799,7 +799,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
                 SQL_GetMaxCSNFromBarCodePrefix2(RtnBarCodePrefix, out CustomerSN);
                 if (!UpdateCustomerSN(CustomerSN, ref oMsg))
                 {
-                    return false;
+                    throw new Exception(oMsg);
                 }
                 oCumstomerSN = CustomerSN;
                 Errtype = 0;

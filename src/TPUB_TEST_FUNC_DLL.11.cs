@@ -498,7 +498,8 @@ namespace PUB_TEST_FUNC_DLL
             }
             catch (Exception exp) when (exp.GetType().Name == "TCustomException")
             {
-                return vResult;
+                oErrorMsg = exp.Message;
+                return false;
             }
             catch (Exception exp)
             {
@@ -551,7 +552,8 @@ namespace PUB_TEST_FUNC_DLL
             }
             catch (Exception exp)when (exp.GetType().Name == "TCustomException")
             {
-                return vResult;
+                oErrorMsg = exp.Message;
+                return false;
             }
             catch (Exception exp)
             {
@@ -597,7 +599,8 @@ namespace PUB_TEST_FUNC_DLL
             }
             catch (Exception exp)when (exp.GetType().Name == "TCustomException")
             {
-                return vResult;
+                oErrorMsg = exp.Message;
+                return false;
             }
             catch (Exception exp)
             {

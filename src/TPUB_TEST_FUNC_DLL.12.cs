@@ -274,7 +274,11 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 try
                 {
-                    OpenDirectory("\\\\logserver.example\\LogRootABC", "loguser", "PASSWORD_PLACEHOLDER");  
+                    // 日誌共享的帳號和密碼取自 fisdb..SYSPARAM
+                    string vLogUser, vLogPassword, vParamMsg;
+                    FISTools.TData.static_GetFIS_SYSParam(mDB, "MiLog_User", out vLogUser, out vParamMsg);
+                    FISTools.TData.static_GetFIS_SYSParam(mDB, "MiLog_Password", out vLogPassword, out vParamMsg);
+                    OpenDirectory("\\\\logserver.example\\LogRootABC", vLogUser, vLogPassword);  
                 }
                 catch
                 { }

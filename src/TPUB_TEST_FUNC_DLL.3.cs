@@ -510,8 +510,8 @@ namespace PUB_TEST_FUNC_DLL
                             sSNO = table.Rows[0]["SNO"].ToString();
                         }
 
-                        // Station 6N needs no test table because it writes nothing else and
-                        // returns right after its insert below.
+                        // Station 6N needs no test table: without one it writes no test row and
+                        // returns before the insert below.
                         if (mTest_Table.Trim().Equals("") && !(TAttributeCollection.WS.ToUpper() == "6N".ToUpper()))
                         {
                             oMsg = "測試表格不存在,請通知檢查WSFunc表！";
@@ -630,6 +630,10 @@ namespace PUB_TEST_FUNC_DLL
                         string vSQL = "";
                         string ErrorFlag;
 
+                        if (mTest_Table.Trim().Equals("") && TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                        {
+                            return true;
+                        }
                         vSQL = " select COUNT(*) from " + sDB + ".." + mTest_Table + " ";
                         vSQL = vSQL + " where SNO = '" + QuoteSqlValue(sSNO) + "'";
                         DataTable DT_Test = mDB.ExecuteQueryCommand(vSQL).Tables[0];

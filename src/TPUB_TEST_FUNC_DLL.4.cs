@@ -156,6 +156,16 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         oMsg = "CheckSNOAndWS失敗！輸入的SNO(" + aSNO + ")不存在";
                         SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
+
+                        if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                        {
+                            if (!SendTestResult(WSTxtFileName, 0, out msg))
+                            {
+                                SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
+                            }
+                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                        }
+
                         return false;
                     }
                     aSNO = DTmp.Rows[0]["SNO"].ToString();

@@ -438,7 +438,11 @@ namespace PUB_TEST_FUNC_DLL
                     mDB.ExecuteNoneQueryCommand(vSQLStr);
                 }else if (!mIfSaOrderEqual) {
                     //先將原正常投入的Sa Order數量RollBack過來
-                    ReverseSaOrderQty(mOriginalWnID, out oMsg);
+                    if (!ReverseSaOrderQty(mOriginalWnID, out oMsg))
+                    {
+                        mDB.RollBackTransaction("SaveSaOrder");
+                        return false;
+                    }
                     string vSQLStr1 = " update  " + vProductDB + "..SA_ORDER ";
                     vSQLStr1 = vSQLStr1 + " set Status ='" + (vPrintQty + 1 >= vQty ? "C" : "O") + "', ";
                     vSQLStr1 = vSQLStr1 + "  Udt = GetDate(), PrintQty = isnull( PrintQty, 0 ) + 1 ";

@@ -120,6 +120,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 else
                 {
+                    mDB.RollBackTransaction(currentMethodName);
                     return flag;
                 }
 
@@ -155,7 +156,11 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         // The count held by the earlier order mOriginalWnID is given back before
                         // this order is raised by one.
-                        ReverseSaOrderQty(mOriginalWnID, out oMsg);
+                        if (!ReverseSaOrderQty(mOriginalWnID, out oMsg))
+                        {
+                            mDB.RollBackTransaction(currentMethodName);
+                            return false;
+                        }
                         string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
                         aSql = " update  " + mProductDB + "..SA_ORDER ";
                         aSql = aSql + " set Status ='" + mOrderStatus + "', ";
@@ -306,6 +311,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 else
                 {
+                    mDB.RollBackTransaction(currentMethodName);
                     return flag;
                 }
                 //---//update FAOrder
@@ -328,7 +334,11 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     if (!mIfFaOrderEqual)
                     {
-                        ReverseFaOrderQty(mOriginalWnID, out oMsg);
+                        if (!ReverseFaOrderQty(mOriginalWnID, out oMsg))
+                        {
+                            mDB.RollBackTransaction(currentMethodName);
+                            return false;
+                        }
                         string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
                         aSql = " update  " + mProductDB + "..FA_ORDER ";
                         aSql = aSql + " set Status ='" + mOrderStatus + "', ";
@@ -476,6 +486,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 else
                 {
+                    mDB.RollBackTransaction(currentMethodName);
                     return flag;
                 }
                 //---//update FAOrder
@@ -496,7 +507,11 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     if (!mIfFaOrderEqual)
                     {
-                        ReverseFaOrderQty(mOriginalWnID, out oMsg);
+                        if (!ReverseFaOrderQty(mOriginalWnID, out oMsg))
+                        {
+                            mDB.RollBackTransaction(currentMethodName);
+                            return false;
+                        }
                         string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
                         aSql = " update  " + mProductDB + "..FA_ORDER ";
                         aSql = aSql + " set Status ='" + mOrderStatus + "', ";

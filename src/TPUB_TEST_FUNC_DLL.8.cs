@@ -733,9 +733,13 @@ namespace PUB_TEST_FUNC_DLL
                 //如果投入的制令和原來的制令 不一致,需要做的處理,增加和減少制令數量
                 else if (!mIfFaOrderEqual)
                 {
-                    // Takes one unit off the previous order inside the same transaction. Its
-                    // return value is not checked.
-                    ReverseFaOrderQty(this.mOriginalWnID, out oMsg);
+                    // Takes one unit off the previous order inside the same transaction; if
+                    // that fails, nothing is saved.
+                    if (!ReverseFaOrderQty(this.mOriginalWnID, out oMsg))
+                    {
+                        mDB.RollBackTransaction("SaveFaOrder");
+                        return false;
+                    }
                     #region
                     strSql = " update  " + DBCn + "..FA_ORDER ";
                     strSql = strSql + " set Status ='" + (FaInputQty + 1 >= TotalQty ? "C" : "O") + "', ";

@@ -133,6 +133,12 @@ namespace Tests
             Assert.True(vDll.SaveSaOrder("12", "U1", out vMsg));
             Assert.Equal("0,O,00", Order("SA_ORDER", 11, "PrintQty"));
             Assert.Equal("1,O,10", Order("SA_ORDER", 12, "PrintQty"));
+            // an earlier order that can't be given its count back stops the move
+            Unit("U2", 99);
+            Assert.False(vDll.CheckMakeOrderSa("U2", "12", out vMsg, out vAsk));
+            Assert.False(vDll.SaveSaOrder("12", "U2", out vMsg));
+            Assert.Equal("沒有符合條件的記錄！", vMsg);
+            Assert.Equal("1,O,10", Order("SA_ORDER", 12, "PrintQty"));
 
             Assert.False(vDll.CheckMakeOrderFa("U1", "22", out vMsg, out vAsk));
             Assert.Equal(" 現在制令和上次投入的不同, 確定是否繼續? ", vMsg);

@@ -180,6 +180,13 @@ namespace Tests
             Assert.Equal("投入失敗！", vMsg);
             Assert.Equal(3, Count("FIS_LOG..PUBDLL_LOG", "SNO = 'CP2' and Remark like '%次保存失敗，重試!'"));
             Assert.Equal(1, Count(PS, "SNO = 'CP2' and WS = '2A' and HWRev is null"));
+
+            // 6N needs no test table: the factory download is accepted without a test row
+            Sql("insert into fisdb..wsfunc(WS, FunctionName, Test_TableName, ProcessID) values('6N', 'Download', '', 1)");
+            Unit("CP3", "6N");
+            Sql("insert into " + ProductDB + "..PSID(SNO, CPUID) values('CP3', 'CPU-3'); insert into " + ProductDB + "..PA_INPUT(SNO, PackMO) values('CP3', 'PM1')");
+            Sql("insert into " + ProductDB + "..EXPAND_FIELD_VALUE values('model', 'ImagePathFAC', 'modelid', '5', 'D:\\img\\F1.0')");
+            Assert.True(Reopen("6N").SaveDataByCPUID("CPU-3", true, out vMsg));
         }
 
         [Fact]
