@@ -288,11 +288,11 @@ namespace PUB_TEST_FUNC_DLL
 
                     return Flag2;
                 }
-                catch
+                catch (Exception ex)
                 {
                     if (oErrorMsg == "")
                     {
-                        oErrorMsg = methodName + "失敗！";
+                        oErrorMsg = methodName + "失敗！" + ex.Message;
                     }
                     mSNO = "";
                     return false;
@@ -447,6 +447,11 @@ namespace PUB_TEST_FUNC_DLL
                 string sql1 = " select WS from " + TAttributeCollection.ProductDB + "..Product_status where SNO='" + EscapeSqlText(aSNO) + "' ";
                 strSql = sql1;
                 DataTable mTable1 = mDB.ExecuteQueryCommand(sql1).Tables[0];
+                if (mTable1.Rows.Count == 0)
+                {
+                    oErrorMsg = "此SNO(" + aSNO + ")不存在！";
+                    return false;
+                }
                 WS = mTable1.Rows[0]["WS"].ToString();
                 if (WS == "02")
                 {
@@ -687,22 +692,22 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     Data = dt.Rows[0][0].ToString().Trim();
                 }
-                if (Data.Equals("0"))
+                if (Data.Equals("") || Data.Equals("0"))
                 {
                     oMsg = "刷入的標籤無效!";
                     return false;
                 }
                 else if (Convert.ToInt32(Data).Equals(7))
                 {
-                    sql = " select SNO from " + mDBName + "..PSID where CustomerSN = '" + EscapeSqlText(aInput) + "' ";
+                    sql = " select SNO from " + mDBName + "..PSID where CustomerSN = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
                 else if (Convert.ToInt32(Data).Equals(9))
                 {
-                    sql = " select SNO from " + mDBName + "..PSID where IMEI = '" + EscapeSqlText(aInput) + "' ";
+                    sql = " select SNO from " + mDBName + "..PSID where IMEI = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
                 else if (Convert.ToInt32(Data).Equals(35))
                 {
-                    sql = " select SNO from " + mDBName + "..PSID where CATCustomerSN = '" + EscapeSqlText(aInput) + "' ";
+                    sql = " select SNO from " + mDBName + "..PSID where CATCustomerSN = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
                 else
                 {

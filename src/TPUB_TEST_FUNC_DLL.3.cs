@@ -738,11 +738,18 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "投入成功！";
                     BaseTools.Log.TLog.LogOut("SaveDataByCPUID OK!");
 
-                    //生成SNo信息的暂存TXT档案
+                    //生成SNo信息的暂存TXT档案；數據已提交，失敗只記錄
                     if (TAttributeCollection.WS.ToUpper() == "6U")
                     {
-                        m_pub_data.CreateSNOTxtFile(sSNO);
-                        if (mLogFlag) { SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, "CreateSNOTxtFile!"); }
+                        try
+                        {
+                            m_pub_data.CreateSNOTxtFile(sSNO);
+                            if (mLogFlag) { SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, "CreateSNOTxtFile!"); }
+                        }
+                        catch (System.Exception ex)
+                        {
+                            SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, "CreateSNOTxtFile失敗！" + ex.Message);
+                        }
                     }
 
                     if (mLogFlag) { SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, "End " + vPUBDLL_FunctionName + ", SaveDataByCPUID OK, CPUID:" + aCPUID); }

@@ -427,7 +427,7 @@ namespace PUB_TEST_FUNC_DLL
                     destArray[j] = num2 % 256;
                     if (j > 0)
                     {
-                        destArray[j - 1] = destArray[j - 1] + (num2 / 255);
+                        destArray[j - 1] = destArray[j - 1] + (num2 / 256);
                     }
                 }
                 else

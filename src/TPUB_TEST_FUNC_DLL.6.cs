@@ -404,13 +404,13 @@ namespace PUB_TEST_FUNC_DLL
 
             bool vCheckResult = GetSaOrderQty(aWnID, out vQty, out vPrintQty, out oMsg);
 
+            if (!vCheckResult) return vCheckResult;
+
             if (vPrintQty + 1 > vQty)
             {
                 oMsg = "製令已經用完！";
                 return false;
             }
-
-            if (!vCheckResult) return vCheckResult;
 
             mDB.StartTransaction("SaveSaOrder");
 

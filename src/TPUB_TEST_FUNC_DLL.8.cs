@@ -678,18 +678,17 @@ namespace PUB_TEST_FUNC_DLL
                 return false;
             }
 
-            // The order quantities are read outside the transaction, and the capacity test runs
-            // before the lookup result is checked. A failed lookup leaves both at 0, so 0 + 1 > 0
-            // reports the order as used up.
+            // The order quantities are read outside the transaction. A failed lookup returns its
+            // own message before the capacity test.
             bool bResult = GetFaOrderQty(aWnID, out TotalQty, out FaInputQty, out oMsg);
+            if (!bResult)
+            {
+                return bResult;
+            }
             if (FaInputQty + 1 > TotalQty)
             {
                 oMsg = "製令已經用完！";
                 return false;
-            }
-            if (!bResult)
-            {
-                return bResult;
             }
 
             // Checks that the unit's SA order matches this FA order, unless the ProcessLoss
@@ -991,14 +990,11 @@ namespace PUB_TEST_FUNC_DLL
             }
             catch (Exception exp)
             {
-                // The exception object is built but not thrown, so a failed query returns false
-                // and the SA/FA check is skipped.
                 if (exp.GetType().Name != "TCustomException")
                 {
                     ExpAttrib.Message = TAttributeCollection.ProductID + ":CheckIfSAExist failed!\n" + exp.Message;
                     ExpAttrib.MethodName = "CheckIfSAExist";
-                    TCustomException MyExp = new TCustomException(ExpAttrib);
-                    return false;
+                    throw new TCustomException(ExpAttrib);
                 }
                 else
                 {

@@ -474,9 +474,8 @@ namespace PUB_TEST_FUNC_DLL
                 //Insert Atmos Value
                 SqlStr = "";
                 SqlStr = "insert into FIS_LOG.dbo.ATMOS_DATA (AREA_ID, ATMOS_VALUE, LoginID, ComputerName, Cdt) \n";
-                // The float is concatenated with the current culture's formatting, so the SQL text
-                // depends on the decimal separator in use.
-                SqlStr = SqlStr + " values(" + intAreaId + "," + atmosValue
+                // The float is written with a decimal point whatever the current culture.
+                SqlStr = SqlStr + " values(" + intAreaId + "," + atmosValue.ToString(System.Globalization.CultureInfo.InvariantCulture)
                                     + ",'" + SqlText(TAttributeCollection.LastLoginID) + "','" + SqlText(this.mComputerName) + "',getdate()) ";
 
                 mDB.ExecuteNoneQueryCommand(SqlStr);

@@ -841,6 +841,7 @@ namespace PUB_TEST_FUNC_DLL
                 ExpAttrib.Message = TAttributeCollection.ProductID + ":AllocateNewLotNum failed!\n" + ex.Message + " \n";
                 ExpAttrib.MethodName = "AllocateNewLotNum";
                 new BaseTools.Log.TCustomException(ExpAttrib);
+                oMsg = ExpAttrib.Message;
                 return false;
             }
         }
