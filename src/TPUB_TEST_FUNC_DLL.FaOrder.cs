@@ -64,12 +64,12 @@ namespace PUB_TEST_FUNC_DLL
                     if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
                     {
                         lsSql = " select SNO,CPUID from " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT ";
-                        lsSql = lsSql + " where CPUID ='" + QuoteSqlText(CPUID) + "'  ";
+                        lsSql = lsSql + " where CPUID ='" + EscapeSqlText(CPUID) + "'  ";
                     }
                     else
                     {
                         lsSql = " select SNO,CPUID from " + TAttributeCollection.ProductDB + "..PSID ";
-                        lsSql = lsSql + " where CPUID ='" + QuoteSqlText(CPUID) + "'  ";
+                        lsSql = lsSql + " where CPUID ='" + EscapeSqlText(CPUID) + "'  ";
                         lsSql = lsSql + " and PSID is NULL ";
                     }
                     ldtbResult = mDB.ExecuteQueryCommand(lsSql).Tables[0];
@@ -115,7 +115,7 @@ namespace PUB_TEST_FUNC_DLL
                         int ws1 = (dt1_temp.Rows.Count > 0) ? System.Convert.ToInt32(dt1_temp.Rows[0]["ListIndex"].ToString().Trim()) : 0;//先過Firmware，后过putpcba
 
                         lsSql = " select ws,ListIndex from fisdb..template where templateid=" + TAttributeCollection.ProductID
-                                + " and ws in( select WS from " + TAttributeCollection.ProductDB + "..PRODUCT_STATUS Where SNO = '" + QuoteSqlText(lsSno) + "' )   ";
+                                + " and ws in( select WS from " + TAttributeCollection.ProductDB + "..PRODUCT_STATUS Where SNO = '" + EscapeSqlText(lsSno) + "' )   ";
                         DataTable dt2_temp = mDB.ExecuteQueryCommand(lsSql).Tables[0];
                         // ListIndex of the unit's current station from PRODUCT_STATUS, or 0 when
                         // none is found. With 6L at 5 and the unit at 7, 7 > 5 rejects it; with
@@ -148,14 +148,14 @@ namespace PUB_TEST_FUNC_DLL
                         lsSql = " Select a.ModelID from  " + TAttributeCollection.ProductDB + "..PACK_MO a with(nolock) ";
                         lsSql = lsSql + " join  " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT b  ";
                         lsSql = lsSql + " on a.PackMO = b.PackMO ";
-                        lsSql = lsSql + " Where b.SNO = '" + QuoteSqlText(lsSno) + "' ";
+                        lsSql = lsSql + " Where b.SNO = '" + EscapeSqlText(lsSno) + "' ";
                     }
                     else
                     {
                         lsSql = " Select a.ModelID from  " + TAttributeCollection.ProductDB + "..PACK_MO a with(nolock) ";
                         lsSql = lsSql + " join  " + TAttributeCollection.ProductDB + "..PA_INPUT b  ";
                         lsSql = lsSql + " on a.PackMO = b.PackMO ";
-                        lsSql = lsSql + " Where b.SNO = '" + QuoteSqlText(lsSno) + "' ";
+                        lsSql = lsSql + " Where b.SNO = '" + EscapeSqlText(lsSno) + "' ";
                     }
 
                     ldtbResult = mDB.ExecuteQueryCommand(lsSql).Tables[0];
@@ -170,9 +170,9 @@ namespace PUB_TEST_FUNC_DLL
                     // Station 6N reads the ImagePathFAC expand field, while all other stations
                     // read ImagePath.
                     if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
-                        lsSql = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePathFAC','modelid','" + QuoteSqlText(sModelID) + "' ";
+                        lsSql = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePathFAC','modelid','" + EscapeSqlText(sModelID) + "' ";
                     else
-                        lsSql = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePath','modelid','" + QuoteSqlText(sModelID) + "' ";
+                        lsSql = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePath','modelid','" + EscapeSqlText(sModelID) + "' ";
 
                     ldtbResult = mDB.ExecuteQueryCommand(lsSql).Tables[0];
 
@@ -275,7 +275,7 @@ namespace PUB_TEST_FUNC_DLL
                 if (aIMEI2 == "")
                 {
                     sql = " select count(sno) from " + TAttributeCollection.ProductDB + "..PSID ";
-                    sql += " where sno ='" + QuoteSqlText(aSNO) + "' and IMEI='" + QuoteSqlText(aIMEI) + "' ";
+                    sql += " where sno ='" + EscapeSqlText(aSNO) + "' and IMEI='" + EscapeSqlText(aIMEI) + "' ";
                 }
                 else
                 {
@@ -289,12 +289,12 @@ namespace PUB_TEST_FUNC_DLL
                         }
 
                         sql = " select count(sno) from " + TAttributeCollection.ProductDB + "..PSID ";
-                        sql += " where sno ='" + QuoteSqlText(aSNO) + "' and IMEI='" + QuoteSqlText(aIMEI) + "' and IMEI2='" + QuoteSqlText(aIMEI2) + "' ";
+                        sql += " where sno ='" + EscapeSqlText(aSNO) + "' and IMEI='" + EscapeSqlText(aIMEI) + "' and IMEI2='" + EscapeSqlText(aIMEI2) + "' ";
                     }
                     else
                     {
                         sql = " select count(sno) from " + TAttributeCollection.ProductDB + "..PSID ";
-                        sql += " where sno ='" + QuoteSqlText(aSNO) + "'  and IMEI2='" + QuoteSqlText(aIMEI2) + "' ";
+                        sql += " where sno ='" + EscapeSqlText(aSNO) + "'  and IMEI2='" + EscapeSqlText(aIMEI2) + "' ";
                     }
                 }
 
@@ -405,7 +405,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 string sql = "";
                 sql = " select MAC from " + TAttributeCollection.ProductDB + "..PSID ";
-                sql = sql + " where sno ='" + QuoteSqlText(aSNO) + "'  ";
+                sql = sql + " where sno ='" + EscapeSqlText(aSNO) + "'  ";
                 DataTable dt = mDB.ExecuteQueryCommand(sql).Tables[0];
 
                 if (dt.Rows.Count < 1)
@@ -532,7 +532,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 string DBCn = TAttributeCollection.ProductDB;
                 string strSql = " select * from " + DBCn + "..PRODUCT_STATUS ";
-                strSql = strSql + " where sno='" + QuoteSqlText(aSNO) + "' ";
+                strSql = strSql + " where sno='" + EscapeSqlText(aSNO) + "' ";
                 DataTable dt = new DataTable();
                 dt = mDB.ExecuteQueryCommand(strSql).Tables[0];
                 if (dt.Rows.Count < 1)
@@ -760,12 +760,12 @@ namespace PUB_TEST_FUNC_DLL
                 // The WnID must parse as an integer; otherwise the exception rolls the transaction
                 // back.
                 strSql = strSql + " set MakeOrderFa =" + System.Int32.Parse(aWnID);
-                strSql = strSql + " where SNO ='" + QuoteSqlText(aSNO) + "' ";
+                strSql = strSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
                 mDB.ExecuteNoneQueryCommand(strSql);
 
                 strSql = " update  " + DBCn + "..PRODUCT_STATUS ";
-                strSql = strSql + " set HWRev ='" + QuoteSqlText(aRevNo) + "' ";
-                strSql = strSql + " where SNO ='" + QuoteSqlText(aSNO) + "' ";
+                strSql = strSql + " set HWRev ='" + EscapeSqlText(aRevNo) + "' ";
+                strSql = strSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
 
                 mDB.ExecuteNoneQueryCommand(strSql);
 
@@ -1027,14 +1027,6 @@ namespace PUB_TEST_FUNC_DLL
                 ExpAttrib.MethodName = "GetSAOrderInfo";
                 throw new TCustomException(ExpAttrib);
             }
-        }
-
-        //SQL字串中的單引號轉義
-        private static string QuoteSqlText(string value)
-        {
-            // Doubles single quotes for use inside a quoted SQL literal, e.g. O'Neil becomes
-            // O''Neil. Null stays null.
-            return value == null ? null : value.Replace("'", "''");
         }
 
         #endregion

@@ -234,11 +234,6 @@ namespace PUB_TEST_FUNC_DLL
 
     public partial class TPUB_TEST_FUNC_DLL:TPUB_TEST_FUNC_DLLInterface
     {
-        private static string SqlQuote(string aValue)
-        {
-            return aValue == null ? aValue : aValue.Replace("'", "''");
-        }
-
          public void CopyMi1Log(string aSourceFilePath, string aSourceFileName)
         {
             try
@@ -328,13 +323,13 @@ namespace PUB_TEST_FUNC_DLL
 
                     string ls_sql;
                     DataTable ldt_data;
-                    ls_sql = " select * from FIS_LOG..MILOG_LOCALPATH where FileServer = '" + SqlQuote(mComputerName.Trim()) + "' and LocalRoot = '" + SqlQuote(ics_str_json_rootpath) + "' ";
+                    ls_sql = " select * from FIS_LOG..MILOG_LOCALPATH where FileServer = '" + EscapeSqlText(mComputerName.Trim()) + "' and LocalRoot = '" + EscapeSqlText(ics_str_json_rootpath) + "' ";
                     ldt_data = mDB.ExecuteQueryCommand(ls_sql).Tables[0];
                     if (ldt_data.Rows.Count == 0)
                     {
                         ls_sql = " insert into FIS_LOG..MILOG_LOCALPATH ";
                         ls_sql = ls_sql + " ( FileServer, LocalRoot) ";
-                        ls_sql = ls_sql + "values('" + SqlQuote(mComputerName.Trim()) + "', '" + SqlQuote(ics_str_json_rootpath) + "' )";
+                        ls_sql = ls_sql + "values('" + EscapeSqlText(mComputerName.Trim()) + "', '" + EscapeSqlText(ics_str_json_rootpath) + "' )";
                         mDB.ExecuteNoneQueryCommand(ls_sql);
                     }
                 }
@@ -360,7 +355,7 @@ namespace PUB_TEST_FUNC_DLL
                 ls_TESTCODE = TAttributeCollection.ImplementName;
                 ls_sql = "Select top 1 * from FIS_PE..CAL_LOSS ";
 
-                ls_sql = ls_sql + " where ProductID = '" + SqlQuote(TAttributeCollection.ProductID) + "'  and WS = '" + SqlQuote(TAttributeCollection.WS) + "' and Implement = '" + SqlQuote(ls_TESTCODE) + "' ";
+                ls_sql = ls_sql + " where ProductID = '" + EscapeSqlText(TAttributeCollection.ProductID) + "'  and WS = '" + EscapeSqlText(TAttributeCollection.WS) + "' and Implement = '" + EscapeSqlText(ls_TESTCODE) + "' ";
                 ls_sql = ls_sql + " order by CDT desc ";
                 ldt_data = mDB.ExecuteQueryCommand(ls_sql).Tables[0];
 

@@ -24,7 +24,7 @@ namespace PUB_TEST_FUNC_DLL
                 mSQL = mSQL + TAttributeCollection.ProductDB + "..Product_status  t1 ";
                 mSQL = mSQL + " join " + TAttributeCollection.ProductDB + "..sa_order t2 with(nolock) on t1.makeOrder=t2.Wnid ";
                 mSQL = mSQL + " join " + TAttributeCollection.ProductDB + "..Model t3 with(nolock) on t3.ModelID = t2.ModelID  ";
-                mSQL = mSQL + " where sno='" + SqlLiteral(aSNO) + "' ";
+                mSQL = mSQL + " where sno='" + EscapeSqlText(aSNO) + "' ";
                 DataTable dt = mDB.ExecuteQueryCommand(mSQL).Tables[0];
                 if (dt == null) dt = new DataTable();
                 return dt;
@@ -240,7 +240,7 @@ namespace PUB_TEST_FUNC_DLL
                 // higher: 0 for the first, then 1, 2 and so on. Earlier rows are kept. Two
                 // concurrent saves can read the same maximum.
                 string mSQL = " select isnull(max(Rework)+1,0) as Rework ";
-                mSQL = mSQL + " from " + mCurrentDB + "..PART_LOTS_SNO where SNO='" + SqlLiteral(aSNO) + "' and PartType=" + int.Parse(aPartType) + "  ";
+                mSQL = mSQL + " from " + mCurrentDB + "..PART_LOTS_SNO where SNO='" + EscapeSqlText(aSNO) + "' and PartType=" + int.Parse(aPartType) + "  ";
                 DataTable dt = mDB.ExecuteQueryCommand(mSQL).Tables[0];
                 if (dt.Rows.Count < 1)
                 {
@@ -253,7 +253,7 @@ namespace PUB_TEST_FUNC_DLL
                 mSQL = " insert into ";
                 mSQL = mSQL + "  " + mCurrentDB + "..PART_LOTS_SNO ";
                 mSQL += " (SNO, PartType, Rework, PartLotsNo, LoginID, Cdt) ";
-                mSQL = mSQL + " values ('" + SqlLiteral(aSNO.Trim()) + "','" + int.Parse(aPartType.Trim()) + "'," + mRework + ",'" + SqlLiteral(aPartLotsNo) + "','" + SqlLiteral(TAttributeCollection.LastLoginID) + "',getdate()) ";
+                mSQL = mSQL + " values ('" + EscapeSqlText(aSNO.Trim()) + "','" + int.Parse(aPartType.Trim()) + "'," + mRework + ",'" + EscapeSqlText(aPartLotsNo) + "','" + EscapeSqlText(TAttributeCollection.LastLoginID) + "',getdate()) ";
 
                 mDB.ExecuteNoneQueryCommand(mSQL);
                 return true;
@@ -389,7 +389,7 @@ namespace PUB_TEST_FUNC_DLL
                 oMsg = "";
                 // Looks at the newest lot row (by CDT) that contains this unit.
                 string aSQL = " select  M.CheckResult  from " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM  M , " + TAttributeCollection.ProductDB + "..LOTNUM_SNO C  ";
-                aSQL = aSQL + " where M.LotNum=C.LotNum and C.SNO='" + SqlLiteral(aSNO) + "' Order by  M.CDT DESC ";
+                aSQL = aSQL + " where M.LotNum=C.LotNum and C.SNO='" + EscapeSqlText(aSNO) + "' Order by  M.CDT DESC ";
                 DataTable dt = mDB.ExecuteQueryCommand(aSQL).Tables[0];
                 if (dt == null)
                 {
@@ -442,8 +442,8 @@ namespace PUB_TEST_FUNC_DLL
                 // CheckIfAllocateLotNum and SaveLotInfo treat an aborted lot like a full one and
                 // move on to a new lot.
                 string aSQL = " update " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM set LotStatus=" + 1;
-                aSQL = aSQL + ",LoginID='" + SqlLiteral(TAttributeCollection.LastLoginID) + "',Udt=getdate() ";
-                aSQL = aSQL + " where LotNum='" + SqlLiteral(aLotNum) + "' ";
+                aSQL = aSQL + ",LoginID='" + EscapeSqlText(TAttributeCollection.LastLoginID) + "',Udt=getdate() ";
+                aSQL = aSQL + " where LotNum='" + EscapeSqlText(aLotNum) + "' ";
                 mDB.ExecuteNoneQueryCommand(aSQL);
                 mDB.CommitTransaction("LotAbort");
                 // The log is written only after a commit succeeds.
@@ -481,7 +481,7 @@ namespace PUB_TEST_FUNC_DLL
             try
             {
                 string aSQL = " select * from " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM  ";
-                aSQL = aSQL + " where  LotNum='" + SqlLiteral(aLotNum) + "' ";
+                aSQL = aSQL + " where  LotNum='" + EscapeSqlText(aLotNum) + "' ";
                 DataTable DT = mDB.ExecuteQueryCommand(aSQL).Tables[0];
                 if (DT == null) DT = new DataTable();
                 // A missing lot returns false with a message rather than throwing. Null columns
@@ -530,7 +530,7 @@ namespace PUB_TEST_FUNC_DLL
                 // error. A unit already recorded counts as success, so the count is never raised
                 // twice for it.
                 string aSQL = " select * from  " + TAttributeCollection.ProductDB + "..LOTNUM_SNO "; // ProductDB
-                aSQL = aSQL + " where  LotNum='" + SqlLiteral(aLotNum) + "' and SNO='" + SqlLiteral(aSNO) + "' ";
+                aSQL = aSQL + " where  LotNum='" + EscapeSqlText(aLotNum) + "' and SNO='" + EscapeSqlText(aSNO) + "' ";
                 DataTable DT = mDB.ExecuteQueryCommand(aSQL).Tables[0];
                 if (DT.Rows.Count > 0)
                 {
@@ -546,7 +546,7 @@ namespace PUB_TEST_FUNC_DLL
                     return 2;
                 }
                 string sSql = " insert into  " + TAttributeCollection.ProductDB + "..LOTNUM_SNO ";
-                sSql = sSql + " (LotNum,SNO) values ('" + SqlLiteral(aLotNum) + "','" + SqlLiteral(aSNO) + "') ";
+                sSql = sSql + " (LotNum,SNO) values ('" + EscapeSqlText(aLotNum) + "','" + EscapeSqlText(aSNO) + "') ";
                 // The count includes this unit before the status is decided. With a setting of
                 // 100, the 100th unit sets status 1 (complete); a 101st is refused.
                 PdtQty = PdtQty + 1;
@@ -570,9 +570,9 @@ namespace PUB_TEST_FUNC_DLL
                     }
                 }
                 string sSql2 = " update  " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM ";
-                sSql2 = sSql2 + " set RealLotQty=" + PdtQty + ",LotStatus=" + nLotStatus + ",LoginID='" + SqlLiteral(TAttributeCollection.LastLoginID) + "', ";
+                sSql2 = sSql2 + " set RealLotQty=" + PdtQty + ",LotStatus=" + nLotStatus + ",LoginID='" + EscapeSqlText(TAttributeCollection.LastLoginID) + "', ";
                 sSql2 = sSql2 + " Udt=getdate() ";
-                sSql2 = sSql2 + " where LotNum='" + SqlLiteral(aLotNum) + "' ";
+                sSql2 = sSql2 + " where LotNum='" + EscapeSqlText(aLotNum) + "' ";
 
                 // The unit insert and the count update commit together, so RealLotQty stays equal
                 // to the number of LOTNUM_SNO rows written through here.
@@ -872,7 +872,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     // An explicitly given lot counts only if it belongs to the current production
                     // line; otherwise a new lot is requested.
-                    string oSQL = " select * from fisdb..LOTNUM_BASIC where  LotNum='" + SqlLiteral(mLotNum) + "' and Depart='" + TAttributeCollection.PdLine + "' ";
+                    string oSQL = " select * from fisdb..LOTNUM_BASIC where  LotNum='" + EscapeSqlText(mLotNum) + "' and Depart='" + TAttributeCollection.PdLine + "' ";
                     DataTable odt = mDB.ExecuteQueryCommand(oSQL).Tables[0];
                     if (odt == null) odt = new DataTable();
                     if (odt.Rows.Count < 1)
@@ -882,7 +882,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
 
                 string aSql = " select *,settingLotQty-RealLotQty as LotQtyGap from " + TAttributeCollection.ProductDB + "..Product_LOTNUM ";
-                aSql = aSql + " where LotNum='" + SqlLiteral(mLotNum) + "' ";
+                aSql = aSql + " where LotNum='" + EscapeSqlText(mLotNum) + "' ";
                 DataTable dt = mDB.ExecuteQueryCommand(aSql).Tables[0];
                 if (dt == null) dt = new DataTable();
                 if (dt.Rows.Count < 1)
@@ -944,12 +944,5 @@ namespace PUB_TEST_FUNC_DLL
         }
         #endregion
 
-        private static string SqlLiteral(string aValue)
-        {
-            // Doubles single quotes so values embedded in quoted SQL literals cannot end the
-            // string. Null becomes an empty string.
-            return aValue == null ? "" : aValue.Replace("'", "''");
-        }
-        
     }
 }

@@ -65,7 +65,7 @@ namespace PUB_TEST_FUNC_DLL
             return false;
         }
   
-        lSql = " select COUNT(*) from " + TAttributeCollection.ProductDB + ".." + mTest_Table + " " + " where SNO = '" + AddSlashes(aSNO) + "'";
+        lSql = " select COUNT(*) from " + TAttributeCollection.ProductDB + ".." + mTest_Table + " " + " where SNO = '" + EscapeSqlText(aSNO) + "'";
         lTable          = mDB.ExecuteQueryCommand(lSql).Tables[0];
         lRework         = ((int)lTable.Rows[0][0]);        
         lComputerName   = mComputerName;        
@@ -74,7 +74,7 @@ namespace PUB_TEST_FUNC_DLL
 
         lSql = " insert into " + TAttributeCollection.ProductDB + ".." + mTest_Table + " ";
         lSql = lSql + " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-        lSql = lSql + "values('" + AddSlashes(aSNO) + "'," + (aIfSuccess==true ? 1 : 0) + "," + lRework + ",'" + lLoginID +
+        lSql = lSql + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess==true ? 1 : 0) + "," + lRework + ",'" + lLoginID +
                 "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + lPdLine +"' )";
 
         if (aSourceData.Length>80)
@@ -83,15 +83,15 @@ namespace PUB_TEST_FUNC_DLL
         }
         lWaterproofSql = " insert into " + TAttributeCollection.ProductDB  + "..WATERPROOF_TEST ";
         lWaterproofSql = lWaterproofSql + " ( SNO, Pass, Rework,Pressure ,LoginID, Cdt , ImplementID ,PdLine ,SourceData ) ";
-        lWaterproofSql = lWaterproofSql + "values('" + AddSlashes(aSNO) + "'," + (aIfSuccess==true ? 1 : 0) + "," + lRework +
-                ", '" + AddSlashes(aPressure) + "' , '" + lLoginID +
-                "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + lPdLine +"','" + AddSlashes(aSourceData) + "' )";
+        lWaterproofSql = lWaterproofSql + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess==true ? 1 : 0) + "," + lRework +
+                ", '" + EscapeSqlText(aPressure) + "' , '" + lLoginID +
+                "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + lPdLine +"','" + EscapeSqlText(aSourceData) + "' )";
 
 
        lAction = (aIfSuccess == true ? "OK" : "NG");
 
         lActionSql = " exec " + TAttributeCollection.ProductDB + "..sp_action_check ";
-        lActionSql = lActionSql + "'" + AddSlashes(aSNO) + "'," + lAction + ",'" + TAttributeCollection.WS + "','" + lLoginID + "','" + lComputerName + "'"; 
+        lActionSql = lActionSql + "'" + EscapeSqlText(aSNO) + "'," + lAction + ",'" + TAttributeCollection.WS + "','" + lLoginID + "','" + lComputerName + "'"; 
       
         mDB.StartTransaction("TBusiness");
         try
@@ -144,7 +144,7 @@ namespace PUB_TEST_FUNC_DLL
          string lSql = "";
          string lAAorderName = "";
          lSql = " select * from " + TAttributeCollection.ProductDB + "..Product_Status  ";
-         lSql = lSql + " where sno='" + AddSlashes(aSNO) + "' ";
+         lSql = lSql + " where sno='" + EscapeSqlText(aSNO) + "' ";
          DataTable lAATable = new DataTable();
          lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];
 
@@ -253,7 +253,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
         //获取半制WNID
         lSql = "select MakeOrder from " + 
           TAttributeCollection.ProductDB +
-          "..PRODUCT_STATUS where SNO = '" + AddSlashes(aSNO) +"' ";
+          "..PRODUCT_STATUS where SNO = '" + EscapeSqlText(aSNO) +"' ";
          DataTable lAATable  = new DataTable();
         lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
         if(lAATable.Rows.Count.Equals(0))
@@ -371,7 +371,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
         string lOrderID="";
         string lSql = "";
         lSql = " select * from " + TAttributeCollection.ProductDB  + "..FA_ORDER with(nolock) ";
-        lSql = lSql + " where WorkNo = '" + AddSlashes(aFaOrder) + "' ";
+        lSql = lSql + " where WorkNo = '" + EscapeSqlText(aFaOrder) + "' ";
         
         DataTable lAATable  = new DataTable();
         lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
@@ -459,7 +459,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
             string lSql;
             lSql="select * from " + 
               TAttributeCollection.ProductDB +
-              "..PSID where SNO = '" + AddSlashes(lSNO) +"' ";
+              "..PSID where SNO = '" + EscapeSqlText(lSNO) +"' ";
           
             DataTable lAATable  = new DataTable();
             lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];
@@ -503,7 +503,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
         try
         {
 
-             lSql = " exec " + TAttributeCollection.ProductDB + "..SPxnx_Check_Input '" + AddSlashes(aInput.Trim()) + "' ";
+             lSql = " exec " + TAttributeCollection.ProductDB + "..SPxnx_Check_Input '" + EscapeSqlText(aInput.Trim()) + "' ";
             lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];
             if(!lTable.Rows.Count.Equals(0))
             {
@@ -512,32 +512,32 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
          
             if (Convert.ToInt32(lKP_Check).Equals(1)) 
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..Product_status where sno = '" + AddSlashes(aInput) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..Product_status where sno = '" + EscapeSqlText(aInput) + "' ";
                 
             }
             else if (Convert.ToInt32(lKP_Check).Equals(2)) 
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PSID = '" + AddSlashes(aInput.Substring(1, 9)) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PSID = '" + EscapeSqlText(aInput.Substring(1, 9)) + "' ";
             }
             else if (Convert.ToInt32(lKP_Check).Equals(7))
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where CustomerSN = '" + AddSlashes(aInput) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where CustomerSN = '" + EscapeSqlText(aInput) + "' ";
             }
             else if (Convert.ToInt32(lKP_Check).Equals(9))
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI = '" + AddSlashes(aInput) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI = '" + EscapeSqlText(aInput) + "' ";
             }
             else if (Convert.ToInt32(lKP_Check).Equals(19))
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI2 = '" + AddSlashes(aInput) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI2 = '" + EscapeSqlText(aInput) + "' ";
             }
             else if (Convert.ToInt32(lKP_Check).Equals(21)) //PID
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PID = '" + AddSlashes(aInput) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PID = '" + EscapeSqlText(aInput) + "' ";
             }
             else if (Convert.ToInt32(lKP_Check).Equals(13))
             {
-                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where MAC = '" + AddSlashes(aInput) + "' ";
+                lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where MAC = '" + EscapeSqlText(aInput) + "' ";
             }
             else
             {
@@ -652,15 +652,6 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
 
             oCodePrefix = aCodePrefix + HexDate;
         }
-        private string AddSlashes(string aStr)
-        {
-            if (aStr == null)
-            {
-                return aStr;
-            }
-            return aStr.Replace("'", "''");
-        }
-
         private void SQL_GetMaxCSNFromBarCodePrefix2(string aCodePrefix, out string oCSN)
         {
             DataTable lTable = new DataTable();
@@ -669,7 +660,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
             string lParseSN;
             int lCSNt;
 
-            lSql = " Select Max(CSN) as CSN From " + TAttributeCollection.ProductDB + "..CUSTOMERSN_NJUE Where CSN Like '" + AddSlashes(aCodePrefix) + "%' ";
+            lSql = " Select Max(CSN) as CSN From " + TAttributeCollection.ProductDB + "..CUSTOMERSN_NJUE Where CSN Like '" + EscapeSqlText(aCodePrefix) + "%' ";
             lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];
 
             if (lTable.Rows.Count.Equals(0) || lTable.Rows[0]["CSN"].ToString().Trim().Equals(""))
@@ -695,7 +686,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
                 string lSql = "";
                 lSql = " insert into " + TAttributeCollection.ProductDB + "..CUSTOMERSN_NJUE ";
                 lSql = lSql + " (CSN,PrintCount) ";
-                lSql = lSql + " values ('" + AddSlashes(aCustomerSN) + "',0) ";
+                lSql = lSql + " values ('" + EscapeSqlText(aCustomerSN) + "',0) ";
                 mDB.ExecuteNoneQueryCommand(lSql);
                 return true;
             }
@@ -712,7 +703,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
                 string lSql = "";
                 lSql = " Update " + TAttributeCollection.ProductDB + "..CUSTOMERSN_NJUE ";
                 lSql = lSql + " set PrintCount=PrintCount+1 ";
-                lSql = lSql + " where CSN = '" + AddSlashes(aCustomerSN) + "' ";
+                lSql = lSql + " where CSN = '" + EscapeSqlText(aCustomerSN) + "' ";
                 mDB.ExecuteNoneQueryCommand(lSql);
                 return true;
             }
@@ -1005,11 +996,11 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
              lSql = "insert into " + TAttributeCollection.ProductDB  + "..EventLog(Class, Event, Comment, LoginID, IP, Cdt) ";
              lSql = lSql + " values(";            
             
-             lSql += "'" + AddSlashes(aEventLog.Class) +"'";
-             lSql += ",'" + AddSlashes(aEventLog.Event) + "'";              
-             lSql += ",'" + AddSlashes(aEventLog.Comment) + "'";              
-             lSql += ",'" + AddSlashes(aEventLog.LoginID) + "'";              
-             lSql += ",'" + AddSlashes(aEventLog.ClientIP) + "'";              
+             lSql += "'" + EscapeSqlText(aEventLog.Class) +"'";
+             lSql += ",'" + EscapeSqlText(aEventLog.Event) + "'";              
+             lSql += ",'" + EscapeSqlText(aEventLog.Comment) + "'";              
+             lSql += ",'" + EscapeSqlText(aEventLog.LoginID) + "'";              
+             lSql += ",'" + EscapeSqlText(aEventLog.ClientIP) + "'";              
              lSql += ",getdate()";              
              lSql += ")";              
              mDB.ExecuteNoneQueryCommand(lSql);

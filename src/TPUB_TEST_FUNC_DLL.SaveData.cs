@@ -14,15 +14,6 @@ namespace PUB_TEST_FUNC_DLL
     {
 
         /// <summary>
-        /// This doubles single quotes so the value can sit inside a quoted SQL literal. Null
-        /// becomes an empty string.
-        /// </summary>
-        private static string EscapeSqlLiteral(string aValue)
-        {
-            return aValue == null ? "" : aValue.Replace("'", "''");
-        }
-
-        /// <summary>
         /// This saves one test result for a scanned unit. It returns true only after the test row
         /// and routing step are committed, and oMsg always carries a message for the operator.
         /// </summary>
@@ -150,7 +141,7 @@ namespace PUB_TEST_FUNC_DLL
                 if (TAttributeCollection.ProductID == "915" || TAttributeCollection.ProductID == "912")
                 {
                     sqlstr = " select SNO,CustomerSN From " + TAttributeCollection.ProductDB + "..PSID ";
-                    sqlstr = sqlstr + " where CustomerSN='" + EscapeSqlLiteral(aSNO) + "' ";
+                    sqlstr = sqlstr + " where CustomerSN='" + EscapeSqlText(aSNO) + "' ";
                     DataTable DTmp = mDB.ExecuteQueryCommand(sqlstr).Tables[0];
                     if (DTmp.Rows.Count == 0)
                     {
@@ -173,7 +164,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 String sql12 = TAttributeCollection.ProductDB;
                 sqlstr = " select COUNT(*) from " + sql12 + ".." + mTest_Table + " ";
-                sqlstr = sqlstr + " where SNO = '" + EscapeSqlLiteral(aSNO) + "'";
+                sqlstr = sqlstr + " where SNO = '" + EscapeSqlText(aSNO) + "'";
                 DataTable dtTest = mDB.ExecuteQueryCommand(sqlstr).Tables[0];
                 // Rework holds how many test rows this SNO already has. A first test writes 0 and
                 // a third attempt writes 2, so this count must be read before sql7 inserts the new
@@ -191,14 +182,14 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     sql7 = " insert into " + sql12 + ".." + mTest_Table + " ";
                     sql7 += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine, WS ) "
-                        + "values('" + EscapeSqlLiteral(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + Reasby + ",'" + SNO_loginID + "' , Getdate() , "
+                        + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + Reasby + ",'" + SNO_loginID + "' , Getdate() , "
                         + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + PdLine + "' ,'" + TAttributeCollection.WS + "' )";
                 }
                 else
                 {
                     sql7 = " insert into " + sql12 + ".." + mTest_Table + " ";
                     sql7 += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) "
-                        + "values('" + EscapeSqlLiteral(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + Reasby + ",'" + SNO_loginID + "' , Getdate() , "
+                        + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + Reasby + ",'" + SNO_loginID + "' , Getdate() , "
                         + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + PdLine + "' )";
                 }
 
@@ -207,7 +198,7 @@ namespace PUB_TEST_FUNC_DLL
                 // The result is spliced in without quotes as OK or NG, after the SNO, station,
                 // login and computer name.
                 string sql5 = " exec " + sql12 + "..sp_action_check ";
-                sql5 += "'" + EscapeSqlLiteral(aSNO) + "'," + result + ",'" + TAttributeCollection.WS + "','" + SNO_loginID + "','" + sql11 + "'";
+                sql5 += "'" + EscapeSqlText(aSNO) + "'," + result + ",'" + TAttributeCollection.WS + "','" + SNO_loginID + "','" + sql11 + "'";
 
                 string InstringSql = "";
 
@@ -233,7 +224,7 @@ namespace PUB_TEST_FUNC_DLL
                         return false;
                     }
 
-                    InstringSql = " select 1 from " + sql12 + "..FA3_INPUT where SNO = '"+EscapeSqlLiteral(aSNO)+"' ";
+                    InstringSql = " select 1 from " + sql12 + "..FA3_INPUT where SNO = '"+EscapeSqlText(aSNO)+"' ";
 
                     DataTable dt0 = mDB.ExecuteQueryCommand(InstringSql).Tables[0];
 
@@ -243,7 +234,7 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         InstringSql = " insert into " + sql12 + "..FA3_INPUT ";
                         InstringSql += " ( SNO, Pass, Rework, LoginID, Cdt ,PdLine,WnID ) "
-                            + "values('" + EscapeSqlLiteral(aSNO) + "', 1 , 0 ,'" + SNO_loginID + "' , Getdate() ,'"
+                            + "values('" + EscapeSqlText(aSNO) + "', 1 , 0 ,'" + SNO_loginID + "' , Getdate() ,'"
                             + PdLine + "' , "
                             + mFA3OrderID + " )";
                     }
@@ -252,7 +243,7 @@ namespace PUB_TEST_FUNC_DLL
                         InstringSql = " Update " + sql12 + "..FA3_INPUT "
                         + " Set WnID="+mFA3OrderID +" ";
                         InstringSql += " , Udt=getdate() ";
-                        InstringSql = InstringSql + "  Where SNO = '" + EscapeSqlLiteral(aSNO) + "'  ";           
+                        InstringSql = InstringSql + "  Where SNO = '" + EscapeSqlText(aSNO) + "'  ";           
                     }
 
                    
@@ -267,7 +258,7 @@ namespace PUB_TEST_FUNC_DLL
 
                     if (mFACID == "1")
                     {
-                        sqlstr = " select WS from "+TAttributeCollection.ProductDB+"..Product_status where SNO='" + EscapeSqlLiteral(aSNO) +"' ";
+                        sqlstr = " select WS from "+TAttributeCollection.ProductDB+"..Product_status where SNO='" + EscapeSqlText(aSNO) +"' ";
                         DataTable DT = mDB.ExecuteQueryCommand(sqlstr).Tables[0];
                         // Rows[0] throws when Product_status has no row for the SNO. The catch
                         // below then rolls the transaction back and the save fails.
@@ -275,7 +266,7 @@ namespace PUB_TEST_FUNC_DLL
                         if (SNO_WS == "02")
                         {
                             String mstr_sp_action_check = " exec " + TAttributeCollection.ProductDB + "..sp_action_check ";
-                            mstr_sp_action_check = mstr_sp_action_check + " '" + EscapeSqlLiteral(aSNO) + "','OK' , '02' , '" + TAttributeCollection.LastLoginID + "' , '" + mComputerName + "'  ";
+                            mstr_sp_action_check = mstr_sp_action_check + " '" + EscapeSqlText(aSNO) + "','OK' , '02' , '" + TAttributeCollection.LastLoginID + "' , '" + mComputerName + "'  ";
 
                             mDB.ExecuteNoneQueryCommand(mstr_sp_action_check);
                             // This pauses 100 ms after the 02 step, before the test record is
@@ -550,7 +541,7 @@ namespace PUB_TEST_FUNC_DLL
                 dt = new DataTable();
                 dt2 = new DataTable();
                 strSQL = " select DefectCode,DefectName from fisdb..Defect ";
-                strSQL = strSQL + " where DefectName = '" + EscapeSqlLiteral(aMIUIDefectCode) + "' ";
+                strSQL = strSQL + " where DefectName = '" + EscapeSqlText(aMIUIDefectCode) + "' ";
 
                 dt = mDB.ExecuteQueryCommand(strSQL).Tables[0];
 
@@ -752,7 +743,7 @@ namespace PUB_TEST_FUNC_DLL
                             // The new code is inserted with Deleted set to 1 and every other flag
                             // set to 0.
                             strSQL = "insert into fisdb..Defect(DefectCode,DefectName,DefectType,DefectClass,ListSATest,ListFATest,DefectRepairType,Deleted,ProcessID)";
-                            strSQL = strSQL + " values('" + IACDefectCode + "','" + EscapeSqlLiteral(aMIUIDefectCode) + "',0,0,0,0,0,1,0) ";
+                            strSQL = strSQL + " values('" + IACDefectCode + "','" + EscapeSqlText(aMIUIDefectCode) + "',0,0,0,0,0,1,0) ";
 
                             mDB.ExecuteNoneQueryCommand(strSQL);
 

@@ -27,7 +27,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 // Looks up the identity record by its hex id. Only the first row found is used.
                 string vMEID = " select * from " + vDB + "..MEID ";
-                vMEID += " where MEID_Hex = '" + QuoteSqlValue(aMEID) + "' ";
+                vMEID += " where MEID_Hex = '" + EscapeSqlText(aMEID) + "' ";
 
                 System.Data.DataTable vDT_MEID = mDB.ExecuteQueryCommand(vMEID).Tables[0];
 
@@ -113,7 +113,7 @@ namespace PUB_TEST_FUNC_DLL
                 // isnull maps a missing finished-goods order to 0, so 0 means "no order yet"
                 // below.
                 sql = "select sno,isnull(makeorderfa,0) as makeorderfa from " + vDB + "..Product_Status with(nolock) \n";
-                sql += " where sno='" + QuoteSqlValue(aSNO) + "'";
+                sql += " where sno='" + EscapeSqlText(aSNO) + "'";
                 System.Data.DataTable dt = mDB.ExecuteQueryCommand(sql).Tables[0];
                 if (dt.Rows.Count == 0)
                 {
@@ -198,7 +198,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 string vDB = TAttributeCollection.ProductDB;
                 string sqlCMD = " select MakeOrder from " + vDB + "..PRODUCT_STATUS ";
-                sqlCMD += " where sno='" + QuoteSqlValue(aSNO) + "' ";
+                sqlCMD += " where sno='" + EscapeSqlText(aSNO) + "' ";
 
                 System.Data.DataTable DT = new System.Data.DataTable();
                 DT = mDB.ExecuteQueryCommand(sqlCMD).Tables[0];
@@ -485,12 +485,12 @@ namespace PUB_TEST_FUNC_DLL
                         if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
                         {
                             SQLCMD1 = " select SNO,CPUID from " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT ";
-                            SQLCMD1 = SQLCMD1 + " where CPUID ='" + QuoteSqlValue(aCPUID) + "'  ";
+                            SQLCMD1 = SQLCMD1 + " where CPUID ='" + EscapeSqlText(aCPUID) + "'  ";
                         }
                         else
                         {
                             SQLCMD1 = " select SNO,CPUID from " + TAttributeCollection.ProductDB + "..PSID ";
-                            SQLCMD1 = SQLCMD1 + " where CPUID ='" + QuoteSqlValue(aCPUID) + "'  ";
+                            SQLCMD1 = SQLCMD1 + " where CPUID ='" + EscapeSqlText(aCPUID) + "'  ";
                             // Only units whose PSID is still empty are found, so a processor id
                             // already bound at this step reports "does not exist".
                             SQLCMD1 += " and PSID is NULL ";
@@ -545,14 +545,14 @@ namespace PUB_TEST_FUNC_DLL
                             SQLCMD1 = " Select a.ModelID from  " + TAttributeCollection.ProductDB + "..PACK_MO_LB a with(nolock) ";
                             SQLCMD1 = SQLCMD1 + " join  " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT b  ";
                             SQLCMD1 += " on a.PackMO = b.PackMO ";
-                            SQLCMD1 = SQLCMD1 + " Where b.SNO = '" + QuoteSqlValue(sSNO) + "' ";
+                            SQLCMD1 = SQLCMD1 + " Where b.SNO = '" + EscapeSqlText(sSNO) + "' ";
                         }
                         else
                         {
                             SQLCMD1 = " Select a.ModelID from  " + TAttributeCollection.ProductDB + "..PACK_MO_LB a with(nolock) ";
                             SQLCMD1 = SQLCMD1 + " join  " + TAttributeCollection.ProductDB + "..PA_INPUT b  ";
                             SQLCMD1 += " on a.PackMO = b.PackMO ";
-                            SQLCMD1 = SQLCMD1 + " Where b.SNO = '" + QuoteSqlValue(sSNO) + "' ";
+                            SQLCMD1 = SQLCMD1 + " Where b.SNO = '" + EscapeSqlText(sSNO) + "' ";
                         }
 
                         table = mDB.ExecuteQueryCommand(SQLCMD1).Tables[0];
@@ -568,11 +568,11 @@ namespace PUB_TEST_FUNC_DLL
                         // normal one.
                         if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
                         {
-                            SQLCMD1 = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePathFAC','modelid','" + QuoteSqlValue(ModelID) + "' ";
+                            SQLCMD1 = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePathFAC','modelid','" + EscapeSqlText(ModelID) + "' ";
                         }
                         else
                         {
-                            SQLCMD1 = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePath','modelid','" + QuoteSqlValue(ModelID) + "' ";
+                            SQLCMD1 = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePath','modelid','" + EscapeSqlText(ModelID) + "' ";
                         }
                         table = mDB.ExecuteQueryCommand(SQLCMD1).Tables[0];
                         if (table.Rows.Count > 0)
@@ -606,7 +606,7 @@ namespace PUB_TEST_FUNC_DLL
 
                         //检查软件版本
                         SQLCMD2 = " Select RevNo from " + TAttributeCollection.ProductDB + "..HWREV  ";
-                        SQLCMD2 = SQLCMD2 + " where RevNo = '" + QuoteSqlValue(ImagePath2) + "' ";
+                        SQLCMD2 = SQLCMD2 + " where RevNo = '" + EscapeSqlText(ImagePath2) + "' ";
                         table = mDB.ExecuteQueryCommand(SQLCMD2).Tables[0];
                         // For stations other than 6N, this check guarantees a row, so Rows[0]
                         // below cannot be out of range.
@@ -635,7 +635,7 @@ namespace PUB_TEST_FUNC_DLL
                             return true;
                         }
                         vSQL = " select COUNT(*) from " + sDB + ".." + mTest_Table + " ";
-                        vSQL = vSQL + " where SNO = '" + QuoteSqlValue(sSNO) + "'";
+                        vSQL = vSQL + " where SNO = '" + EscapeSqlText(sSNO) + "'";
                         DataTable DT_Test = mDB.ExecuteQueryCommand(vSQL).Tables[0];
                         // The Rework column stores how many test rows this unit already has. The
                         // first test gets 0, and a unit tested twice before gets 2.
@@ -646,7 +646,7 @@ namespace PUB_TEST_FUNC_DLL
 
                         SQLCMD1 = " insert into " + sDB + ".." + mTest_Table + " ";
                         SQLCMD1 += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-                        SQLCMD1 = SQLCMD1 + "values('" + QuoteSqlValue(sSNO) + "'," + (Result ? 1 : 0) + "," + itimes + ",'" + QuoteSqlValue(login_id) + "' , Getdate() , " + System.Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + QuoteSqlValue(pdline) + "' )";
+                        SQLCMD1 = SQLCMD1 + "values('" + EscapeSqlText(sSNO) + "'," + (Result ? 1 : 0) + "," + itimes + ",'" + EscapeSqlText(login_id) + "' , Getdate() , " + System.Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + EscapeSqlText(pdline) + "' )";
 
                         // On 6N the test row is written directly, outside any transaction, and the
                         // call returns. The unit is not moved on and no revision is stored.
@@ -663,13 +663,13 @@ namespace PUB_TEST_FUNC_DLL
                             string table2 = mTest_Table + "_2";
 
                             vSQL = " select COUNT(*) from " + sDB + ".." + table2 + " ";
-                            vSQL = vSQL + " where SNO = '" + QuoteSqlValue(sSNO) + "'";
+                            vSQL = vSQL + " where SNO = '" + EscapeSqlText(sSNO) + "'";
                             DT_Test = mDB.ExecuteQueryCommand(vSQL).Tables[0];
                             itimes = (int)DT_Test.Rows[0][0];
 
                             DownSql1 = " insert into " + sDB + ".." + table2 + " ";
                             DownSql1 += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-                            DownSql1 = DownSql1 + "values('" + QuoteSqlValue(sSNO) + "'," + (Result ? 1 : 0) + "," + itimes + ",'" + QuoteSqlValue(login_id) + "' , Getdate() , " + System.Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + QuoteSqlValue(pdline) + "' )";
+                            DownSql1 = DownSql1 + "values('" + EscapeSqlText(sSNO) + "'," + (Result ? 1 : 0) + "," + itimes + ",'" + EscapeSqlText(login_id) + "' , Getdate() , " + System.Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + EscapeSqlText(pdline) + "' )";
                         }
 
                         // The flag is passed to the stored procedure unquoted, as the bare word OK
@@ -679,21 +679,21 @@ namespace PUB_TEST_FUNC_DLL
                         if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
                         {
                             DownSql = " exec " + sDB + "..PARTS_SP_Action_Check ";
-                            DownSql = DownSql + "'" + QuoteSqlValue(sSNO) + "'," + ErrorFlag + ",'" + QuoteSqlValue(TAttributeCollection.WS) + "','" + QuoteSqlValue(login_id) + "','" + QuoteSqlValue(pc_name) + "'";
+                            DownSql = DownSql + "'" + EscapeSqlText(sSNO) + "'," + ErrorFlag + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(login_id) + "','" + EscapeSqlText(pc_name) + "'";
                         }
                         else
                         {
                             DownSql = " exec " + sDB + "..sp_action_check ";
-                            DownSql = DownSql + "'" + QuoteSqlValue(sSNO) + "'," + ErrorFlag + ",'" + QuoteSqlValue(TAttributeCollection.WS) + "','" + QuoteSqlValue(login_id) + "','" + QuoteSqlValue(pc_name) + "'";
+                            DownSql = DownSql + "'" + EscapeSqlText(sSNO) + "'," + ErrorFlag + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(login_id) + "','" + EscapeSqlText(pc_name) + "'";
                         }
 
                         if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
                         {
-                            SQLCMD2 = " update " + TAttributeCollection.ProductDB + "..PARTS_Product_Status set HWREV = '" + QuoteSqlValue(HWREV) + "' Where SNO = '" + QuoteSqlValue(sSNO) + "' ";
+                            SQLCMD2 = " update " + TAttributeCollection.ProductDB + "..PARTS_Product_Status set HWREV = '" + EscapeSqlText(HWREV) + "' Where SNO = '" + EscapeSqlText(sSNO) + "' ";
                         }
                         else
                         {
-                            SQLCMD2 = " update " + TAttributeCollection.ProductDB + "..Product_Status set HWREV = '" + QuoteSqlValue(HWREV) + "' Where SNO = '" + QuoteSqlValue(sSNO) + "' ";
+                            SQLCMD2 = " update " + TAttributeCollection.ProductDB + "..Product_Status set HWREV = '" + EscapeSqlText(HWREV) + "' Where SNO = '" + EscapeSqlText(sSNO) + "' ";
                         }
                         // The loop is left only after every statement has been built. The
                         // statements are executed only after this point, so a retry never repeats
@@ -780,16 +780,6 @@ namespace PUB_TEST_FUNC_DLL
                 oMsg = vPUBDLL_FunctionName + " 出現異常!";
                 return false;
             }
-        }
-
-        /// <summary>
-        /// 轉義SQL字符串中的單引號
-        /// </summary>
-        private static string QuoteSqlValue(string aValue)
-        {
-            // Doubling each single quote keeps the value inside its SQL string literal, so O'Neil
-            // becomes O''Neil. A null value passes through unchanged.
-            return aValue == null ? aValue : aValue.Replace("'", "''");
         }
 
     }

@@ -59,7 +59,7 @@ namespace PUB_TEST_FUNC_DLL
             //---//Get test_count
             string mProductDB = TAttributeCollection.ProductDB;
             string aSql = " select COUNT(*) from " + mProductDB + ".." + mTest_Table + " ";
-            aSql = aSql + " where SNO = '" + SqlText(aSNO) + "'";
+            aSql = aSql + " where SNO = '" + EscapeSqlText(aSNO) + "'";
             DataTable mTmpTable = mDB.ExecuteQueryCommand(aSql).Tables[0];
             // Rework holds how many test rows this SNO already has: 0 on its first pass, 1 on its
             // first retest, and so on. It is counted before the insert, so the new row is not
@@ -73,11 +73,11 @@ namespace PUB_TEST_FUNC_DLL
             mSql = mSql + " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
             // The insert and the action check are only built here. They run after the order and
             // status updates, inside the transaction.
-            mSql = mSql + "values('" + SqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + mCount + ",'" + SqlText(mLoginID) + "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + SqlText(mPdLine) + "' )";
+            mSql = mSql + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + mCount + ",'" + EscapeSqlText(mLoginID) + "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + EscapeSqlText(mPdLine) + "' )";
 
             string mSPass = aIfSuccess ? "OK" : "NG";
             string mSPSql = " exec " + mProductDB + "..sp_action_check ";
-            mSPSql = mSPSql + "'" + SqlText(aSNO) + "'," + mSPass + ",'" + SqlText(TAttributeCollection.WS) + "','" + SqlText(mLoginID) + "','" + SqlText(mComputerName) + "'";
+            mSPSql = mSPSql + "'" + EscapeSqlText(aSNO) + "'," + mSPass + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(mLoginID) + "','" + EscapeSqlText(mComputerName) + "'";
 
 
             string currentMethodName = "TPUB_TEST_FUNC_DLL_WithOrder";
@@ -178,7 +178,7 @@ namespace PUB_TEST_FUNC_DLL
                 if (mFACID == "1")
                 {
                     aSql = " exec " + TAttributeCollection.ProductDB + "..sp_action_check ";
-                    aSql = aSql + " '" + SqlText(mSNO) + "','OK' , '02' , '" + SqlText(TAttributeCollection.LastLoginID) + "' , '" + SqlText(mComputerName) + "'  ";
+                    aSql = aSql + " '" + EscapeSqlText(mSNO) + "','OK' , '02' , '" + EscapeSqlText(TAttributeCollection.LastLoginID) + "' , '" + EscapeSqlText(mComputerName) + "'  ";
                     mDB.ExecuteNoneQueryCommand(aSql);
                     System.Threading.Thread.Sleep(100);
                 }
@@ -188,7 +188,7 @@ namespace PUB_TEST_FUNC_DLL
                 // The unit is tied to this order only in the same transaction that raises the
                 // order count, so the two always change together.
                 aSql = aSql + " set MakeOrder =" + Convert.ToInt32(aWnID);
-                aSql = aSql + " where SNO ='" + SqlText(aSNO) + "' ";
+                aSql = aSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
                 mDB.ExecuteNoneQueryCommand(aSql);
                 mDB.ExecuteNoneQueryCommand(mSql);
                 if (aIfSuccess)
@@ -259,7 +259,7 @@ namespace PUB_TEST_FUNC_DLL
             #endregion
             string mProductDB = TAttributeCollection.ProductDB;
             string aSql = " select COUNT(*) from " + mProductDB + ".." + mTest_Table + " ";
-            aSql = aSql + " where SNO = '" + SqlText(aSNO) + "'";
+            aSql = aSql + " where SNO = '" + EscapeSqlText(aSNO) + "'";
             DataTable mTmpTable = mDB.ExecuteQueryCommand(aSql).Tables[0];
             int mCount = (int)mTmpTable.Rows[0][0];
 
@@ -268,11 +268,11 @@ namespace PUB_TEST_FUNC_DLL
 
             string mSql = " insert into " + mProductDB + ".." + mTest_Table + " ";
             mSql = mSql + " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-            mSql = mSql + "values('" + SqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + mCount + ",'" + SqlText(mLoginID) + "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + SqlText(mPdLine) + "' )";
+            mSql = mSql + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + mCount + ",'" + EscapeSqlText(mLoginID) + "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + EscapeSqlText(mPdLine) + "' )";
 
             string mSPass = aIfSuccess ? "OK" : "NG";
             string mSPSql = " exec " + mProductDB + "..sp_action_check ";
-            mSPSql = mSPSql + "'" + SqlText(aSNO) + "'," + mSPass + ",'" + SqlText(TAttributeCollection.WS) + "','" + SqlText(mLoginID) + "','" + SqlText(mComputerName) + "'";
+            mSPSql = mSPSql + "'" + EscapeSqlText(aSNO) + "'," + mSPass + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(mLoginID) + "','" + EscapeSqlText(mComputerName) + "'";
 
 
             string currentMethodName = "TPUB_TEST_FUNC_DLL_WithFAOrder";
@@ -354,7 +354,7 @@ namespace PUB_TEST_FUNC_DLL
                 //----------//
                 aSql = " update " + mProductDB + "..PRODUCT_STATUS ";//---//update FAMarkOrder
                 aSql = aSql + " set MakeOrderFA =" + Convert.ToInt32(aWnID);
-                aSql = aSql + " where SNO ='" + SqlText(aSNO) + "' ";
+                aSql = aSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
                 mDB.ExecuteNoneQueryCommand(aSql);
 
 
@@ -363,8 +363,8 @@ namespace PUB_TEST_FUNC_DLL
                 //-----UPDATE HWREV
                 aSql = " update  " + mProductDB + "..PRODUCT_STATUS ";
                 // An empty or null aRevNo is written as an empty HWRev.
-                aSql = aSql + " set HWRev ='" + SqlText(aRevNo) + "' ";
-                aSql = aSql + " where SNO ='" + SqlText(aSNO) + "' ";
+                aSql = aSql + " set HWRev ='" + EscapeSqlText(aRevNo) + "' ";
+                aSql = aSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
                 mDB.ExecuteNoneQueryCommand(aSql);
 
 
@@ -436,7 +436,7 @@ namespace PUB_TEST_FUNC_DLL
             #endregion
             string mProductDB = TAttributeCollection.ProductDB;
             string aSql = " select COUNT(*) from " + mProductDB + ".." + mTest_Table + " ";
-            aSql = aSql + " where SNO = '" + SqlText(aSNO) + "'";
+            aSql = aSql + " where SNO = '" + EscapeSqlText(aSNO) + "'";
             DataTable mTmpTable = mDB.ExecuteQueryCommand(aSql).Tables[0];
             int mCount = (int)mTmpTable.Rows[0][0];
 
@@ -445,11 +445,11 @@ namespace PUB_TEST_FUNC_DLL
 
             string mSql = " insert into " + mProductDB + ".." + mTest_Table + " ";
             mSql = mSql + " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-            mSql = mSql + "values('" + SqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + mCount + ",'" + SqlText(mLoginID) + "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + SqlText(mPdLine) + "' )";
+            mSql = mSql + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + mCount + ",'" + EscapeSqlText(mLoginID) + "' , Getdate() , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + EscapeSqlText(mPdLine) + "' )";
 
             string mSPass = aIfSuccess ? "OK" : "NG";
             string mSPSql = " exec " + mProductDB + "..sp_action_check ";
-            mSPSql = mSPSql + "'" + SqlText(aSNO) + "'," + mSPass + ",'" + SqlText(TAttributeCollection.WS) + "','" + SqlText(mLoginID) + "','" + SqlText(mComputerName) + "'";
+            mSPSql = mSPSql + "'" + EscapeSqlText(aSNO) + "'," + mSPass + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(mLoginID) + "','" + EscapeSqlText(mComputerName) + "'";
 
 
             string currentMethodName = "TPUB_TEST_FUNC_DLL_WithFAOrderWithOutVersion";
@@ -527,7 +527,7 @@ namespace PUB_TEST_FUNC_DLL
                 //----------//
                 aSql = " update " + mProductDB + "..PRODUCT_STATUS ";
                 aSql = aSql + " set MakeOrderFA =" + Convert.ToInt32(aWnID);
-                aSql = aSql + " where SNO ='" + SqlText(aSNO) + "' ";
+                aSql = aSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
                 mDB.ExecuteNoneQueryCommand(aSql);
                 mDB.ExecuteNoneQueryCommand(mSql);
                 if (aIfSuccess)
@@ -570,7 +570,7 @@ namespace PUB_TEST_FUNC_DLL
                 // shorter than 14 characters, or a null, throws and is wrapped below.
                 aIMEI = aIMEI.Substring(0, 14);//--//只拿IMEI的前十四碼
                 string mSql = " select isnull(sno,'') as sno from " + mProductDB + "..PSID ";
-                mSql += " where IMEI like '" + SqlText(aIMEI) + "%' ";
+                mSql += " where IMEI like '" + EscapeSqlText(aIMEI) + "%' ";
                 DataTable mTmpTable = mDB.ExecuteQueryCommand(mSql).Tables[0];
 
                 if (!mTmpTable.Rows.Count.Equals(0))
@@ -624,7 +624,7 @@ namespace PUB_TEST_FUNC_DLL
                 // BETWEEN compares the trimmed bounds as strings, so this acts as a numeric range
                 // check only when aIMEI and both bounds have the same length. For example, 150
                 // falls between 100 and 200, but 1500 does as well.
-                mSql = mSql + "where '" + SqlText(aIMEI) + "' between rtrim(fromimei) and rtrim(toimei) ";
+                mSql = mSql + "where '" + EscapeSqlText(aIMEI) + "' between rtrim(fromimei) and rtrim(toimei) ";
                 DataTable mTmpTable = mDB.ExecuteQueryCommand(mSql).Tables[0];
                 if (mTmpTable.Rows.Count > 0)
                 {
@@ -668,7 +668,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 //--//已經投入記錄
                 mSql = " select top 1 * from " + mProductDB + "..IMEI_RANGE_CHECK_NG  ";
-                mSql = mSql + " where sno='" + SqlText(aSNO) + "' and IMEI='" + SqlText(aIMEI) + "'  ";
+                mSql = mSql + " where sno='" + EscapeSqlText(aSNO) + "' and IMEI='" + EscapeSqlText(aIMEI) + "'  ";
                 mTmpTable = new DataTable();
                 mTmpTable = mDB.ExecuteQueryCommand(mSql).Tables[0];
                 if (mTmpTable.Rows.Count > 0)
@@ -680,7 +680,7 @@ namespace PUB_TEST_FUNC_DLL
                 mSql = " insert into " + mProductDB + "..IMEI_RANGE_CHECK_NG  ";
                 mSql = mSql + " (SNO,IMEI) ";
                 mSql = mSql + " values(";
-                mSql = mSql + "'" + SqlText(aSNO) + "'," + "'" + SqlText(aIMEI) + "') ";
+                mSql = mSql + "'" + EscapeSqlText(aSNO) + "'," + "'" + EscapeSqlText(aIMEI) + "') ";
                 mDB.ExecuteNoneQueryCommand(mSql);
                 return true;
             }
@@ -719,8 +719,8 @@ namespace PUB_TEST_FUNC_DLL
                     return false;
                 }
                 string mSql = " select sno from " + TAttributeCollection.ProductDB + "..PSID ";
-                mSql = mSql + " where   sno='" + SqlText(aSNO) + "' ";
-                mSql = mSql + " and  BTID='" + SqlText(aBTID) + "' ";
+                mSql = mSql + " where   sno='" + EscapeSqlText(aSNO) + "' ";
+                mSql = mSql + " and  BTID='" + EscapeSqlText(aBTID) + "' ";
                 DataTable mTable = mDB.ExecuteQueryCommand(mSql).Tables[0];
                 if (mTable.Rows.Count > 0)
                     mFlag = true;

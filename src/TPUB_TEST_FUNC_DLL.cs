@@ -97,12 +97,12 @@ namespace PUB_TEST_FUNC_DLL
                 if (TAttributeCollection.WS.ToUpper() == ("P4").ToUpper())
                 {
                     sql = (" select FunctionName,Test_TableName from fisdb..Parts_wsfunc ");
-                    sql += (" where WS = '" + SqlText(TAttributeCollection.WS) + "'");
+                    sql += (" where WS = '" + EscapeSqlText(TAttributeCollection.WS) + "'");
                 }
                 else
                 {
                     sql = (" select WS,FunctionName,Test_SPName,Test_TableName,ProcessID from fisdb..wsfunc ");
-                    sql += (" where WS = '" + SqlText(TAttributeCollection.WS) + "'");
+                    sql += (" where WS = '" + EscapeSqlText(TAttributeCollection.WS) + "'");
                 }
                 DataTable dt = mDB.ExecuteQueryCommand(sql).Tables[0];
                 if (!dt.Rows.Count.Equals(0))
@@ -120,7 +120,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
 
                 //-- Implement Name
-                sql = (" select ImplementName from fisdb..PUB_IMPLEMENT where ImplementID = '" + SqlText(TAttributeCollection.Implement) + "' ");
+                sql = (" select ImplementName from fisdb..PUB_IMPLEMENT where ImplementID = '" + EscapeSqlText(TAttributeCollection.Implement) + "' ");
                 DataTable tmp_dt = mDB.ExecuteQueryCommand(sql).Tables[0];
                 if (tmp_dt.Rows.Count > 0)
                     TAttributeCollection.ImplementName = tmp_dt.Rows[0]["ImplementName"].ToString().Trim();
@@ -476,7 +476,7 @@ namespace PUB_TEST_FUNC_DLL
                 SqlStr = "insert into FIS_LOG.dbo.ATMOS_DATA (AREA_ID, ATMOS_VALUE, LoginID, ComputerName, Cdt) \n";
                 // The float is written with a decimal point whatever the current culture.
                 SqlStr = SqlStr + " values(" + intAreaId + "," + atmosValue.ToString(System.Globalization.CultureInfo.InvariantCulture)
-                                    + ",'" + SqlText(TAttributeCollection.LastLoginID) + "','" + SqlText(this.mComputerName) + "',getdate()) ";
+                                    + ",'" + EscapeSqlText(TAttributeCollection.LastLoginID) + "','" + EscapeSqlText(this.mComputerName) + "',getdate()) ";
 
                 mDB.ExecuteNoneQueryCommand(SqlStr);
 
@@ -656,8 +656,8 @@ namespace PUB_TEST_FUNC_DLL
                 // value throws instead of reaching the database.
                 strSQL = "exec fis_pub.dbo.SP_mwm_DefectStat_WelraNix_InRealTime"
                     + " @ProductID=" + int.Parse(TAttributeCollection.ProductID)
-                    + ", @WS='" + SqlText(TAttributeCollection.WS)
-                    + "', @ImplementName='" + SqlText(TAttributeCollection.ImplementName)
+                    + ", @WS='" + EscapeSqlText(TAttributeCollection.WS)
+                    + "', @ImplementName='" + EscapeSqlText(TAttributeCollection.ImplementName)
                     + "', @calWeiShuFlag=" + forceFlag;
 
                 mDB.ExecuteNoneQueryCommand(strSQL);
@@ -715,8 +715,8 @@ namespace PUB_TEST_FUNC_DLL
                 strSQL = "";
                 strSQL = "exec fis_pub.dbo.SP_mwm_DefectStat_WelraNix_InRealTime_DisplayDefect"
                     + " @ProductID=" + int.Parse(TAttributeCollection.ProductID)
-                    + ", @WS='" + SqlText(TAttributeCollection.WS)
-                    + "', @ImplementName='" + SqlText(TAttributeCollection.ImplementName)
+                    + ", @WS='" + EscapeSqlText(TAttributeCollection.WS)
+                    + "', @ImplementName='" + EscapeSqlText(TAttributeCollection.ImplementName)
                     + "'";
 
                 tmpDT = mDB.ExecuteQueryCommand(strSQL).Tables[0];
@@ -788,8 +788,8 @@ namespace PUB_TEST_FUNC_DLL
                 strSQL = "";
                 strSQL = "exec fis_pub.dbo.SP_mwm_DefectStat_WelraNix_InRealTime_24Hours" 
                     + " @ProductID=" + int.Parse(TAttributeCollection.ProductID)
-                    + ", @WS='" + SqlText(TAttributeCollection.WS)
-                    + "', @ImplementName='" + SqlText(TAttributeCollection.ImplementName)
+                    + ", @WS='" + EscapeSqlText(TAttributeCollection.WS)
+                    + "', @ImplementName='" + EscapeSqlText(TAttributeCollection.ImplementName)
                     + "'";
 
                 tmpDT = mDB.ExecuteQueryCommand(strSQL).Tables[0];
@@ -971,7 +971,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 //get ws process
                 string strSql = (" select WS,FunctionName,Test_SPName,Test_TableName,ProcessID from fisdb..wsfunc ");
-                strSql += (" where WS = '" + SqlText(TAttributeCollection.WS) + "'");
+                strSql += (" where WS = '" + EscapeSqlText(TAttributeCollection.WS) + "'");
 
                 DataTable dt = mDB.ExecuteQueryCommand(strSql).Tables[0];
                 if (!dt.Rows.Count.Equals(0))
@@ -1067,13 +1067,6 @@ namespace PUB_TEST_FUNC_DLL
             TSystem.info.LoginID = TAttributeCollection.LastLoginID;
             TSystem.info.ModuleName = "TPUB_TEST_FUNC_DLL";
             TSystem.info.ModuleVersion = "V1.0";
-        }
-
-        private static string SqlText(string aValue)
-        {
-            // Doubling single quotes keeps a value inside its quoted SQL literal; null passes
-            // through as null.
-            return aValue == null ? null : aValue.Replace("'", "''");
         }
         #endregion
 
