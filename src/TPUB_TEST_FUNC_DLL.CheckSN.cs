@@ -132,7 +132,7 @@ namespace PUB_TEST_FUNC_DLL
 
             try
             {
-                string errLog;
+                string vFSN;
                 if (mLogFlag)
                 {
                     SavaPUBDLL_LOG(aSNO, "", "", "", methodName, "Begin " + methodName + ", aSNO:" + aSNO);
@@ -160,15 +160,15 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 if (m_pub_data.Auto_WS_Flag)
                 {
-                    string aInSNO = "";
-                    if (!ConvertToSNO(aSNO, out aInSNO, out errLog, out oErrorMsg))
+                    string vInSNO = "";
+                    if (!ConvertToSNO(aSNO, out vInSNO, out vFSN, out oErrorMsg))
                     {
                         SavaPUBDLL_LOG(aSNO, "", "", "", methodName, oErrorMsg);
                         mSNO = "";
                         return false;
                     }
-                    SavaPUBDLL_LOG(aSNO, "", "", "", methodName, "ConvertToSNO: " + aSNO + "->" + aInSNO);
-                    aSNO = aInSNO;
+                    SavaPUBDLL_LOG(aSNO, "", "", "", methodName, "ConvertToSNO: " + aSNO + "->" + vInSNO);
+                    aSNO = vInSNO;
                 }
                 switch (m_CustomerID)
                 {
@@ -194,14 +194,14 @@ namespace PUB_TEST_FUNC_DLL
 
                         break;
                 }
-                string mInnerSNOFlag = "0";
-                if (!CheckSNOFAC(aSNO, out mInnerSNOFlag, out oErrorMsg))
+                string vFACID = "0";
+                if (!CheckSNOFAC(aSNO, out vFACID, out oErrorMsg))
                 {
                     SavaPUBDLL_LOG(aSNO, "", "", "", methodName, oErrorMsg);
                     mSNO = "";
                     return false;
                 }
-                mFACID = mInnerSNOFlag;
+                mFACID = vFACID;
                 mSNO = aSNO;
 
                 if (!mIf_Online)
@@ -213,9 +213,9 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 try
                 {
-                    if (mInnerSNOFlag == "1")
+                    if (vFACID == "1")
                     {
-                        if (!CheckInnerSNO(aSNO, mInnerSNOFlag, out oErrorMsg))
+                        if (!CheckInnerSNO(aSNO, vFACID, out oErrorMsg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", methodName, oErrorMsg);
                             SavePANEL_MB_UNCOMBINE(aSNO);
@@ -223,7 +223,7 @@ namespace PUB_TEST_FUNC_DLL
                             return false;
                         }
                     }
-                    Flag2 = CheckSNOAndWS(aSNO, mInnerSNOFlag, TAttributeCollection.WS, TAttributeCollection.ProductID, out oErrorMsg);
+                    Flag2 = CheckSNOAndWS(aSNO, vFACID, TAttributeCollection.WS, TAttributeCollection.ProductID, out oErrorMsg);
                     if (!Flag2)
                     {
                         SavaPUBDLL_LOG(aSNO, "", "", "", methodName, oErrorMsg);
@@ -676,7 +676,7 @@ namespace PUB_TEST_FUNC_DLL
             oSNO = "";
             string mDBName;
             int mProductID;
-            String Data;
+            String vInputType;
             DataTable dt;
             string sql;
 
@@ -685,27 +685,27 @@ namespace PUB_TEST_FUNC_DLL
                 mDBName = TAttributeCollection.ProductDB;
                 mProductID = int.Parse(TAttributeCollection.ProductID);
 
-                Data = "";
+                vInputType = "";
                 sql = " exec " + mDBName + "..SPxnx_Check_Input '" + EscapeSqlText(aInput.Trim()) + "' ";
                 dt = mDB.ExecuteQueryCommand(sql).Tables[0];
                 if (!dt.Rows.Count.Equals(0))
                 {
-                    Data = dt.Rows[0][0].ToString().Trim();
+                    vInputType = dt.Rows[0][0].ToString().Trim();
                 }
-                if (Data.Equals("") || Data.Equals("0"))
+                if (vInputType.Equals("") || vInputType.Equals("0"))
                 {
                     oMsg = "刷入的標籤無效!";
                     return false;
                 }
-                else if (Convert.ToInt32(Data).Equals(7))
+                else if (Convert.ToInt32(vInputType).Equals(7))
                 {
                     sql = " select SNO from " + mDBName + "..PSID where CustomerSN = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
-                else if (Convert.ToInt32(Data).Equals(9))
+                else if (Convert.ToInt32(vInputType).Equals(9))
                 {
                     sql = " select SNO from " + mDBName + "..PSID where IMEI = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
-                else if (Convert.ToInt32(Data).Equals(35))
+                else if (Convert.ToInt32(vInputType).Equals(35))
                 {
                     sql = " select SNO from " + mDBName + "..PSID where CATCustomerSN = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }

@@ -56,12 +56,12 @@ namespace PUB_TEST_FUNC_DLL
                     }
                     else
                     {
-                        bool boolFlag = false;//線上不良代碼是否用盡
+                        bool boolCodeAllocated = false;//是否已分配到不良代碼
                         bool boolMarkSegmentInvalid = false;//是否進行該號段的標記，使其後續不能再使用
                         string defectCodeBeg = "";
                         string defectCodeEnd = "";
-                        string tempPre2DefectCode1 = "";
-                        string tempPre2DefectCode2 = "";
+                        string defectCodePrefixBeg = "";
+                        string defectCodePrefixEnd = "";
 
                         for (int dt_i = 0; dt_i < DTMerge.Rows.Count; dt_i++)
                         {
@@ -70,11 +70,11 @@ namespace PUB_TEST_FUNC_DLL
                             // Both range ends need at least two characters, or Substring throws
                             // and the catch reports it as an exception. A code is treated as a
                             // two-character prefix plus a suffix taken from DEFECT_SUFFIX.
-                            tempPre2DefectCode1 = defectCodeBeg.Substring(0, 2);
-                            tempPre2DefectCode2 = defectCodeEnd.Substring(0, 2);
+                            defectCodePrefixBeg = defectCodeBeg.Substring(0, 2);
+                            defectCodePrefixEnd = defectCodeEnd.Substring(0, 2);
                             // One segment with mismatched prefixes stops the whole allocation,
                             // even if a later segment could still serve.
-                            if (tempPre2DefectCode1 != tempPre2DefectCode2)
+                            if (defectCodePrefixBeg != defectCodePrefixEnd)
                             {
                                 oErrMsg = "目前不支持不良代碼號段的前2碼不同的情況！";
                                 return false;
@@ -82,13 +82,13 @@ namespace PUB_TEST_FUNC_DLL
                             else
                             {
                                 //對註銷的不良代碼不作重叠使用
-                                vSQL = "select top 1 '" + tempPre2DefectCode1 + "'+CodeSuffix as DefectCode from fisdb.dbo.DEFECT_SUFFIX \n";
+                                vSQL = "select top 1 '" + defectCodePrefixBeg + "'+CodeSuffix as DefectCode from fisdb.dbo.DEFECT_SUFFIX \n";
                                 // This picks the smallest prefix+suffix not already present in
                                 // Defect within the segment. Deleted codes still occupy their
                                 // slot, so a retired code is never handed out again. The suffix is
                                 // compared as its last two characters. For example, a segment from
                                 // AB10 to AB19 with AB10 through AB12 in use yields AB13.
-                                vSQL += " where '" + tempPre2DefectCode1 + "'+CodeSuffix not in ( \n";
+                                vSQL += " where '" + defectCodePrefixBeg + "'+CodeSuffix not in ( \n";
                                 vSQL += "   select defectcode from fisdb.dbo.DEFECT \n";
                                 vSQL += "   where defectcode between '" + defectCodeBeg + "' and '" + defectCodeEnd + "' \n";
                                 vSQL += " ) \n";
@@ -98,7 +98,7 @@ namespace PUB_TEST_FUNC_DLL
                                 if (dt.Rows.Count != 0)
                                 {
                                     LANLALORDefectCode = dt.Rows[0]["DefectCode"].ToString();
-                                    boolFlag = true;
+                                    boolCodeAllocated = true;
                                     // If the code just taken equals the segment end, this
                                     // allocation fills the segment. The flag then marks the
                                     // segment used up in the same transaction, so the next call
@@ -115,7 +115,7 @@ namespace PUB_TEST_FUNC_DLL
                         // The flag is only true when some segment produced a code. Reaching here
                         // with it false means every active segment is full or has no matching
                         // suffix rows.
-                        if (!boolFlag)
+                        if (!boolCodeAllocated)
                         {
                             oErrMsg = "不良代碼分配的號段已被用完，無法生成新的不良代碼！";
                             return false;
@@ -173,8 +173,8 @@ namespace PUB_TEST_FUNC_DLL
 
             oMsg = "";
 
-            //自動化得到的WS(返測使用)
-            string aAuto_WS = "";//自動化的WS
+            //自動化得到的FSN(返測使用)
+            string vFSN = "";//自動化的FSN
 
             try
             {
@@ -193,13 +193,13 @@ namespace PUB_TEST_FUNC_DLL
                     return false;
                 }
 
-                // In auto-station mode the incoming value is converted to the real serial, and the
-                // station's WS is captured. Every later check uses the converted serial, and
-                // aAuto_WS is what the result is sent to.
+                // In auto-station mode the incoming value is converted to the real serial, and its
+                // FSN is captured. Every later check uses the converted serial, and
+                // vFSN is what the result is sent to.
                 if (m_pub_data.Auto_WS_Flag)
                 {
                     string converted_S12 = "";
-                    if (!ConvertToSNO(aSNO, out converted_S12, out aAuto_WS, out oMsg))
+                    if (!ConvertToSNO(aSNO, out converted_S12, out vFSN, out oMsg))
                     {
                         SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, oMsg);
                         return false;
@@ -227,7 +227,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
 
                 //缺陷代码
-                string LANLALOR_aDefectCode = "";
+                string vLANLALORDefectCode = "";
 
                 //不良描述長度限制為500
                 aDefectDescription = aDefectDescription.Trim().Length >= 500 ? aDefectDescription.Substring(0, 500) : aDefectDescription.Substring(0);
@@ -238,13 +238,13 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "禁止線外操作！";
                     SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, oMsg);
 
-                    // The automated station is told the result only when a station WS came back
+                    // The automated station is told the result only when an FSN came back
                     // from the conversion. The same pattern repeats at every later exit.
-                    if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                        if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -256,11 +256,11 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "測試表格不存在,請通知檢查WSFunc表！";
                     SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, oMsg);
 
-                    if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                        if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -271,11 +271,11 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, oMsg);
 
-                    if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                        if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -313,11 +313,11 @@ namespace PUB_TEST_FUNC_DLL
                 customRetestCountFromDB = (int)dtResult.Rows[0][0];
 
                 //工站
-                string vWS = mComputerName;
+                string vComputerName = mComputerName;
                 // The client name is cut to 15 characters. If trimming leaves it empty, the
                 // untrimmed name is used as is.
-                string WS = (mComputerName.Trim().Length >= 15 ? mComputerName.Trim().Substring(0, 15) : mComputerName.Trim());
-                WS = (WS == "" ? vWS : WS);
+                string vClientName = (mComputerName.Trim().Length >= 15 ? mComputerName.Trim().Substring(0, 15) : mComputerName.Trim());
+                vClientName = (vClientName == "" ? vComputerName : vClientName);
                 //UserID
                 string vLoginID = TAttributeCollection.LastLoginID;
                 //产线
@@ -327,56 +327,56 @@ namespace PUB_TEST_FUNC_DLL
 
                 // The defect code is resolved after the serial checks. An allocation can therefore
                 // insert a new Defect row even if the later retest insert fails.
-                if (!CheckDefectCode2(aDefectCode, out LANLALOR_aDefectCode, out oMsg))
+                if (!CheckDefectCode2(aDefectCode, out vLANLALORDefectCode, out oMsg))
                 {
                     SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, oMsg);
 
-                    if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                        if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
                 }
 
-                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CheckDefectCode2 OK, aDefectCode=" + aDefectCode + ",LANLALORDefectCode=" + LANLALOR_aDefectCode);
+                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CheckDefectCode2 OK, aDefectCode=" + aDefectCode + ",LANLALORDefectCode=" + vLANLALORDefectCode);
 
                 //插入sql
                 string vSQL2;
                 vSQL2 = " insert into " + vProductDB + "..DEFECT_RETEST_RATE ";
                 vSQL2 += " ( SNO, WS , Rework, TestFlag ,DefectCode,DefectDescription,CDT, LoginID, ImplementID ,PdLine,ClientIP ) ";
-                vSQL2 += "values('" + BaseTools.ParseString.TParseString.ManageSingleQuotes(aSNO) + "','" + TAttributeCollection.WS + "'," + retestCountFromDB + ", '1' , '" + LANLALOR_aDefectCode + "', '" + BaseTools.ParseString.TParseString.ManageSingleQuotes(aDefectDescription) + "' , Getdate() , '" + vLoginID + "' , " + System.Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + vPdLine + "','" + WS + "' )";
+                vSQL2 += "values('" + BaseTools.ParseString.TParseString.ManageSingleQuotes(aSNO) + "','" + TAttributeCollection.WS + "'," + retestCountFromDB + ", '1' , '" + vLANLALORDefectCode + "', '" + BaseTools.ParseString.TParseString.ManageSingleQuotes(aDefectDescription) + "' , Getdate() , '" + vLoginID + "' , " + System.Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + vPdLine + "','" + vClientName + "' )";
 
                 //設定測試次數check測試表    這裏與B/I一致,全部視爲r+s+b
-                int _SANG = 5;     //系統預設
-                int _FANG = 4;     //系統預設
-                int _PANG = 5;     //系統預設
-                int NG_COUNT_LIMIT = 5;     //系統預設
+                int vSANgLimit = 5;     //系統預設
+                int vFANgLimit = 4;     //系統預設
+                int vPANgLimit = 5;     //系統預設
+                int vVenderNgLimit = 5;     //系統預設
                 if (m_pub_data.Auto_WS_Flag)
                 {
                     switch (m_pub_data.Production_Line_Info.VenderID)
                     {
                         case (int)VenderIDItem.DALBENO:
                         case (int)VenderIDItem.EVNOMEX:
-                            NG_COUNT_LIMIT = m_pub_data.Cur_WS_Test_Retry_Cfg.TestRetryCount;
+                            vVenderNgLimit = m_pub_data.Cur_WS_Test_Retry_Cfg.TestRetryCount;
                             // A configured retry count of 0 is treated as 1, so the very first
                             // failure reaches the limit.
-                            if (NG_COUNT_LIMIT == 0) NG_COUNT_LIMIT = 1;
+                            if (vVenderNgLimit == 0) vVenderNgLimit = 1;
                             break;
                         default:
-                            _SANG = _ng_count_limit_pub_test_sa_auto;   //setting測試次數
-                            _FANG = _ng_count_limit_pub_test_fa_auto;   //FA測試次數
-                            _PANG = _ng_count_limit_pub_test_pa_auto;   //PA測試次數
+                            vSANgLimit = _ng_count_limit_pub_test_sa_auto;   //setting測試次數
+                            vFANgLimit = _ng_count_limit_pub_test_fa_auto;   //FA測試次數
+                            vPANgLimit = _ng_count_limit_pub_test_pa_auto;   //PA測試次數
                             break;
                     }
                 }
                 else
                 {
-                    _SANG = _ng_count_limit_pub_test_sa;      //setting測試次數
-                    _FANG = _ng_count_limit_pub_test_fa;      //FA測試次數
-                    _PANG = _ng_count_limit_pub_test_pa;   //PA測試次數
+                    vSANgLimit = _ng_count_limit_pub_test_sa;      //setting測試次數
+                    vFANgLimit = _ng_count_limit_pub_test_fa;      //FA測試次數
+                    vPANgLimit = _ng_count_limit_pub_test_pa;   //PA測試次數
                 }
 
                 bool retestCountReachLimit = false;
@@ -388,7 +388,7 @@ namespace PUB_TEST_FUNC_DLL
                         case (int)VenderIDItem.EVNOMEX:
                             // The current failure is counted, hence the +1. With a limit of 3 and
                             // 2 prior flagged rows, this failure reaches the limit.
-                            retestCountReachLimit = customRetestCountFromDB + 1 >= NG_COUNT_LIMIT;
+                            retestCountReachLimit = customRetestCountFromDB + 1 >= vVenderNgLimit;
                             break;
                         default:
                             switch (vWSFuncProcessID)
@@ -397,13 +397,13 @@ namespace PUB_TEST_FUNC_DLL
                                 // Any other value, including an empty one, uses the setting limit.
                                 case "3":
                                 case "4"://FA
-                                    retestCountReachLimit = customRetestCountFromDB + 1 >= _FANG;
+                                    retestCountReachLimit = customRetestCountFromDB + 1 >= vFANgLimit;
                                     break;
                                 case "6": //PA                               
-                                    retestCountReachLimit = customRetestCountFromDB + 1 >= _PANG;
+                                    retestCountReachLimit = customRetestCountFromDB + 1 >= vPANgLimit;
                                     break;
                                 default://setting
-                                    retestCountReachLimit = customRetestCountFromDB + 1 >= _SANG;
+                                    retestCountReachLimit = customRetestCountFromDB + 1 >= vSANgLimit;
                                     break;
                             }
                             break;
@@ -415,51 +415,51 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         case "3":
                         case "4": //FA                                 
-                            retestCountReachLimit = customRetestCountFromDB + 1 >= _FANG;
+                            retestCountReachLimit = customRetestCountFromDB + 1 >= vFANgLimit;
                             break;
                         case "6"://PA
-                            retestCountReachLimit = customRetestCountFromDB + 1 >= _PANG;
+                            retestCountReachLimit = customRetestCountFromDB + 1 >= vPANgLimit;
                             break;
                         default:
-                            retestCountReachLimit = customRetestCountFromDB + 1 >= _SANG;
+                            retestCountReachLimit = customRetestCountFromDB + 1 >= vSANgLimit;
                             break;
                     }
                 }
 
-                if (mLogFlag) SavaPUBDLL_LOG(aSNO, (customRetestCountFromDB + 1).ToString(), NG_COUNT_LIMIT.ToString(), "", vFunctionName, "retestCount=" + (customRetestCountFromDB + 1) + ",NG_COUNT_LIMIT=" + NG_COUNT_LIMIT + ", SQL=" + BaseTools.ParseString.TParseString.ManageSingleQuotes(vSQL2));
+                if (mLogFlag) SavaPUBDLL_LOG(aSNO, (customRetestCountFromDB + 1).ToString(), vVenderNgLimit.ToString(), "", vFunctionName, "retestCount=" + (customRetestCountFromDB + 1) + ",NG_COUNT_LIMIT=" + vVenderNgLimit + ", SQL=" + BaseTools.ParseString.TParseString.ManageSingleQuotes(vSQL2));
 
                 if (retestCountReachLimit)
                 {
                     try
                     {
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SaveNGResult2, LANLALORDefectCode=" + LANLALOR_aDefectCode + ",aDefectDescription=" + aDefectDescription);
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SaveNGResult2, LANLALORDefectCode=" + vLANLALORDefectCode + ",aDefectDescription=" + aDefectDescription);
 
                         // When the limit is reached, the row is written through SaveNGResult2
                         // together with the resolved code and the description, rather than
                         // inserted directly.
-                        if (!SaveNGResult2(aSNO, vSQL2, LANLALOR_aDefectCode, aDefectDescription, out oMsg))
+                        if (!SaveNGResult2(aSNO, vSQL2, vLANLALORDefectCode, aDefectDescription, out oMsg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, oMsg);
 
-                            if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                            if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                             {
-                                if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                                if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                             }
                             return false;
                         }
                         else
                         {
                             oMsg = "上傳不良成功!";
-                            if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                            if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                             {
-                                if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                                if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                             }
 
-                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "End " + vFunctionName + ", SaveNGResult2 OK, LANLALORDefectCode=" + LANLALOR_aDefectCode + ",aDefectDescription=" + aDefectDescription);
+                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "End " + vFunctionName + ", SaveNGResult2 OK, LANLALORDefectCode=" + vLANLALORDefectCode + ",aDefectDescription=" + aDefectDescription);
 
                             // The cached serial is cleared after a successful save.
                             mSNO = "";
@@ -476,11 +476,11 @@ namespace PUB_TEST_FUNC_DLL
                         // then turns it into a false return.
                         if (e.GetType().Name == "TCustomException")
                         {
-                            if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                            if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                             {
-                                if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                                if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                             }
 
                             return false;
@@ -500,15 +500,15 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         mDB.ExecuteNoneQueryCommand(vSQL2);
                         oMsg = "上傳不良成功!";
-                        if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                        if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                         {
-                            if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                            if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                         }
 
                         // This log always shows the FA limit, whatever limit was actually applied.
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "End " + vFunctionName + ", " + "當未達到" + _FANG + "次測試次數時, LANLALORDefectCode=" + LANLALOR_aDefectCode + ",aDefectDescription=" + aDefectDescription);
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "End " + vFunctionName + ", " + "當未達到" + vFANgLimit + "次測試次數時, LANLALORDefectCode=" + vLANLALORDefectCode + ",aDefectDescription=" + aDefectDescription);
 
                         mSNO = "";
                         return true;
@@ -518,11 +518,11 @@ namespace PUB_TEST_FUNC_DLL
                         oMsg = "投入失敗！";
                         if (e.GetType().Name == "TCustomException")
                         {
-                            if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                            if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                             {
-                                if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                                if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                             }
 
                             return false;
@@ -540,11 +540,11 @@ namespace PUB_TEST_FUNC_DLL
             {
                 oMsg = "SaveDefect調用出現異常!\n" + e.Message;
 
-                if (m_pub_data.Auto_WS_Flag && aAuto_WS.Length > 0)
+                if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                 {
-                    if (!SendTestResult(aAuto_WS, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
+                    if (!SendTestResult(vFSN, 0, out msg)) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "SendTestResult失敗！" + msg);
 
-                    if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + aAuto_WS + ", Content=0");
+                    if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", vFunctionName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                 }
                 return false;
             }

@@ -17,9 +17,9 @@ namespace PUB_TEST_FUNC_DLL
             oMsg = "";
             ImagePath = "";
 
-            string ImagePath1 = "";
+            string PrevImagePath = "";
 
-            String sMothdName = MethodInfo.GetCurrentMethod().Name;
+            String sMethodName = MethodInfo.GetCurrentMethod().Name;
 
             if (!mIf_Online)
             {
@@ -30,7 +30,7 @@ namespace PUB_TEST_FUNC_DLL
 
             if (mLogFlag)
             {
-                SavaPUBDLL_LOG("", "", "", "", sMothdName, "Begin " + sMothdName + ",CPUID List:" + CPUIDList);
+                SavaPUBDLL_LOG("", "", "", "", sMethodName, "Begin " + sMethodName + ",CPUID List:" + CPUIDList);
             }
 
             try
@@ -47,7 +47,7 @@ namespace PUB_TEST_FUNC_DLL
 
                     if (mLogFlag)
                     {
-                        SavaPUBDLL_LOG("", "", "", "", sMothdName, "DeleteAllFiles!");
+                        SavaPUBDLL_LOG("", "", "", "", sMethodName, "DeleteAllFiles!");
                     }
                 }
 
@@ -79,7 +79,7 @@ namespace PUB_TEST_FUNC_DLL
                     if (ldtbResult.Rows.Count < 1)
                     {
                         oMsg = "CPUID不存在(" + CPUIDList.Split(',').GetValue(i).ToString() + ")";
-                        SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                        SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                         return false;
                     }
                     if (ldtbResult.Rows.Count > 1)
@@ -99,7 +99,7 @@ namespace PUB_TEST_FUNC_DLL
                             }
                         }
                         oMsg = "CPUID重號(" + CPUIDList.Split(',').GetValue(i).ToString() + ")-(" + lsResult + ")";
-                        SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                        SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                         return false;
                     }
                     lsSno = ldtbResult.Rows[0]["SNO"].ToString();
@@ -112,7 +112,7 @@ namespace PUB_TEST_FUNC_DLL
                         DataTable dt1_temp = mDB.ExecuteQueryCommand(lsSql).Tables[0];
                         // ListIndex of station 6L in this product's template, or 0 when the
                         // template has no 6L.
-                        int ws1 = (dt1_temp.Rows.Count > 0) ? System.Convert.ToInt32(dt1_temp.Rows[0]["ListIndex"].ToString().Trim()) : 0;//先過Firmware，后过putpcba
+                        int iDownLoadIndex = (dt1_temp.Rows.Count > 0) ? System.Convert.ToInt32(dt1_temp.Rows[0]["ListIndex"].ToString().Trim()) : 0;//先過Firmware，后过putpcba
 
                         lsSql = " select ws,ListIndex from fisdb..template where templateid=" + TAttributeCollection.ProductID
                                 + " and ws in( select WS from " + TAttributeCollection.ProductDB + "..PRODUCT_STATUS Where SNO = '" + EscapeSqlText(lsSno) + "' )   ";
@@ -120,11 +120,11 @@ namespace PUB_TEST_FUNC_DLL
                         // ListIndex of the unit's current station from PRODUCT_STATUS, or 0 when
                         // none is found. With 6L at 5 and the unit at 7, 7 > 5 rejects it; with
                         // either value at 0 only the other decides.
-                        int ws2 = (dt2_temp.Rows.Count > 0) ? System.Convert.ToInt32(dt2_temp.Rows[0]["ListIndex"].ToString().Trim()) : 0;
-                        if (ws2 > ws1)
+                        int iCurrentIndex = (dt2_temp.Rows.Count > 0) ? System.Convert.ToInt32(dt2_temp.Rows[0]["ListIndex"].ToString().Trim()) : 0;
+                        if (iCurrentIndex > iDownLoadIndex)
                         {
                             oMsg = "CheckCPUID失敗！(" + CPUIDList.Split(',').GetValue(i).ToString() + "),該機器必須要重流到DownLoad站之前";
-                            SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                            SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                             return false;
                         }
                     }
@@ -139,7 +139,7 @@ namespace PUB_TEST_FUNC_DLL
                     if (!lbResult)
                     {
                         oMsg = "CPUID:" + CPUIDList.Split(',').GetValue(i).ToString() + ",CheckSNOAndWS 失敗！" + oMsg;
-                        SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                        SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                         return false;
                     }
 
@@ -185,7 +185,7 @@ namespace PUB_TEST_FUNC_DLL
                         if ("" == ImagePath)
                         {
                             oMsg = "設置的版本路徑不一致,請聯繫PE檢查!";
-                            SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                            SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                             return false;
                         }
 
@@ -193,24 +193,24 @@ namespace PUB_TEST_FUNC_DLL
                         // fails.
                         this.mImagePath = ImagePath;
 
-                        // ImagePath1 holds the previous item's path, so every item in the list
+                        // PrevImagePath holds the previous item's path, so every item in the list
                         // must resolve to the same image path. For "A,B", A giving P1 and B giving
                         // P2 fails on B.
-                        if (ImagePath1 != "")
+                        if (PrevImagePath != "")
                         {
-                            if (ImagePath != ImagePath1)
+                            if (ImagePath != PrevImagePath)
                             {
                                 oMsg = "設置的版本路徑不一致,請聯繫PE檢查!";
-                                SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                                SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                                 return false;
                             }
                         }
-                        ImagePath1 = ImagePath;
+                        PrevImagePath = ImagePath;
                     }
                     else
                     {
                         oMsg = "ImagePath沒有設定";
-                        SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                        SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                         return false;
                     }
                 }//for
@@ -219,7 +219,7 @@ namespace PUB_TEST_FUNC_DLL
                 if (ImagePath == "")
                 {
                     oMsg = "ImagePath沒有設定";
-                    SavaPUBDLL_LOG("", "", "", "", sMothdName, oMsg);
+                    SavaPUBDLL_LOG("", "", "", "", sMethodName, oMsg);
                     return false;
                 }
 
@@ -227,7 +227,7 @@ namespace PUB_TEST_FUNC_DLL
 
                 if (mLogFlag)
                 {
-                    SavaPUBDLL_LOG("", "", "", "", sMothdName, "End " + sMothdName + ", CheckCPUID OK ,CPUID List:" + CPUIDList);
+                    SavaPUBDLL_LOG("", "", "", "", sMethodName, "End " + sMethodName + ", CheckCPUID OK ,CPUID List:" + CPUIDList);
                 }
 
                 return true;
@@ -236,7 +236,7 @@ namespace PUB_TEST_FUNC_DLL
             {
                 // Any exception, including one from the database, returns false with a generic
                 // message and is not written to the PUBDLL log.
-                oMsg = sMothdName + " 出現異常!";
+                oMsg = sMethodName + " 出現異常!";
                 return false;
             }
         }
@@ -331,7 +331,7 @@ namespace PUB_TEST_FUNC_DLL
         {
             oErrorMsg = "";
 
-            int iLimite = 0;
+            int iLimit = 0;
 
             if (!mIf_Online)
             {
@@ -345,22 +345,22 @@ namespace PUB_TEST_FUNC_DLL
                 // The server name is set on the static field before the instance is made.
                 Limit6N.TLimit.gServerName = TAttributeCollection.Server;
                 Limit6N.TLimit limit = new Limit6N.TLimit();
-                limit.GetLimit(TAttributeCollection.LastLoginID, ref iLimite);
+                limit.GetLimit(TAttributeCollection.LastLoginID, ref iLimit);
                 // From GetLimit, 99 means a system error and only 1 lets the check go on. The same
                 // variable is then reused for the WD25 result.
-                if (iLimite.Equals(99))
+                if (iLimit.Equals(99))
                 {
                     oErrorMsg = "系統錯誤(檢查用戶權限)";
                     return isPass;
                 }
-                if (!iLimite.Equals(1))
+                if (!iLimit.Equals(1))
                 {
                     oErrorMsg = "沒有權限(檢查用戶權限)";
                     return isPass;
                 }
-                limit.CheckLimit("WD25", ref iLimite);
+                limit.CheckLimit("WD25", ref iLimit);
                 // Only a result of 1 for permission WD25 grants access.
-                if (iLimite.Equals(1))
+                if (iLimit.Equals(1))
                 {
                     isPass = true;
                     return isPass;
@@ -457,22 +457,22 @@ namespace PUB_TEST_FUNC_DLL
                 return false;
             }
 
-            string DBCn;
+            string vProductDB;
             int iProductID;
             string strSql;
             DataTable dt;
             int iRow, i;
             try
             {
-                DBCn = TAttributeCollection.ProductDB;
+                vProductDB = TAttributeCollection.ProductDB;
                 iProductID = System.Int32.Parse(TAttributeCollection.ProductID);
 
                 // Lists only open orders that still have capacity, whose WorkNo ends in "PT" or
                 // "LT", and whose model is not deleted.
                 strSql = " select o.WnID, o.WorkNo, ( o.TotalQty - o.FaInputQty ) as AlterQty, ";
                 strSql = strSql + " m.ModelName, m.GroupID, m.ConfigCode, m.Description, ";
-                strSql = strSql + " o.TotalQty, o.FaInputQty from  " + DBCn + "..FA_ORDER o ";
-                strSql = strSql + " inner join  " + DBCn + "..MODEL m with(nolock) on (o.ModelID = m.ModelID and o.ProductID = m.ProductID) ";
+                strSql = strSql + " o.TotalQty, o.FaInputQty from  " + vProductDB + "..FA_ORDER o ";
+                strSql = strSql + " inner join  " + vProductDB + "..MODEL m with(nolock) on (o.ModelID = m.ModelID and o.ProductID = m.ProductID) ";
                 strSql = strSql + "  where (m.deleted=0 or m.deleted is null) and o.ProductID =" + iProductID;
                 strSql = strSql + " and ( o.TotalQty - o.FaInputQty ) > 0 ";
                 strSql = strSql + " and o.Status<>'C' AND WorkNo like '%[PL]T' ";
@@ -530,8 +530,8 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "Fa Order為空！";
                     return false;
                 }
-                string DBCn = TAttributeCollection.ProductDB;
-                string strSql = " select * from " + DBCn + "..PRODUCT_STATUS ";
+                string vProductDB = TAttributeCollection.ProductDB;
+                string strSql = " select * from " + vProductDB + "..PRODUCT_STATUS ";
                 strSql = strSql + " where sno='" + EscapeSqlText(aSNO) + "' ";
                 DataTable dt = new DataTable();
                 dt = mDB.ExecuteQueryCommand(strSql).Tables[0];
@@ -599,18 +599,18 @@ namespace PUB_TEST_FUNC_DLL
                 return false;
             }
 
-            string DBCn;
+            string vProductDB;
             int iProductID;
             string strSql;
             DataTable dt;
             int iRow, i;
             try
             {
-                DBCn = TAttributeCollection.ProductDB;
+                vProductDB = TAttributeCollection.ProductDB;
                 iProductID = System.Int32.Parse(TAttributeCollection.ProductID);
 
                 strSql = " select RevNo,  isnull(HwRev,'') as HwRev, isnull(SwRev,'') as SwRev ";
-                strSql = strSql + " from  " + DBCn + "..HWREV ";
+                strSql = strSql + " from  " + vProductDB + "..HWREV ";
                 // Lists only revisions flagged fa = 1 as "RevNo,HwRev,SwRev;" records, with NULL
                 // revisions read as empty.
                 strSql = strSql + " where isnull(fa,0) =1 order by RevNo, HwRev, SwRev ";
@@ -702,7 +702,7 @@ namespace PUB_TEST_FUNC_DLL
             mDB.StartTransaction("SaveFaOrder");
             try
             {
-                string DBCn = TAttributeCollection.ProductDB;
+                string vProductDB = TAttributeCollection.ProductDB;
                 int iProductID = System.Int32.Parse(TAttributeCollection.ProductID);
                 string strSql;
 
@@ -712,7 +712,7 @@ namespace PUB_TEST_FUNC_DLL
                 if (!mIfFaOrderExist)
                 {
                     #region
-                    strSql = " update  " + DBCn + "..FA_ORDER ";
+                    strSql = " update  " + vProductDB + "..FA_ORDER ";
                     // The order closes when this unit fills it, e.g. Total 100 and FaInput 99 give
                     // 100, so status C and a CloseDate. OpenDate is set on the first unit only.
                     strSql = strSql + " set Status ='" + (FaInputQty + 1 >= TotalQty ? "C" : "O") + "', ";
@@ -740,7 +740,7 @@ namespace PUB_TEST_FUNC_DLL
                         return false;
                     }
                     #region
-                    strSql = " update  " + DBCn + "..FA_ORDER ";
+                    strSql = " update  " + vProductDB + "..FA_ORDER ";
                     strSql = strSql + " set Status ='" + (FaInputQty + 1 >= TotalQty ? "C" : "O") + "', ";
                     strSql = strSql + "  Udt = GetDate(), FaInputQty = isnull( FaInputQty, 0 ) + 1 ";
                     if (FaInputQty == 0)
@@ -756,14 +756,14 @@ namespace PUB_TEST_FUNC_DLL
                     #endregion
                 }
 
-                strSql = " update " + DBCn + "..PRODUCT_STATUS ";
+                strSql = " update " + vProductDB + "..PRODUCT_STATUS ";
                 // The WnID must parse as an integer; otherwise the exception rolls the transaction
                 // back.
                 strSql = strSql + " set MakeOrderFa =" + System.Int32.Parse(aWnID);
                 strSql = strSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
                 mDB.ExecuteNoneQueryCommand(strSql);
 
-                strSql = " update  " + DBCn + "..PRODUCT_STATUS ";
+                strSql = " update  " + vProductDB + "..PRODUCT_STATUS ";
                 strSql = strSql + " set HWRev ='" + EscapeSqlText(aRevNo) + "' ";
                 strSql = strSql + " where SNO ='" + EscapeSqlText(aSNO) + "' ";
 
@@ -808,11 +808,11 @@ namespace PUB_TEST_FUNC_DLL
             }
             try
             {
-                string DBCn = TAttributeCollection.ProductDB;
+                string vProductDB = TAttributeCollection.ProductDB;
                 int iProductID = System.Int32.Parse(TAttributeCollection.ProductID);
                 string strSql;
                 strSql = " select a.WnID, a.TotalQty, a.FaInputQty, a.WorkNo ";
-                strSql = strSql + " from  " + DBCn + "..FA_ORDER a ";
+                strSql = strSql + " from  " + vProductDB + "..FA_ORDER a ";
                 strSql = strSql + " where a.WnID =" + System.Int32.Parse(aWnID);
 
                 DataTable dt = mDB.ExecuteQueryCommand(strSql).Tables[0];
@@ -919,8 +919,8 @@ namespace PUB_TEST_FUNC_DLL
                     return bResult;
                 }
 
-                string DBCn = TAttributeCollection.ProductDB;
-                string strSql = " update  " + DBCn + "..FA_ORDER ";
+                string vProductDB = TAttributeCollection.ProductDB;
+                string strSql = " update  " + vProductDB + "..FA_ORDER ";
                 // After the decrement the order stays open unless it was already over capacity,
                 // e.g. Total 100 and FaInput 101 give 100, so C.
                 strSql = strSql + " set Status ='" + (FaInputQty - 1 >= TotalQty ? "C" : "O") + "', ";

@@ -239,7 +239,7 @@ namespace PUB_TEST_FUNC_DLL
             try
             {
                 string ics_str_time = "";
-                string ics_yymmdd_str = "";
+                string ics_yyyymmdd_str = "";
                 string ics_MiLog_dir = "\\\\logserver.example\\LogRootABC";
                 ics_MiLog_dir = ics_MiLog_dir + "\\MiLog";
                 if (!Directory.Exists(ics_MiLog_dir))
@@ -260,8 +260,8 @@ namespace PUB_TEST_FUNC_DLL
                 }
 
                 GetCurrTime(out ics_str_time);
-                GetYYMMDD(ics_str_time, ref ics_yymmdd_str);
-                ics_MiLog_dir = ics_MiLog_dir + "\\" + ics_yymmdd_str;
+                GetYYYYMMDD(ics_str_time, ref ics_yyyymmdd_str);
+                ics_MiLog_dir = ics_MiLog_dir + "\\" + ics_yyyymmdd_str;
 
                 if (!Directory.Exists(ics_MiLog_dir))
                 {
@@ -285,12 +285,12 @@ namespace PUB_TEST_FUNC_DLL
                 try
                 {
                     string ics_str_time = "";
-                    string ics_yymmdd_str = "";
-                    string ics_str_json_rootpath= "";
+                    string ics_yyyymmdd_str = "";
+                    string ics_str_local_rootpath= "";
 
                     string ics_MiLog_dir = "C:\\";
 
-                    ics_str_json_rootpath = ics_MiLog_dir + "MiLog";
+                    ics_str_local_rootpath = ics_MiLog_dir + "MiLog";
                     ics_MiLog_dir = ics_MiLog_dir + "\\MiLog";
                     if (!Directory.Exists(ics_MiLog_dir))
                     {
@@ -310,8 +310,8 @@ namespace PUB_TEST_FUNC_DLL
                     }
 
                     GetCurrTime(out ics_str_time);
-                    GetYYMMDD(ics_str_time, ref ics_yymmdd_str);
-                    ics_MiLog_dir = ics_MiLog_dir + "\\" + ics_yymmdd_str;
+                    GetYYYYMMDD(ics_str_time, ref ics_yyyymmdd_str);
+                    ics_MiLog_dir = ics_MiLog_dir + "\\" + ics_yyyymmdd_str;
 
                     if (!Directory.Exists(ics_MiLog_dir))
                     {
@@ -323,13 +323,13 @@ namespace PUB_TEST_FUNC_DLL
 
                     string ls_sql;
                     DataTable ldt_data;
-                    ls_sql = " select * from FIS_LOG..MILOG_LOCALPATH where FileServer = '" + EscapeSqlText(mComputerName.Trim()) + "' and LocalRoot = '" + EscapeSqlText(ics_str_json_rootpath) + "' ";
+                    ls_sql = " select * from FIS_LOG..MILOG_LOCALPATH where FileServer = '" + EscapeSqlText(mComputerName.Trim()) + "' and LocalRoot = '" + EscapeSqlText(ics_str_local_rootpath) + "' ";
                     ldt_data = mDB.ExecuteQueryCommand(ls_sql).Tables[0];
                     if (ldt_data.Rows.Count == 0)
                     {
                         ls_sql = " insert into FIS_LOG..MILOG_LOCALPATH ";
                         ls_sql = ls_sql + " ( FileServer, LocalRoot) ";
-                        ls_sql = ls_sql + "values('" + EscapeSqlText(mComputerName.Trim()) + "', '" + EscapeSqlText(ics_str_json_rootpath) + "' )";
+                        ls_sql = ls_sql + "values('" + EscapeSqlText(mComputerName.Trim()) + "', '" + EscapeSqlText(ics_str_local_rootpath) + "' )";
                         mDB.ExecuteNoneQueryCommand(ls_sql);
                     }
                 }

@@ -283,7 +283,7 @@ namespace PUB_TEST_FUNC_DLL
             try
             {
                 int mPid = int.Parse(TAttributeCollection.ProductID);
-                string mWsFaPackging = "72";
+                string mWsFaPacking = "72";
                 // The packing station comes from the SYSPARAM key OQCFAPartialCheckWS and falls
                 // back to "72" when the key is missing or blank. Station 75 always passes this
                 // gate.
@@ -296,10 +296,10 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 if ((Packdt.Rows.Count > 0) && (!BaseTools.ParseString.TParseString.CheckNull(Packdt.Rows[0]["KeyValue"], typeof(string)).ToString().Equals("")))
                 {
-                    mWsFaPackging = BaseTools.ParseString.TParseString.CheckNull(Packdt.Rows[0]["KeyValue"], typeof(string)).ToString().Trim();
+                    mWsFaPacking = BaseTools.ParseString.TParseString.CheckNull(Packdt.Rows[0]["KeyValue"], typeof(string)).ToString().Trim();
                 }
                 //WS 01包装统一参数控制参数中设置
-                if ((TAttributeCollection.WS.Trim() != mWsFaPackging.Trim()) && (TAttributeCollection.WS.Trim() != "75"))
+                if ((TAttributeCollection.WS.Trim() != mWsFaPacking.Trim()) && (TAttributeCollection.WS.Trim() != "75"))
                 {
                     return false;
                 }
@@ -634,7 +634,7 @@ namespace PUB_TEST_FUNC_DLL
                 // Reads the day's last lot number for this line plus the database clock, so the
                 // date part of a new number follows the server and not the station. NextFlowNum is
                 // the last four characters plus one, computed in SQL; a suffix of 0009 gives 10,
-                // which line 619 pads back to 0010.
+                // which ToString("0000") below pads back to 0010.
                 aSql += " right(LotNum,4) as maxFlowNum,(right(LotNum,4)+1) as NextFlowNum ";
                 aSql += " from fisdb..LotNum_basic where DATEDIFF(day, cdt, getdate())=0  ";
                 aSql = aSql + " and depart='" + mPdLineCode + "' ";
@@ -758,7 +758,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     ExpAttrib.Message = TAttributeCollection.ProductID + ":InsertNewLotNum failed!\n" + ex.Message + " \n";
                     ExpAttrib.MethodName = "InsertNewLotNum";
-                    // Any other failure is rethrown as a plain Exception. The caller at line 722
+                    // Any other failure is rethrown as a plain Exception. The caller, AllocateNewLotNum,
                     // catches it and returns false.
                     throw new Exception(ExpAttrib.Message);
                 }

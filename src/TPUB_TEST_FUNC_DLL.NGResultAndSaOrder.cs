@@ -33,14 +33,14 @@ namespace PUB_TEST_FUNC_DLL
                     vSQLStr = " select COUNT(*) from " + vProductDB + ".." + mTest_Table + " ";
                     vSQLStr = vSQLStr + " where SNO = '" + EscapeSqlText(aSNO) + "'";
                     DataTable vTable = mDB.ExecuteQueryCommand(vSQLStr).Tables[0];
-                    int vReWork = (int)vTable.Rows[0][0];
+                    int vTestRework = (int)vTable.Rows[0][0];
 
                     string vLoginID = TAttributeCollection.LastLoginID;
                     string vPdLine = TAttributeCollection.PdLine;
 
                     vSQLStr = " insert into " + vProductDB + ".." + mTest_Table + " ";
                     vSQLStr += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-                    vSQLStr += "values('" + EscapeSqlText(aSNO) + "',  '0' ," + vReWork + ",'" + vLoginID + "' , Getdate() , "
+                    vSQLStr += "values('" + EscapeSqlText(aSNO) + "',  '0' ," + vTestRework + ",'" + vLoginID + "' , Getdate() , "
                              + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + vPdLine + "' )";
                     mDB.ExecuteNoneQueryCommand(vSQLStr);
                 }
@@ -126,11 +126,11 @@ namespace PUB_TEST_FUNC_DLL
                         vSQLStr = " select COUNT(*) from " + vProductDB + ".." + mTest_Table + " ";
                         vSQLStr = vSQLStr + " where SNO = '" + EscapeSqlText(aSNO) + "'";
                         DataTable vTable = mDB.ExecuteQueryCommand(vSQLStr).Tables[0];
-                        int vReWork = (int)vTable.Rows[0][0];
+                        int vTestRework = (int)vTable.Rows[0][0];
 
                         vSQLStr = " insert into " + vProductDB + ".." + mTest_Table + " ";
                         vSQLStr += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) ";
-                        vSQLStr += "values('" + EscapeSqlText(aSNO) + "', ' 0 ' ," + vReWork + ",'" + vLoginID + "' , Getdate() , "
+                        vSQLStr += "values('" + EscapeSqlText(aSNO) + "', ' 0 ' ," + vTestRework + ",'" + vLoginID + "' , Getdate() , "
                                                  + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + vPdLine + "' )";
                         mDB.ExecuteNoneQueryCommand(vSQLStr);
 
@@ -181,14 +181,14 @@ namespace PUB_TEST_FUNC_DLL
                 vSQLStr = " select COUNT(*) from " + TAttributeCollection.ProductDB + "..DEFECT " +
                             " where SNO = '" + EscapeSqlText(aSNO) + "' and WS = '" + TAttributeCollection.WS + "' ";
                 DataTable vTable = mDB.ExecuteQueryCommand(vSQLStr).Tables[0];
-                int vReWork = (int)vTable.Rows[0][0];
+                int vDefectRework = (int)vTable.Rows[0][0];
 
                 string vLoginID = TAttributeCollection.LastLoginID;
                 string vPdLine = TAttributeCollection.PdLine;
 
                 vSQLStr = " insert into " + TAttributeCollection.ProductDB + "..DEFECT " +
                           " ( SNO, WS , Rework ,DefectCode,DefectDescription,CDT, LoginID, ImplementID ,PdLine ) " +
-                          "values('" + EscapeSqlText(aSNO) + "','" + TAttributeCollection.WS + "'," + vReWork +
+                          "values('" + EscapeSqlText(aSNO) + "','" + TAttributeCollection.WS + "'," + vDefectRework +
                           " , '" + EscapeSqlText(aIACDefectCode) + "', '" + TParseString.ManageSingleQuotes(aDefectDescription) + "' , Getdate() , '" +
                           vLoginID + "' , " + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + vPdLine + "' )";
 

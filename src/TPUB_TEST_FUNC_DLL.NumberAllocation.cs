@@ -142,17 +142,17 @@ namespace PUB_TEST_FUNC_DLL
             return false;
         }
          string lSql = "";
-         string lAAorderName = "";
+         string lSAOrderID = "";
          lSql = " select * from " + TAttributeCollection.ProductDB + "..Product_Status  ";
          lSql = lSql + " where sno='" + EscapeSqlText(aSNO) + "' ";
-         DataTable lAATable = new DataTable();
-         lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];
+         DataTable lTable = new DataTable();
+         lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];
 
-         if (lAATable.Rows.Count > 0)
+         if (lTable.Rows.Count > 0)
          {
-             if (BaseTools.ParseString.TParseString.CheckNull(lAATable.Rows[0]["MakeOrder"], typeof(string)).ToString() != "")
+             if (BaseTools.ParseString.TParseString.CheckNull(lTable.Rows[0]["MakeOrder"], typeof(string)).ToString() != "")
              {
-                 lAAorderName = BaseTools.ParseString.TParseString.CheckNull(lAATable.Rows[0]["MakeOrder"], typeof(string)).ToString();
+                 lSAOrderID = BaseTools.ParseString.TParseString.CheckNull(lTable.Rows[0]["MakeOrder"], typeof(string)).ToString();
              }
              else
              {
@@ -167,10 +167,10 @@ namespace PUB_TEST_FUNC_DLL
          }
      
         string lAllocatedNo="";
-        AllocateNumberN.TAllocateNumber lPjAllocator = new AllocateNumberN.TAllocateNumber();
-        if (lPjAllocator.AllocateBTID(
+        AllocateNumberN.TAllocateNumber lAllocator = new AllocateNumberN.TAllocateNumber();
+        if (lAllocator.AllocateBTID(
             TAttributeCollection.Server,
-            "SA" + lAAorderName,
+            "SA" + lSAOrderID,
             TAttributeCollection.LastLoginID,
             TAttributeCollection.ProductID,
             TAttributeCollection.PdLine,
@@ -242,7 +242,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
       try
       {        
         int lOrderID=0;
-        string lFAOrder="";
+        string lSAWorkNo="";
         string lSql;
         
         if (aSNO == "")
@@ -254,16 +254,16 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
         lSql = "select MakeOrder from " + 
           TAttributeCollection.ProductDB +
           "..PRODUCT_STATUS where SNO = '" + EscapeSqlText(aSNO) +"' ";
-         DataTable lAATable  = new DataTable();
-        lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
-        if(lAATable.Rows.Count.Equals(0))
+         DataTable lTable  = new DataTable();
+        lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
+        if(lTable.Rows.Count.Equals(0))
         {
           oMsg = "輸入的SNO無法查詢到相關信息!";
           return false;
         }
         else
         {
-            lOrderID = int.Parse(BaseTools.ParseString.TParseString.CheckNull(lAATable.Rows[0]["MakeOrder"], typeof(int)).ToString());
+            lOrderID = int.Parse(BaseTools.ParseString.TParseString.CheckNull(lTable.Rows[0]["MakeOrder"], typeof(int)).ToString());
             if(lOrderID==0)
             {
                oMsg="輸入的SNO沒有半制制令,未透過半制制令的機器不能進行此操作!";
@@ -273,38 +273,38 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
               lSql = " select WorkNo from " + TAttributeCollection.ProductDB  + "..SA_ORDER with(nolock) ";
               lSql = lSql + " where WnID = " + lOrderID;
 
-              lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
-              if(lAATable.Rows.Count.Equals(0))
+              lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
+              if(lTable.Rows.Count.Equals(0))
               {
                 oMsg="輸入的SNO半制制令無法找到!";
                 return false;
               }
-            lFAOrder = lAATable.Rows[0]["WorkNo"].ToString();                         
+            lSAWorkNo = lTable.Rows[0]["WorkNo"].ToString();                         
         }
 
-        int lID = 0;
-        string lOrderPrefix = lFAOrder.Substring(lFAOrder.Length - 2, 2);
-        if (lOrderPrefix == "PT")
+        int lInterfaceType = 0;
+        string lOrderSuffix = lSAWorkNo.Substring(lSAWorkNo.Length - 2, 2);
+        if (lOrderSuffix == "PT")
         {
-          lID = 0;
+          lInterfaceType = 0;
         }
         else
         {
-          lID = 1;
+          lInterfaceType = 1;
         }
         
         
         
         string lAllocatedMACAddress="";
-        AllocateNumberN.TAllocateNumber lPjAllocator = new AllocateNumberN.TAllocateNumber();
-        if (lPjAllocator.AllocateMAC(
+        AllocateNumberN.TAllocateNumber lAllocator = new AllocateNumberN.TAllocateNumber();
+        if (lAllocator.AllocateMAC(
             TAttributeCollection.Server,
             TAttributeCollection.LastLoginID,
             TAttributeCollection.ProductID,
             TAttributeCollection.PdLine,
             aSNO,
             "SA" + lOrderID.ToString(),
-            lID,
+            lInterfaceType,
             ref lAllocatedMACAddress,
             ref oMsg) == false)
         {            
@@ -355,15 +355,15 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
             return false;
         }
 
-        int lID = 0;
-        string lOrderPrefix = aFaOrder.Substring(aFaOrder.Length - 2, 2);
-        if (lOrderPrefix == "PT")
+        int lInterfaceType = 0;
+        string lOrderSuffix = aFaOrder.Substring(aFaOrder.Length - 2, 2);
+        if (lOrderSuffix == "PT")
         {
-          lID = 0;
+          lInterfaceType = 0;
         }
         else
         {
-          lID = 1;
+          lInterfaceType = 1;
         }
 
         
@@ -373,28 +373,28 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
         lSql = " select * from " + TAttributeCollection.ProductDB  + "..FA_ORDER with(nolock) ";
         lSql = lSql + " where WorkNo = '" + EscapeSqlText(aFaOrder) + "' ";
         
-        DataTable lAATable  = new DataTable();
-        lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
-        if(lAATable.Rows.Count.Equals(0))
+        DataTable lTable  = new DataTable();
+        lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];        
+        if(lTable.Rows.Count.Equals(0))
         {
           oMsg="輸入的成制制令(" + aFaOrder + ")無法找到!";
           return false;
         }
         else
         {
-          lOrderID = lAATable.Rows[0]["WnID"].ToString();      
+          lOrderID = lTable.Rows[0]["WnID"].ToString();      
         }
         
         string lAllocatedMACAddress="";
-        AllocateNumberN.TAllocateNumber lPjAllocator = new AllocateNumberN.TAllocateNumber();
-        if (lPjAllocator.AllocateMAC(
+        AllocateNumberN.TAllocateNumber lAllocator = new AllocateNumberN.TAllocateNumber();
+        if (lAllocator.AllocateMAC(
             TAttributeCollection.Server,
             TAttributeCollection.LastLoginID,
             TAttributeCollection.ProductID,
             TAttributeCollection.PdLine,
             aSNO,
             "FA"+lOrderID,
-            lID,
+            lInterfaceType,
             ref lAllocatedMACAddress,
             ref oMsg) == false)
         {            
@@ -461,14 +461,14 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
               TAttributeCollection.ProductDB +
               "..PSID where SNO = '" + EscapeSqlText(lSNO) +"' ";
           
-            DataTable lAATable  = new DataTable();
-            lAATable = mDB.ExecuteQueryCommand(lSql).Tables[0];
+            DataTable lTable  = new DataTable();
+            lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];
           
-          if(!lAATable.Rows.Count.Equals(0))
+          if(!lTable.Rows.Count.Equals(0))
             {
-              oPID=      lAATable.Rows[0]["PID"].ToString();;
-              oMAC=      lAATable.Rows[0]["MAC"].ToString();;
-              oCustomerSN= lAATable.Rows[0]["CustomerSN"].ToString();;
+              oPID=      lTable.Rows[0]["PID"].ToString();;
+              oMAC=      lTable.Rows[0]["MAC"].ToString();;
+              oCustomerSN= lTable.Rows[0]["CustomerSN"].ToString();;
               return true;
             }
           oMsg="輸入的值無法查詢到相關信息!";
@@ -498,7 +498,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
     {
         string lSql = "";
         DataTable lTable = new DataTable();
-        string lKP_Check= "";
+        string lInputType= "";
         int lRet = 1;
         try
         {
@@ -507,35 +507,35 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
             lTable = mDB.ExecuteQueryCommand(lSql).Tables[0];
             if(!lTable.Rows.Count.Equals(0))
             {
-              lKP_Check=lTable.Rows[0][0].ToString().Trim();
+              lInputType=lTable.Rows[0][0].ToString().Trim();
             }           
          
-            if (Convert.ToInt32(lKP_Check).Equals(1)) 
+            if (Convert.ToInt32(lInputType).Equals(1)) 
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..Product_status where sno = '" + EscapeSqlText(aInput) + "' ";
                 
             }
-            else if (Convert.ToInt32(lKP_Check).Equals(2)) 
+            else if (Convert.ToInt32(lInputType).Equals(2)) 
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PSID = '" + EscapeSqlText(aInput.Substring(1, 9)) + "' ";
             }
-            else if (Convert.ToInt32(lKP_Check).Equals(7))
+            else if (Convert.ToInt32(lInputType).Equals(7))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where CustomerSN = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lKP_Check).Equals(9))
+            else if (Convert.ToInt32(lInputType).Equals(9))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lKP_Check).Equals(19))
+            else if (Convert.ToInt32(lInputType).Equals(19))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI2 = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lKP_Check).Equals(21)) //PID
+            else if (Convert.ToInt32(lInputType).Equals(21)) //PID
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PID = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lKP_Check).Equals(13))
+            else if (Convert.ToInt32(lInputType).Equals(13))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where MAC = '" + EscapeSqlText(aInput) + "' ";
             }
@@ -614,7 +614,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
     }
         public bool PrintCustomerSN(string aPrintComPort, int adjustx, int adjusty, string aCustomerSN, out string oMsg)
         {
-            string iRtn = "";
+            string lRtn = "";
             oMsg = "";
             if (aCustomerSN.Trim() == "")
             {
@@ -624,7 +624,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
             tFrmMain lFPrint=new tFrmMain();
              
             bool bRtn= lFPrint.MatrixPrint_CUSTOMERSN_NJUE(aPrintComPort,adjustx.ToString(),adjusty.ToString(),
-                 aCustomerSN, ref iRtn);
+                 aCustomerSN, ref lRtn);
             if (bRtn==false)
             {
                 oMsg = "打印失敗!";
@@ -767,14 +767,14 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
      /// <summary>
      /// 分配流水号 
      /// </summary>
-     /// <param name="oCumstomerSN"></param>
+     /// <param name="oCustomerSN"></param>
      /// <param name="oMsg"></param>
      /// <param name="Errtype">0=一般错误,1=数据库分配错误</param>
      /// <returns></returns>
-        private bool pAllocateCustomerSN(out string oCumstomerSN, out string oMsg, ref int Errtype)
+        private bool pAllocateCustomerSN(out string oCustomerSN, out string oMsg, ref int Errtype)
         {
             oMsg = "";
-            oCumstomerSN = "";
+            oCustomerSN = "";
             string SerTime = "";
             string SerWeek = "";
             string RtnBarCodePrefix = "";
@@ -792,7 +792,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
                 {
                     throw new Exception(oMsg);
                 }
-                oCumstomerSN = CustomerSN;
+                oCustomerSN = CustomerSN;
                 Errtype = 0;
 
                 return true;
@@ -802,13 +802,13 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
                 BaseTools.Log.TLog.LogOut("pAllocateCustomerSN failed!\n" + val.ToString());
                 oMsg = "pAllocateCustomerSN failed!\n" + val.Message.ToString();
 
-                string ss = "Cannot insert duplicate key in object";
-                string dd = "重復";
-                string dead1 = "deadlock";
-                string dead2 = "死鎖";
-                string dead3 = "transaction";
+                string sDuplicateKey = "Cannot insert duplicate key in object";
+                string sDuplicate = "重復";
+                string sDeadlock = "deadlock";
+                string sDeadlockZh = "死鎖";
+                string sTransaction = "transaction";
 
-                if (oMsg.IndexOf(ss) > 0 || oMsg.IndexOf(dd) > 0 || oMsg.IndexOf(dead1) > 0 || oMsg.IndexOf(dead2) > 0 || oMsg.IndexOf(dead3) > 0)
+                if (oMsg.IndexOf(sDuplicateKey) > 0 || oMsg.IndexOf(sDuplicate) > 0 || oMsg.IndexOf(sDeadlock) > 0 || oMsg.IndexOf(sDeadlockZh) > 0 || oMsg.IndexOf(sTransaction) > 0)
                 {
                     Errtype = 1;
                 }

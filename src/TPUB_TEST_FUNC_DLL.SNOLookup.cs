@@ -968,7 +968,7 @@ namespace PUB_TEST_FUNC_DLL
             oAllocatedBTID = "";
 
             string vSNO = "";
-            String vSAOrderID = "";
+            String vFAOrderID = "";
             try
             {
                 // The SNO is the BOX-pack input. The BTID is taken from the SNO's FA production
@@ -994,7 +994,7 @@ namespace PUB_TEST_FUNC_DLL
                     // is rejected the same way as an empty one.
                     if (TParseString.CheckNull(vDataTable.Rows[0]["MakeOrderFA"], typeof(string)).ToString() != "")
                     {
-                        vSAOrderID = TParseString.CheckNull(vDataTable.Rows[0]["MakeOrderFA"], typeof(string)).ToString();
+                        vFAOrderID = TParseString.CheckNull(vDataTable.Rows[0]["MakeOrderFA"], typeof(string)).ToString();
                     }
                     else
                     {
@@ -1014,7 +1014,7 @@ namespace PUB_TEST_FUNC_DLL
                 // 1, so exactly one BTID is requested for this SNO. On failure, oMsg keeps
                 // whatever the allocator returned.
                 Boolean vResult = vAllocateNumber.AllocateBTID(TAttributeCollection.Server,
-                            "FA" + vSAOrderID, 
+                            "FA" + vFAOrderID, 
                             TAttributeCollection.LastLoginID,
                             TAttributeCollection.ProductID,
                             TAttributeCollection.PdLine,
@@ -1103,8 +1103,8 @@ namespace PUB_TEST_FUNC_DLL
                         // number: "PT" gives 0, anything else gives 1. A work number shorter than
                         // two characters makes Substring throw, and that surfaces as a
                         // TCustomException from the outer catch.
-                        string vOrderPTLZ = vOrderNo.Substring(vOrderNo.Length - 2, 2);
-                        if (vOrderPTLZ == "PT")
+                        string vOrderSuffix = vOrderNo.Substring(vOrderNo.Length - 2, 2);
+                        if (vOrderSuffix == "PT")
                         {
                             vInterfaceType = 0;
                         }
@@ -1164,17 +1164,17 @@ namespace PUB_TEST_FUNC_DLL
 
 
         /// <summary>
-        /// 取得年週資訊--CustomerSN需要的轉換
+        /// 取得年月日資訊--CustomerSN需要的轉換
         /// </summary>
         /// <param name="aCurrentTime"></param>
-        /// <param name="oMMYYDD"></param>
-        private void GetYYMMDD(String aCurrentTime, ref String oMMYYDD)
+        /// <param name="oYYYYMMDD"></param>
+        private void GetYYYYMMDD(String aCurrentTime, ref String oYYYYMMDD)
         {
-            String vMM, vYY; String vDD = "";
+            String vMM, vYYYY; String vDD = "";
 
             //獲取系統時間的日期部分
             aCurrentTime = aCurrentTime.Split(' ').GetValue(0).ToString().Trim();
-            vYY = aCurrentTime.Split('/').GetValue(0).ToString().Trim();
+            vYYYY = aCurrentTime.Split('/').GetValue(0).ToString().Trim();
             vMM = aCurrentTime.Split('/').GetValue(1).ToString();
             // Month and day are left-padded to two digits, so "3" becomes "03" and "12" stays
             // "12". The output is ordered year, month, day: "YYYY/3/5 hh:mm" gives "YYYY0305". A
@@ -1186,7 +1186,7 @@ namespace PUB_TEST_FUNC_DLL
             vDD = "00" + vDD.Trim();
             vDD = vDD.Substring(vDD.Length - 2);
 
-            oMMYYDD = vYY + vMM + vDD;
+            oYYYYMMDD = vYYYY + vMM + vDD;
         }
 
 

@@ -22,7 +22,7 @@ namespace PUB_TEST_FUNC_DLL
             oMsg = "";
             string mFuncName = System.Reflection.MethodBase.GetCurrentMethod().Name;
             
-            string WSTxtFileName = "";
+            string vFSN = "";
             
             try
             {
@@ -30,10 +30,10 @@ namespace PUB_TEST_FUNC_DLL
                 aSNO = aSNO.Trim().ToUpper();
 
                 string sqlstr = "";
-                string AOI_Input_Flag = aIfSuccess?"1":"0";
+                string vPassFlag = aIfSuccess?"1":"0";
 
               
-                if (mLogFlag) SavaPUBDLL_LOG(aSNO, AOI_Input_Flag, "", "", mFuncName, "Begin " + mFuncName+", aSNO:"+aSNO+", aIfSuccess:"+aIfSuccess);
+                if (mLogFlag) SavaPUBDLL_LOG(aSNO, vPassFlag, "", "", mFuncName, "Begin " + mFuncName+", aSNO:"+aSNO+", aIfSuccess:"+aIfSuccess);
 
                 if (aSNO.Length == 0)
                 {
@@ -42,13 +42,13 @@ namespace PUB_TEST_FUNC_DLL
                     return false;
                 }
 
-                // ConvertToSNO also yields the station's result file name. Until it is set,
-                // WSTxtFileName stays empty, so an early exit before this point sends no result to
+                // ConvertToSNO also yields the unit's FSN, which the station knows it by. Until it is set,
+                // vFSN stays empty, so an early exit before this point sends no result to
                 // the station.
                 if (m_pub_data.Auto_WS_Flag)
                 {
                     string SNO = "";
-                    if (!ConvertToSNO(aSNO, out SNO, out WSTxtFileName, out oMsg))
+                    if (!ConvertToSNO(aSNO, out SNO, out vFSN, out oMsg))
                     {
                         SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
                         return false;
@@ -72,13 +72,13 @@ namespace PUB_TEST_FUNC_DLL
                     // Every failure after conversion reports 0 to the automated station, and the
                     // only success path reports 1. A failed send is logged only and never changes
                     // the return value.
-                    if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(WSTxtFileName, 0, out msg))
+                        if (!SendTestResult(vFSN, 0, out msg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！"+msg);
                         }
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -89,13 +89,13 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "測試NG，請錄不良！";
                     SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
 
-                    if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(WSTxtFileName, 0, out msg))
+                        if (!SendTestResult(vFSN, 0, out msg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                         }
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -106,13 +106,13 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "禁止線外操作！";
                     SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
 
-                    if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(WSTxtFileName, 0, out msg))
+                        if (!SendTestResult(vFSN, 0, out msg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                         }
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -123,13 +123,13 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "CheckSNOAndWS失敗！"+oMsg;
                     SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
 
-                    if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(WSTxtFileName, 0, out msg))
+                        if (!SendTestResult(vFSN, 0, out msg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                         }
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
                     return false;
@@ -148,13 +148,13 @@ namespace PUB_TEST_FUNC_DLL
                         oMsg = "CheckSNOAndWS失敗！輸入的SNO(" + aSNO + ")不存在";
                         SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
 
-                        if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                        if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                         {
-                            if (!SendTestResult(WSTxtFileName, 0, out msg))
+                            if (!SendTestResult(vFSN, 0, out msg))
                             {
                                 SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                             }
-                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                         }
 
                         return false;
@@ -162,34 +162,34 @@ namespace PUB_TEST_FUNC_DLL
                     aSNO = DTmp.Rows[0]["SNO"].ToString();
                 }
 
-                String sql12 = TAttributeCollection.ProductDB;
-                sqlstr = " select COUNT(*) from " + sql12 + ".." + mTest_Table + " ";
+                String vProductDB = TAttributeCollection.ProductDB;
+                sqlstr = " select COUNT(*) from " + vProductDB + ".." + mTest_Table + " ";
                 sqlstr = sqlstr + " where SNO = '" + EscapeSqlText(aSNO) + "'";
                 DataTable dtTest = mDB.ExecuteQueryCommand(sqlstr).Tables[0];
                 // Rework holds how many test rows this SNO already has. A first test writes 0 and
-                // a third attempt writes 2, so this count must be read before sql7 inserts the new
-                // row.
-                int Reasby = (int)dtTest.Rows[0][0];
-                string sql11 = mComputerName;
-                string SNO_loginID = TAttributeCollection.LastLoginID;
+                // a third attempt writes 2, so this count must be read before vInsertTestSql inserts
+                // the new row.
+                int vRework = (int)dtTest.Rows[0][0];
+                string vComputerName = mComputerName;
+                string vLoginID = TAttributeCollection.LastLoginID;
                 string PdLine = TAttributeCollection.PdLine;
 
                 // The WS column is optional in test tables. It is written only when the table has
                 // it, so both insert shapes must stay in step.
-                bool ifGetOK = FISTools.TData.static_IfFieldExist(mDB, sql12, mTest_Table, "WS", out oMsg);
-                string sql7 = "";
-                if (ifGetOK)
+                bool vHasWSColumn = FISTools.TData.static_IfFieldExist(mDB, vProductDB, mTest_Table, "WS", out oMsg);
+                string vInsertTestSql = "";
+                if (vHasWSColumn)
                 {
-                    sql7 = " insert into " + sql12 + ".." + mTest_Table + " ";
-                    sql7 += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine, WS ) "
-                        + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + Reasby + ",'" + SNO_loginID + "' , Getdate() , "
+                    vInsertTestSql = " insert into " + vProductDB + ".." + mTest_Table + " ";
+                    vInsertTestSql += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine, WS ) "
+                        + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + vRework + ",'" + vLoginID + "' , Getdate() , "
                         + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + PdLine + "' ,'" + TAttributeCollection.WS + "' )";
                 }
                 else
                 {
-                    sql7 = " insert into " + sql12 + ".." + mTest_Table + " ";
-                    sql7 += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) "
-                        + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + Reasby + ",'" + SNO_loginID + "' , Getdate() , "
+                    vInsertTestSql = " insert into " + vProductDB + ".." + mTest_Table + " ";
+                    vInsertTestSql += " ( SNO, Pass, Rework, LoginID, Cdt , ImplementID ,PdLine ) "
+                        + "values('" + EscapeSqlText(aSNO) + "'," + (aIfSuccess ? 1 : 0) + "," + vRework + ",'" + vLoginID + "' , Getdate() , "
                         + Convert.ToInt32(TAttributeCollection.Implement) + " ,'" + PdLine + "' )";
                 }
 
@@ -197,10 +197,10 @@ namespace PUB_TEST_FUNC_DLL
                 string result = aIfSuccess ? "OK" : "NG";
                 // The result is spliced in without quotes as OK or NG, after the SNO, station,
                 // login and computer name.
-                string sql5 = " exec " + sql12 + "..sp_action_check ";
-                sql5 += "'" + EscapeSqlText(aSNO) + "'," + result + ",'" + TAttributeCollection.WS + "','" + SNO_loginID + "','" + sql11 + "'";
+                string vActionCheckSql = " exec " + vProductDB + "..sp_action_check ";
+                vActionCheckSql += "'" + EscapeSqlText(aSNO) + "'," + result + ",'" + TAttributeCollection.WS + "','" + vLoginID + "','" + vComputerName + "'";
 
-                string InstringSql = "";
+                string vFA3InputSql = "";
 
                 if (mKeyValue_Import_FA3_StageFlow == "1")
                 {
@@ -212,38 +212,38 @@ namespace PUB_TEST_FUNC_DLL
                         oMsg = "未選擇制令！";
                         SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, oMsg);
 
-                        if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                        if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                         {
-                            if (!SendTestResult(WSTxtFileName, 0, out msg))
+                            if (!SendTestResult(vFSN, 0, out msg))
                             {
                                 SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                             }
-                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                            if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                         }
 
                         return false;
                     }
 
-                    InstringSql = " select 1 from " + sql12 + "..FA3_INPUT where SNO = '"+EscapeSqlText(aSNO)+"' ";
+                    vFA3InputSql = " select 1 from " + vProductDB + "..FA3_INPUT where SNO = '"+EscapeSqlText(aSNO)+"' ";
 
-                    DataTable dt0 = mDB.ExecuteQueryCommand(InstringSql).Tables[0];
+                    DataTable dt0 = mDB.ExecuteQueryCommand(vFA3InputSql).Tables[0];
 
                     // The first FA3 visit inserts a row with Pass 1 and Rework 0. Later visits
                     // only move the existing row to the current order and stamp Udt.
                     if(dt0.Rows.Count==0) 
                     {
-                        InstringSql = " insert into " + sql12 + "..FA3_INPUT ";
-                        InstringSql += " ( SNO, Pass, Rework, LoginID, Cdt ,PdLine,WnID ) "
-                            + "values('" + EscapeSqlText(aSNO) + "', 1 , 0 ,'" + SNO_loginID + "' , Getdate() ,'"
+                        vFA3InputSql = " insert into " + vProductDB + "..FA3_INPUT ";
+                        vFA3InputSql += " ( SNO, Pass, Rework, LoginID, Cdt ,PdLine,WnID ) "
+                            + "values('" + EscapeSqlText(aSNO) + "', 1 , 0 ,'" + vLoginID + "' , Getdate() ,'"
                             + PdLine + "' , "
                             + mFA3OrderID + " )";
                     }
                     else
                     {
-                        InstringSql = " Update " + sql12 + "..FA3_INPUT "
+                        vFA3InputSql = " Update " + vProductDB + "..FA3_INPUT "
                         + " Set WnID="+mFA3OrderID +" ";
-                        InstringSql += " , Udt=getdate() ";
-                        InstringSql = InstringSql + "  Where SNO = '" + EscapeSqlText(aSNO) + "'  ";           
+                        vFA3InputSql += " , Udt=getdate() ";
+                        vFA3InputSql = vFA3InputSql + "  Where SNO = '" + EscapeSqlText(aSNO) + "'  ";           
                     }
 
                    
@@ -265,10 +265,10 @@ namespace PUB_TEST_FUNC_DLL
                         string SNO_WS = DT.Rows[0]["WS"].ToString();
                         if (SNO_WS == "02")
                         {
-                            String mstr_sp_action_check = " exec " + TAttributeCollection.ProductDB + "..sp_action_check ";
-                            mstr_sp_action_check = mstr_sp_action_check + " '" + EscapeSqlText(aSNO) + "','OK' , '02' , '" + TAttributeCollection.LastLoginID + "' , '" + mComputerName + "'  ";
+                            String vActionCheck02Sql = " exec " + TAttributeCollection.ProductDB + "..sp_action_check ";
+                            vActionCheck02Sql = vActionCheck02Sql + " '" + EscapeSqlText(aSNO) + "','OK' , '02' , '" + TAttributeCollection.LastLoginID + "' , '" + mComputerName + "'  ";
 
-                            mDB.ExecuteNoneQueryCommand(mstr_sp_action_check);
+                            mDB.ExecuteNoneQueryCommand(vActionCheck02Sql);
                             // This pauses 100 ms after the 02 step, before the test record is
                             // written.
                             System.Threading.Thread.Sleep(100);
@@ -277,11 +277,11 @@ namespace PUB_TEST_FUNC_DLL
 
                     // The test row, the FA3_INPUT change and the routing step all run in one
                     // transaction. Any exception among them undoes all three.
-                    mDB.ExecuteNoneQueryCommand(sql7);
+                    mDB.ExecuteNoneQueryCommand(vInsertTestSql);
 
                     if (mKeyValue_Import_FA3_StageFlow == "1")
                     {
-                        mDB.ExecuteNoneQueryCommand(InstringSql);
+                        mDB.ExecuteNoneQueryCommand(vFA3InputSql);
                     }
                    
 
@@ -290,7 +290,7 @@ namespace PUB_TEST_FUNC_DLL
                     // always written as 1.
                     if (aIfSuccess)
                     {
-                        mDB.ExecuteNoneQueryCommand(sql5);
+                        mDB.ExecuteNoneQueryCommand(vActionCheckSql);
                     }
 
                    
@@ -298,13 +298,13 @@ namespace PUB_TEST_FUNC_DLL
 
                     oMsg = "投入成功！" + mLotCompleteDescription;
 
-                    if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(WSTxtFileName, 1, out msg))
+                        if (!SendTestResult(vFSN, 1, out msg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                         }
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=1");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=1");
                     }
 
                     if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "End " + mFuncName + ", OK!");
@@ -329,13 +329,13 @@ namespace PUB_TEST_FUNC_DLL
                         throw new TCustomException(ExpAttrib);
                     }
 
-                    if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                    if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                     {
-                        if (!SendTestResult(WSTxtFileName, 0, out msg))
+                        if (!SendTestResult(vFSN, 0, out msg))
                         {
                             SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                         }
-                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                        if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                     }
 
 
@@ -344,13 +344,13 @@ namespace PUB_TEST_FUNC_DLL
             }
             catch (Exception ex)
             {
-                if (m_pub_data.Auto_WS_Flag && WSTxtFileName.Length > 0)
+                if (m_pub_data.Auto_WS_Flag && vFSN.Length > 0)
                 {
-                    if (!SendTestResult(WSTxtFileName, 0, out msg))
+                    if (!SendTestResult(vFSN, 0, out msg))
                     {
                         SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "SendTestResult失敗！" + msg);
                     }
-                    if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + WSTxtFileName + ", Content=0");
+                    if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                 }
 
                 if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "Exception:" + ex.Message.ToString());
@@ -464,7 +464,7 @@ namespace PUB_TEST_FUNC_DLL
         /// Weights are powers of 36. A to Z count as 1 to 26, and any other character counts by its
         /// character code. "AA" gives 1 + 36 = 37. Null or empty gives 0.
         /// </summary>
-        private static int FromNumberSystem26(string s)
+        private static int FromNumberSystem36(string s)
         {
             if (string.IsNullOrEmpty(s))
                 return 0;
@@ -489,7 +489,7 @@ namespace PUB_TEST_FUNC_DLL
         /// '9' and 'A'. "A9" becomes "AA", and "0Z" becomes "10" with a carry. When the first
         /// character would pass 'Z', it returns "error". The input needs at least two characters.
         /// </summary>
-        private string getIIIII(string aFrom)
+        private string NextCodeSuffix(string aFrom)
         {
             string aString = aFrom;
             char[] my_char = new char[aString.Length];
@@ -725,18 +725,18 @@ namespace PUB_TEST_FUNC_DLL
                                 else
                                 {
                                     // Codes are assumed to be four characters: two of prefix and
-                                    // two counted by getIIIII. For example, a maximum of V10Z
+                                    // two counted by NextCodeSuffix. For example, a maximum of V10Z
                                     // gives V110.
-                                    string nextBCD = getIIIII(MaxDefectCode.Substring(2, 2).ToString());
+                                    string vNextSuffix = NextCodeSuffix(MaxDefectCode.Substring(2, 2).ToString());
 
-                                    if (nextBCD == "error")
+                                    if (vNextSuffix == "error")
                                     {
                                         // "error" means this range cannot grow, so the search
                                         // moves on to the next range.
                                         continue;
                                     }
 
-                                    IACDefectCode = MaxDefectCode.Substring(0, 2) + nextBCD;
+                                    IACDefectCode = MaxDefectCode.Substring(0, 2) + vNextSuffix;
                                 }
                             }
 

@@ -26,10 +26,10 @@ namespace PUB_TEST_FUNC_DLL
                 int vProductID = int.Parse(TAttributeCollection.ProductID);
 
                 // Looks up the identity record by its hex id. Only the first row found is used.
-                string vMEID = " select * from " + vDB + "..MEID ";
-                vMEID += " where MEID_Hex = '" + EscapeSqlText(aMEID) + "' ";
+                string vMEIDSql = " select * from " + vDB + "..MEID ";
+                vMEIDSql += " where MEID_Hex = '" + EscapeSqlText(aMEID) + "' ";
 
-                System.Data.DataTable vDT_MEID = mDB.ExecuteQueryCommand(vMEID).Tables[0];
+                System.Data.DataTable vDT_MEID = mDB.ExecuteQueryCommand(vMEIDSql).Tables[0];
 
                 if (!vDT_MEID.Rows.Count.Equals(0))
                 {
@@ -261,14 +261,14 @@ namespace PUB_TEST_FUNC_DLL
         /// </summary>
         /// <param name="aWnID"></param>
         /// <param name="oTotalQty"></param>
-        /// <param name="oprintQty"></param>
+        /// <param name="oPrintQty"></param>
         /// <param name="oMsg"></param>
         /// <returns></returns>
-        private bool GetSaOrderQty(string aWnID, out int oTotalQty, out int oprintQty, out string oMsg)
+        private bool GetSaOrderQty(string aWnID, out int oTotalQty, out int oPrintQty, out string oMsg)
         {
             oMsg = "";
             oTotalQty = 0;
-            oprintQty = 0;
+            oPrintQty = 0;
 
             if (!mIf_Online)
             {
@@ -280,19 +280,19 @@ namespace PUB_TEST_FUNC_DLL
             {
                 string vDB = TAttributeCollection.ProductDB;
                 int vProductID = int.Parse(TAttributeCollection.ProductID);
-                string vSaWipByCPUID_SQL = " select a.WnID, a.TotalQty, a.PrintQty, a.WorkNo ";
-                vSaWipByCPUID_SQL += " from  " + vDB + "..SA_ORDER a ";
+                string vSaOrderSql = " select a.WnID, a.TotalQty, a.PrintQty, a.WorkNo ";
+                vSaOrderSql += " from  " + vDB + "..SA_ORDER a ";
                 // A non-numeric order id throws FormatException, which is wrapped and rethrown. A
                 // null id converts to 0.
-                vSaWipByCPUID_SQL += " where a.WnID =" + System.Convert.ToInt32(aWnID);
+                vSaOrderSql += " where a.WnID =" + System.Convert.ToInt32(aWnID);
 
-                System.Data.DataTable DT_MO = mDB.ExecuteQueryCommand(vSaWipByCPUID_SQL).Tables[0];
+                System.Data.DataTable DT_MO = mDB.ExecuteQueryCommand(vSaOrderSql).Tables[0];
 
                 if (DT_MO.Rows.Count > 0)
                 {
                     // Null quantities are read as 0.
                     oTotalQty = System.Convert.ToInt32(BaseTools.ParseString.TParseString.CheckNull(DT_MO.Rows[0]["TotalQty"], typeof(int)));
-                    oprintQty = System.Convert.ToInt32(BaseTools.ParseString.TParseString.CheckNull(DT_MO.Rows[0]["PrintQty"], typeof(int)));
+                    oPrintQty = System.Convert.ToInt32(BaseTools.ParseString.TParseString.CheckNull(DT_MO.Rows[0]["PrintQty"], typeof(int)));
 
                     return true;
                 }
@@ -363,7 +363,7 @@ namespace PUB_TEST_FUNC_DLL
         /// </summary>
         /// <param name="aItemValue"></param>
         /// <returns></returns>
-        private bool IsNumberic(string aItemValue)
+        private bool IsNumeric(string aItemValue)
         {
             // Accepts what Convert.ToInt32 accepts: an optional sign and surrounding whitespace.
             // Values outside the int range count as not numeric, and null counts as numeric
@@ -416,7 +416,7 @@ namespace PUB_TEST_FUNC_DLL
                     oErrMsg = "輸入的不良點位:" + aDefPos + "格式有誤";
                     return false;
                 }
-                pResult = IsNumberic(vAreaNO);
+                pResult = IsNumeric(vAreaNO);
                 if (!pResult)
                 {
                     oErrMsg = "輸入的不良點位:" + aDefPos + "格式有誤";

@@ -18,8 +18,8 @@ namespace PUB_TEST_FUNC_DLL
         /// </summary>
         public bool SaveDataWithOrder(string aWnID, string aSNO, bool aIfSuccess, out string oMsg)
         {
-            int mPrintQty = 0, mInputQty = 0;
-            bool mIfContiue = false;
+            int mTotalQty = 0, mInputQty = 0;
+            bool mIfContinue = false;
             oMsg = "";
             if (mTest_Table.Trim().Equals(""))
             {
@@ -46,11 +46,11 @@ namespace PUB_TEST_FUNC_DLL
 
             // This first read of the order counts runs outside the transaction, so an order that
             // is already used up is rejected before a transaction is opened.
-            bool flag = GetSaOrderQty(aWnID, out mPrintQty, out mInputQty, out oMsg);
+            bool flag = GetSaOrderQty(aWnID, out mTotalQty, out mInputQty, out oMsg);
 
-            // The order has room while InputQty + 1 <= PrintQty. With PrintQty 10 and InputQty 9
+            // The order has room while InputQty + 1 <= TotalQty. With TotalQty 10 and InputQty 9
             // the unit is accepted; with InputQty 10 it is refused.
-            if (mInputQty + 1 > mPrintQty)
+            if (mInputQty + 1 > mTotalQty)
             {
                 oMsg = "製令已經用完！";
                 return false;
@@ -80,47 +80,47 @@ namespace PUB_TEST_FUNC_DLL
             mSPSql = mSPSql + "'" + EscapeSqlText(aSNO) + "'," + mSPass + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(mLoginID) + "','" + EscapeSqlText(mComputerName) + "'";
 
 
-            string currentMethodName = "TPUB_TEST_FUNC_DLL_WithOrder";
-            mDB.StartTransaction(currentMethodName);
+            string transactionName = "TPUB_TEST_FUNC_DLL_WithOrder";
+            mDB.StartTransaction(transactionName);
             try
             {
                 // The counts are read again inside the transaction, so a unit booked by another
                 // station since the first read is seen before this one is counted.
-                flag = GetSaOrderQty(aWnID, out mPrintQty, out mInputQty, out oMsg);
-                if (mInputQty + 1 > mPrintQty)
+                flag = GetSaOrderQty(aWnID, out mTotalQty, out mInputQty, out oMsg);
+                if (mInputQty + 1 > mTotalQty)
                 {
                     oMsg = "製令已經用完！";
-                    mDB.RollBackTransaction(currentMethodName);
+                    mDB.RollBackTransaction(transactionName);
                     return false;
                 }
 
                 if (flag)
                 {
-                    flag = CheckMakeOrderSa(aSNO, aWnID, out oMsg, out mIfContiue);
+                    flag = CheckMakeOrderSa(aSNO, aWnID, out oMsg, out mIfContinue);
                     if (!flag)
                     {
-                        // mIfContiue marks a mismatch the operator may override. OK in the dialog
+                        // mIfContinue marks a mismatch the operator may override. OK in the dialog
                         // goes on with the booking, Cancel rolls back. Any other failure of the
                         // check rolls back at once.
-                        if (mIfContiue)
+                        if (mIfContinue)
                         {
                             if (MessageBox.Show(oMsg, "提示", MessageBoxButtons.OKCancel).Equals(DialogResult.Cancel))
                             {
                                 oMsg = "現在制令的機型代碼和上次投入的不同,您選擇了取消繼續作業";
-                                mDB.RollBackTransaction(currentMethodName);
+                                mDB.RollBackTransaction(transactionName);
                                 return false;
                             }
                         }
                         else
                         {
-                            mDB.RollBackTransaction(currentMethodName);
+                            mDB.RollBackTransaction(transactionName);
                             return false;
                         }
                     }
                 }
                 else
                 {
-                    mDB.RollBackTransaction(currentMethodName);
+                    mDB.RollBackTransaction(transactionName);
                     return flag;
                 }
 
@@ -130,17 +130,17 @@ namespace PUB_TEST_FUNC_DLL
 
                 if (!mIfSaOrderExist)
                 {
-                    // The order closes when this unit fills it. With PrintQty 10 and InputQty 9,
+                    // The order closes when this unit fills it. With TotalQty 10 and InputQty 9,
                     // the new count is 10 >= 10, so Status becomes C and CloseDate is set. With
                     // InputQty 3 it stays O.
-                    string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
+                    string mOrderStatus = (mInputQty + 1) >= mTotalQty ? "C" : "O";
                     aSql = " update  " + mProductDB + "..SA_ORDER ";
                     aSql = aSql + " set Status ='" + mOrderStatus + "', ";
                     aSql = aSql + "  Udt = GetDate(), PrintQty = isnull( PrintQty, 0 ) + 1 ";
                     // OpenDate is stamped only for the first unit booked on the order.
                     if (mInputQty == 0)
                         aSql = aSql + " , OpenDate = GetDate() ";
-                    if ((mInputQty + 1) >= mPrintQty)
+                    if ((mInputQty + 1) >= mTotalQty)
                         aSql = aSql + " , CloseDate = GetDate() ";
                     // Convert.ToInt32 throws on a non-numeric aWnID. The catch below rolls back
                     // and wraps the error.
@@ -158,16 +158,16 @@ namespace PUB_TEST_FUNC_DLL
                         // this order is raised by one.
                         if (!ReverseSaOrderQty(mOriginalWnID, out oMsg))
                         {
-                            mDB.RollBackTransaction(currentMethodName);
+                            mDB.RollBackTransaction(transactionName);
                             return false;
                         }
-                        string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
+                        string mOrderStatus = (mInputQty + 1) >= mTotalQty ? "C" : "O";
                         aSql = " update  " + mProductDB + "..SA_ORDER ";
                         aSql = aSql + " set Status ='" + mOrderStatus + "', ";
                         aSql = aSql + "  Udt = GetDate(), PrintQty = isnull( PrintQty, 0 ) + 1 ";
                         if (mInputQty == 0)
                             aSql = aSql + " , OpenDate = GetDate() ";
-                        if ((mInputQty + 1) >= mPrintQty)
+                        if ((mInputQty + 1) >= mTotalQty)
                             aSql = aSql + " , CloseDate = GetDate() ";
                         aSql = aSql + " where WnID =" + Convert.ToInt32(aWnID);
                         mDB.ExecuteNoneQueryCommand(aSql);
@@ -197,13 +197,13 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 // Nothing is stored unless every statement above succeeds. Any exception rolls the
                 // whole booking back.
-                mDB.CommitTransaction(currentMethodName);
+                mDB.CommitTransaction(transactionName);
                 oMsg = "投入成功！";
                 return true;
             }
             catch (Exception e)
             {
-                mDB.RollBackTransaction(currentMethodName);
+                mDB.RollBackTransaction(transactionName);
                 oMsg = "投入失敗！";
                 // A TCustomException becomes a plain false return. Any other exception is wrapped
                 // with the product ID and thrown again after rollback.
@@ -224,8 +224,8 @@ namespace PUB_TEST_FUNC_DLL
         /// </summary>
         public bool SaveDataWithFAOrder(string aWnID, string aSNO, string aRevNo, bool aIfSuccess, out string oMsg)
         {
-            int mPrintQty = 0, mInputQty = 0;
-            bool mIfContiue = false;
+            int mTotalQty = 0, mInputQty = 0;
+            bool mIfContinue = false;
             oMsg = "";
 
             #region dataCheck
@@ -249,9 +249,9 @@ namespace PUB_TEST_FUNC_DLL
                 oMsg = "CheckSNOAndWS失敗！";
                 return false;
             }
-            bool flag = GetFaOrderQty(aWnID, out mPrintQty, out mInputQty, out oMsg);
+            bool flag = GetFaOrderQty(aWnID, out mTotalQty, out mInputQty, out oMsg);
 
-            if (mInputQty + 1 > mPrintQty)
+            if (mInputQty + 1 > mTotalQty)
             {
                 oMsg = "製令已經用完！";
                 return false;
@@ -275,57 +275,57 @@ namespace PUB_TEST_FUNC_DLL
             mSPSql = mSPSql + "'" + EscapeSqlText(aSNO) + "'," + mSPass + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(mLoginID) + "','" + EscapeSqlText(mComputerName) + "'";
 
 
-            string currentMethodName = "TPUB_TEST_FUNC_DLL_WithFAOrder";
-            mDB.StartTransaction(currentMethodName);
+            string transactionName = "TPUB_TEST_FUNC_DLL_WithFAOrder";
+            mDB.StartTransaction(transactionName);
             try
             {
                 // The counts are read again under the transaction for the same reason as in the
                 // assembly order path.
-                flag = GetFaOrderQty(aWnID, out mPrintQty, out mInputQty, out oMsg);
-                if (mInputQty + 1 > mPrintQty)
+                flag = GetFaOrderQty(aWnID, out mTotalQty, out mInputQty, out oMsg);
+                if (mInputQty + 1 > mTotalQty)
                 {
                     oMsg = "製令已經用完！";
-                    mDB.RollBackTransaction(currentMethodName);
+                    mDB.RollBackTransaction(transactionName);
                     return false;
                 }
                 if (flag)
                 {
-                    flag = CheckMakeOrderFa(aSNO, aWnID, out oMsg, out mIfContiue);
+                    flag = CheckMakeOrderFa(aSNO, aWnID, out oMsg, out mIfContinue);
                     if (!flag)
                     {
-                        if (mIfContiue)
+                        if (mIfContinue)
                         {
                             if (MessageBox.Show(oMsg, "提示", MessageBoxButtons.OKCancel).Equals(DialogResult.Cancel))
                             {
                                 oMsg = "現在制令的機型代碼和上次投入的不同,您選擇了取消繼續作業";
-                                mDB.RollBackTransaction(currentMethodName);
+                                mDB.RollBackTransaction(transactionName);
                                 return false;
                             }
                         }
                         else
                         {
-                            mDB.RollBackTransaction(currentMethodName);
+                            mDB.RollBackTransaction(transactionName);
                             return false;
                         }
                     }
                 }
                 else
                 {
-                    mDB.RollBackTransaction(currentMethodName);
+                    mDB.RollBackTransaction(transactionName);
                     return flag;
                 }
                 //---//update FAOrder
                 if (!mIfFaOrderExist)
                 {
-                    string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
+                    string mOrderStatus = (mInputQty + 1) >= mTotalQty ? "C" : "O";
                     aSql = " update  " + mProductDB + "..FA_ORDER ";
                     aSql = aSql + " set Status ='" + mOrderStatus + "', ";
                     // Final-assembly orders count booked units in FAInputQty, not in PrintQty. The
-                    // close rule is the same: with PrintQty 5 and InputQty 4, Status becomes C.
+                    // close rule is the same: with TotalQty 5 and InputQty 4, Status becomes C.
                     aSql = aSql + "  Udt = GetDate(), FAInputQty = isnull( FAInputQty, 0 ) + 1 ";
                     if (mInputQty == 0)
                         aSql = aSql + " , OpenDate = GetDate() ";
-                    if ((mInputQty + 1) >= mPrintQty)
+                    if ((mInputQty + 1) >= mTotalQty)
                         aSql = aSql + " , CloseDate = GetDate() ";
                     aSql = aSql + " where WnID =" + Convert.ToInt32(aWnID);
                     mDB.ExecuteNoneQueryCommand(aSql);
@@ -336,16 +336,16 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         if (!ReverseFaOrderQty(mOriginalWnID, out oMsg))
                         {
-                            mDB.RollBackTransaction(currentMethodName);
+                            mDB.RollBackTransaction(transactionName);
                             return false;
                         }
-                        string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
+                        string mOrderStatus = (mInputQty + 1) >= mTotalQty ? "C" : "O";
                         aSql = " update  " + mProductDB + "..FA_ORDER ";
                         aSql = aSql + " set Status ='" + mOrderStatus + "', ";
                         aSql = aSql + "  Udt = GetDate(), FAInputQty = isnull( FAInputQty, 0 ) + 1 ";
                         if (mInputQty == 0)
                             aSql = aSql + " , OpenDate = GetDate() ";
-                        if ((mInputQty + 1) >= mPrintQty)
+                        if ((mInputQty + 1) >= mTotalQty)
                             aSql = aSql + " , CloseDate = GetDate() ";
                         aSql = aSql + " where WnID =" + Convert.ToInt32(aWnID);
                         mDB.ExecuteNoneQueryCommand(aSql);
@@ -375,7 +375,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     mDB.ExecuteNoneQueryCommand(mSPSql);
                 }
-                mDB.CommitTransaction(currentMethodName);
+                mDB.CommitTransaction(transactionName);
                 // The success text carries mLotCompleteDescription so the operator also sees its
                 // lot note.
                 oMsg = "投入成功！" + mLotCompleteDescription;
@@ -383,7 +383,7 @@ namespace PUB_TEST_FUNC_DLL
             }
             catch (Exception e)
             {
-                mDB.RollBackTransaction(currentMethodName);
+                mDB.RollBackTransaction(transactionName);
                 oMsg = "投入失敗！";
                 if (!e.GetType().Name.Equals("TCustomException"))
                 {
@@ -401,8 +401,8 @@ namespace PUB_TEST_FUNC_DLL
         /// </summary>
         public bool SaveDataWithFAOrderWithOutVersion(string aWnID, string aSNO, bool aIfSuccess, out string oMsg)
         {
-            int mPrintQty = 0, mInputQty = 0;
-            bool mIfContiue = false;
+            int mTotalQty = 0, mInputQty = 0;
+            bool mIfContinue = false;
             oMsg = "";
 
             #region dataCheck
@@ -426,9 +426,9 @@ namespace PUB_TEST_FUNC_DLL
                 oMsg = "CheckSNOAndWS失敗！";
                 return false;
             }
-            bool flag = GetFaOrderQty(aWnID, out mPrintQty, out mInputQty, out oMsg);
+            bool flag = GetFaOrderQty(aWnID, out mTotalQty, out mInputQty, out oMsg);
 
-            if (mInputQty + 1 > mPrintQty)
+            if (mInputQty + 1 > mTotalQty)
             {
                 oMsg = "製令已經用完！";
                 return false;
@@ -452,53 +452,53 @@ namespace PUB_TEST_FUNC_DLL
             mSPSql = mSPSql + "'" + EscapeSqlText(aSNO) + "'," + mSPass + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(mLoginID) + "','" + EscapeSqlText(mComputerName) + "'";
 
 
-            string currentMethodName = "TPUB_TEST_FUNC_DLL_WithFAOrderWithOutVersion";
-            mDB.StartTransaction(currentMethodName);
+            string transactionName = "TPUB_TEST_FUNC_DLL_WithFAOrderWithOutVersion";
+            mDB.StartTransaction(transactionName);
             try
             {
-                flag = GetFaOrderQty(aWnID, out mPrintQty, out mInputQty, out oMsg);
-                if (mInputQty + 1 > mPrintQty)
+                flag = GetFaOrderQty(aWnID, out mTotalQty, out mInputQty, out oMsg);
+                if (mInputQty + 1 > mTotalQty)
                 {
                     oMsg = "製令已經用完！";
-                    mDB.RollBackTransaction(currentMethodName);
+                    mDB.RollBackTransaction(transactionName);
                     return false;
                 }
                 if (flag)
                 {
-                    flag = CheckMakeOrderFa(aSNO, aWnID, out oMsg, out mIfContiue);
+                    flag = CheckMakeOrderFa(aSNO, aWnID, out oMsg, out mIfContinue);
                     if (!flag)
                     {
-                        if (mIfContiue)
+                        if (mIfContinue)
                         {
                             if (MessageBox.Show(oMsg, "提示", MessageBoxButtons.OKCancel).Equals(DialogResult.Cancel))
                             {
                                 oMsg = "現在制令的機型代碼和上次投入的不同,您選擇了取消繼續作業";
-                                mDB.RollBackTransaction(currentMethodName);
+                                mDB.RollBackTransaction(transactionName);
                                 return false;
                             }
                         }
                         else
                         {
-                            mDB.RollBackTransaction(currentMethodName);
+                            mDB.RollBackTransaction(transactionName);
                             return false;
                         }
                     }
                 }
                 else
                 {
-                    mDB.RollBackTransaction(currentMethodName);
+                    mDB.RollBackTransaction(transactionName);
                     return flag;
                 }
                 //---//update FAOrder
                 if (!mIfFaOrderExist)
                 {
-                    string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
+                    string mOrderStatus = (mInputQty + 1) >= mTotalQty ? "C" : "O";
                     aSql = " update  " + mProductDB + "..FA_ORDER ";
                     aSql = aSql + " set Status ='" + mOrderStatus + "', ";
                     aSql = aSql + "  Udt = GetDate(), FAInputQty = isnull( FAInputQty, 0 ) + 1 ";
                     if (mInputQty == 0)
                         aSql = aSql + " , OpenDate = GetDate() ";
-                    if ((mInputQty + 1) >= mPrintQty)
+                    if ((mInputQty + 1) >= mTotalQty)
                         aSql = aSql + " , CloseDate = GetDate() ";
                     aSql = aSql + " where WnID =" + Convert.ToInt32(aWnID);
                     mDB.ExecuteNoneQueryCommand(aSql);
@@ -509,16 +509,16 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         if (!ReverseFaOrderQty(mOriginalWnID, out oMsg))
                         {
-                            mDB.RollBackTransaction(currentMethodName);
+                            mDB.RollBackTransaction(transactionName);
                             return false;
                         }
-                        string mOrderStatus = (mInputQty + 1) >= mPrintQty ? "C" : "O";
+                        string mOrderStatus = (mInputQty + 1) >= mTotalQty ? "C" : "O";
                         aSql = " update  " + mProductDB + "..FA_ORDER ";
                         aSql = aSql + " set Status ='" + mOrderStatus + "', ";
                         aSql = aSql + "  Udt = GetDate(), FAInputQty = isnull( FAInputQty, 0 ) + 1 ";
                         if (mInputQty == 0)
                             aSql = aSql + " , OpenDate = GetDate() ";
-                        if ((mInputQty + 1) >= mPrintQty)
+                        if ((mInputQty + 1) >= mTotalQty)
                             aSql = aSql + " , CloseDate = GetDate() ";
                         aSql = aSql + " where WnID =" + Convert.ToInt32(aWnID);
                         mDB.ExecuteNoneQueryCommand(aSql);
@@ -534,13 +534,13 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     mDB.ExecuteNoneQueryCommand(mSPSql);
                 }
-                mDB.CommitTransaction(currentMethodName);
+                mDB.CommitTransaction(transactionName);
                 oMsg = "投入成功！";
                 return true;
             }
             catch (Exception e)
             {
-                mDB.RollBackTransaction(currentMethodName);
+                mDB.RollBackTransaction(transactionName);
                 oMsg = "投入失敗！";
                 if (!e.GetType().Name.Equals("TCustomException"))
                 {
