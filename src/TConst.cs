@@ -17,10 +17,9 @@ namespace PUB_TEST_FUNC_DLL
         public const string WS = "11";//測試站
 
         /// <summary>
-        /// The name suggests seconds, but the unit is not shown; check the caller before changing
-        /// it.
+        /// How many seconds a login stays valid.
         /// </summary>
-        public const int Date_Senconds_Interval = 2000;
+        public const int Date_Seconds_Interval = 2000;
 
         /// <summary>
         /// 小米拉力測試參數範圍

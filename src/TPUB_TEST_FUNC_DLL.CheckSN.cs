@@ -141,7 +141,7 @@ namespace PUB_TEST_FUNC_DLL
                 bool Flag2 = false;
 
                 mSNO = "";
-                if (TAttributeCollection.ProductID == (915).ToString() || TAttributeCollection.ProductID == (912).ToString())
+                if (TAttributeCollection.ProductID == TConst.g_PRODUCT_PL520_PTB.ToString() || TAttributeCollection.ProductID == TConst.g_PRODUCT_PL_PTB.ToString())
                 {
                     string sql2 = " select SNO,CustomerSN From " + TAttributeCollection.ProductDB + "..PSID ";
                     sql2 = sql2 + " where CustomerSN='" + EscapeSqlText(aSNO) + "' ";
@@ -172,7 +172,7 @@ namespace PUB_TEST_FUNC_DLL
                 }
                 switch (m_CustomerID)
                 {
-                    case 62:
+                    case TConst.g_CUSTOMER_WELRANIX:
                         
                         if(TAttributeCollection.WS=="4D")
                         {
@@ -697,15 +697,15 @@ namespace PUB_TEST_FUNC_DLL
                     oMsg = "刷入的標籤無效!";
                     return false;
                 }
-                else if (Convert.ToInt32(vInputType).Equals(7))
+                else if (Convert.ToInt32(vInputType).Equals(TConst.TYPE_CUSTOMERSN))
                 {
                     sql = " select SNO from " + mDBName + "..PSID where CustomerSN = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
-                else if (Convert.ToInt32(vInputType).Equals(9))
+                else if (Convert.ToInt32(vInputType).Equals(TConst.TYPE_IMEI))
                 {
                     sql = " select SNO from " + mDBName + "..PSID where IMEI = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }
-                else if (Convert.ToInt32(vInputType).Equals(35))
+                else if (Convert.ToInt32(vInputType).Equals(TConst.TYPE_CATCustomerSN))
                 {
                     sql = " select SNO from " + mDBName + "..PSID where CATCustomerSN = '" + EscapeSqlText(aInput.Trim()) + "' ";
                 }

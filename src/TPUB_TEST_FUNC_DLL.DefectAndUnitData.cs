@@ -230,7 +230,7 @@ namespace PUB_TEST_FUNC_DLL
                 string vLANLALORDefectCode = "";
 
                 //不良描述長度限制為500
-                aDefectDescription = aDefectDescription.Trim().Length >= 500 ? aDefectDescription.Substring(0, 500) : aDefectDescription.Substring(0);
+                aDefectDescription = aDefectDescription.Trim().Length >= TConst.g_MIUI_DefectDescriptionLen ? aDefectDescription.Substring(0, TConst.g_MIUI_DefectDescriptionLen) : aDefectDescription.Substring(0);
 
 
                 if (!mIf_Online)

@@ -441,7 +441,7 @@ namespace PUB_TEST_FUNC_DLL
                 // Abort sets LotStatus to 1, the same value as "completed", so
                 // CheckIfAllocateLotNum and SaveLotInfo treat an aborted lot like a full one and
                 // move on to a new lot.
-                string aSQL = " update " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM set LotStatus=" + 1;
+                string aSQL = " update " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM set LotStatus=" + TConst.LotNum_Status_ProductionFinish;
                 aSQL = aSQL + ",LoginID='" + EscapeSqlText(TAttributeCollection.LastLoginID) + "',Udt=getdate() ";
                 aSQL = aSQL + " where LotNum='" + EscapeSqlText(aLotNum) + "' ";
                 mDB.ExecuteNoneQueryCommand(aSQL);
@@ -540,7 +540,7 @@ namespace PUB_TEST_FUNC_DLL
                 int SetLotQty = 0, PdtQty = 0, nLotStatus = 0;
                 bool chk_result = GetLotNumUseInfo(aLotNum, out SetLotQty, out PdtQty, out nLotStatus, out oMsg);
                 if (!chk_result) throw new Exception(oMsg);
-                if (nLotStatus == 1)
+                if (nLotStatus == TConst.LotNum_Status_ProductionFinish)
                 {
                     mLotCompleteDescription = "批次號:" + aLotNum + ",已經生產完,將重新生成新批次號!";
                     return 2;
@@ -552,7 +552,7 @@ namespace PUB_TEST_FUNC_DLL
                 PdtQty = PdtQty + 1;
                 if (PdtQty < SetLotQty)
                 {
-                    nLotStatus = 0;
+                    nLotStatus = TConst.LotNum_Status_UnderProduction;
                 }
                 else
                 {
@@ -566,7 +566,7 @@ namespace PUB_TEST_FUNC_DLL
                     }
                     else
                     {
-                        nLotStatus = 1;
+                        nLotStatus = TConst.LotNum_Status_ProductionFinish;
                     }
                 }
                 string sSql2 = " update  " + TAttributeCollection.ProductDB + "..PRODUCT_LOTNUM ";
@@ -895,7 +895,7 @@ namespace PUB_TEST_FUNC_DLL
                 // A lot is reusable only while its status is 0 and at least one unit of capacity
                 // remains; for example setting 100 and real 99 gives a gap of 1, which is still
                 // open.
-                if (((LotStatus == 0) && (LotQtyGap > 0)))
+                if (((LotStatus == TConst.LotNum_Status_UnderProduction) && (LotQtyGap > 0)))
                 {
                     oLotNum = mLotNum;
                     return 0;

@@ -510,32 +510,32 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
               lInputType=lTable.Rows[0][0].ToString().Trim();
             }           
          
-            if (Convert.ToInt32(lInputType).Equals(1)) 
+            if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_SNO)) 
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..Product_status where sno = '" + EscapeSqlText(aInput) + "' ";
                 
             }
-            else if (Convert.ToInt32(lInputType).Equals(2)) 
+            else if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_PSID)) 
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PSID = '" + EscapeSqlText(aInput.Substring(1, 9)) + "' ";
             }
-            else if (Convert.ToInt32(lInputType).Equals(7))
+            else if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_CUSTOMERSN))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where CustomerSN = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lInputType).Equals(9))
+            else if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_IMEI))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lInputType).Equals(19))
+            else if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_IMEI2))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where IMEI2 = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lInputType).Equals(21)) //PID
+            else if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_PID)) //PID
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where PID = '" + EscapeSqlText(aInput) + "' ";
             }
-            else if (Convert.ToInt32(lInputType).Equals(13))
+            else if (Convert.ToInt32(lInputType).Equals(TConst.TYPE_MAC))
             {
                 lSql = " select SNO from " + TAttributeCollection.ProductDB + "..PSID where MAC = '" + EscapeSqlText(aInput) + "' ";
             }

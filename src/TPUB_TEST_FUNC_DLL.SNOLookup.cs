@@ -91,7 +91,7 @@ namespace PUB_TEST_FUNC_DLL
             int vProductID = Convert.ToInt32(TAttributeCollection.ProductID);
             // These two product IDs use the station-side blacklist procedure (BlackListSNO_WS).
             // Every other product uses BlackListSNO.
-            if (vProductID == 942 || vProductID == 962)
+            if (vProductID == TConst.PRODUCT_PF001 || vProductID == TConst.PRODUCT_PF002)
             {
                 if (!ChkBlackList_WS(aSNO, out oErrorMsg)) //成都
                 {
@@ -133,7 +133,7 @@ namespace PUB_TEST_FUNC_DLL
             }
 
             int vProductID = Convert.ToInt32(TAttributeCollection.ProductID);
-            if (vProductID == 942 || vProductID == 962)
+            if (vProductID == TConst.PRODUCT_PF001 || vProductID == TConst.PRODUCT_PF002)
             {
                 if (!ChkBlackList_WS(aSNO, out oErrorMsg)) //成都
                 {
@@ -770,7 +770,7 @@ namespace PUB_TEST_FUNC_DLL
                 // one exists, the burn types come from the station-specific interface tables.
                 // Otherwise they come from the range tables for stage 4, which do not depend on
                 // the station.
-                vSqlCmdStr = " select * from  fisdb..PRODUCT_CONFIG where ProductID=" + int.Parse(TAttributeCollection.ProductID) + " and ConfigType=" + 6; //配置表，線上有配置的话，以配置表為准
+                vSqlCmdStr = " select * from  fisdb..PRODUCT_CONFIG where ProductID=" + int.Parse(TAttributeCollection.ProductID) + " and ConfigType=" + TConst.Config_PE_WriteNum; //配置表，線上有配置的话，以配置表為准
 
                 System.Data.DataTable vDataTable = mDB.ExecuteQueryCommand(vSqlCmdStr).Tables[0];
                 if (vDataTable.Rows.Count < 1)

@@ -141,11 +141,11 @@ namespace PUB_TEST_FUNC_DLL
                 // The FA3 stage-flow parameter and the OQC partial-check flag are loaded only for
                 // these product IDs and only at station 7O; everywhere else the key stays empty
                 // and the flag stays false.
-                if ((TAttributeCollection.ProductID == "924")
-                    || (TAttributeCollection.ProductID == "943")
-                    || (TAttributeCollection.ProductID == "944")
-                    || (TAttributeCollection.ProductID == "945")
-                    || (TAttributeCollection.ProductID == "933")
+                if ((TAttributeCollection.ProductID == TConst.g_PRODUCT_WD120.ToString())
+                    || (TAttributeCollection.ProductID == TConst.g_PRODUCT_WD121.ToString())
+                    || (TAttributeCollection.ProductID == TConst.g_PRODUCT_WD122.ToString())
+                    || (TAttributeCollection.ProductID == TConst.g_PRODUCT_WD123.ToString())
+                    || (TAttributeCollection.ProductID == TConst.g_PRODUCT_CD120.ToString())
                     )
                 {
                     if (TAttributeCollection.WS.ToUpper() == "7O")
@@ -909,7 +909,7 @@ namespace PUB_TEST_FUNC_DLL
                 ts = new TimeSpan();
                 ts = mEndDT - mBeginDT;
 
-                if (ts.TotalSeconds <= 2000)
+                if (ts.TotalSeconds <= TConst.Date_Seconds_Interval)
                     return true;
                 else
                     return false;
