@@ -466,7 +466,7 @@ namespace PUB_TEST_FUNC_DLL
                         strSql = " exec  " + TAttributeCollection.ProductDB + "..SPxnx_Check_Ws " + " '" + EscapeSqlText(aSNO) + "','" + aWS + "'," + int.Parse(aProductID);
                     }
                 }
-                else if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                else if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                 {
                     strSql = " exec  " + TAttributeCollection.ProductDB + "..PARTS_SP_Check_Ws " + " '" + EscapeSqlText(aSNO) + "','" + aWS + "'," + int.Parse(aProductID);
                 }
@@ -477,7 +477,7 @@ namespace PUB_TEST_FUNC_DLL
             }
             else
             {
-                if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                 {
                     strSql = " exec  " + TAttributeCollection.ProductDB + "..PARTS_SP_Check_Ws " + " '" + EscapeSqlText(aSNO) + "','" + aWS + "'," + int.Parse(aProductID);
                 }

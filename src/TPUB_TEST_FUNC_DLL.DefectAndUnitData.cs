@@ -740,7 +740,7 @@ namespace PUB_TEST_FUNC_DLL
                     {
                         // A violation of the CK_PSID constraint is reported as an invalid CPUSN.
                         // Other errors go to the outer catch, which wraps them.
-                        if (e.Message.ToString().IndexOf("CK_PSID") >= 0)
+                        if (e.Message.IndexOf("CK_PSID") >= 0)
                         {
                             oMsg = aSNO + ": 對應的CPUSN【" + aCPUSN + "】號碼不符合規則！";
                             TLog.LogOut("SaveXMProvision失敗！SNO:" + aSNO + ", CPUSN:" + aCPUSN);

@@ -61,7 +61,7 @@ namespace PUB_TEST_FUNC_DLL
                     string CPUID = CPUIDList.Split(',').GetValue(i).ToString().Trim();
                     // Station P4 looks CPUIDs up in PARTS_PA_INPUT. Other stations use PSID and
                     // only match rows whose PSID is still NULL.
-                    if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                     {
                         lsSql = " select SNO,CPUID from " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT ";
                         lsSql = lsSql + " where CPUID ='" + EscapeSqlText(CPUID) + "'  ";
@@ -106,7 +106,7 @@ namespace PUB_TEST_FUNC_DLL
 
                     // At 6N a unit whose current station sits later in the template than 6L fails
                     // and must be reflowed first.
-                    if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                     {
                         lsSql = "select ws,ListIndex from fisdb..template where templateid=" + TAttributeCollection.ProductID + " and ws in('6L')   ";
                         DataTable dt1_temp = mDB.ExecuteQueryCommand(lsSql).Tables[0];
@@ -132,7 +132,7 @@ namespace PUB_TEST_FUNC_DLL
                     // CheckSN12Ex is called at every station, but at 6N its result is overridden
                     // to true. Its message may still be left in oMsg.
                     lbResult = CheckSN12Ex(lsSno, out oMsg);
-                    if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                     {
                         lbResult = true;
                     }
@@ -143,7 +143,7 @@ namespace PUB_TEST_FUNC_DLL
                         return false;
                     }
 
-                    if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                     {
                         lsSql = " Select a.ModelID from  " + TAttributeCollection.ProductDB + "..PACK_MO a with(nolock) ";
                         lsSql = lsSql + " join  " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT b  ";
@@ -169,7 +169,7 @@ namespace PUB_TEST_FUNC_DLL
 
                     // Station 6N reads the ImagePathFAC expand field, while all other stations
                     // read ImagePath.
-                    if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                         lsSql = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePathFAC','modelid','" + EscapeSqlText(sModelID) + "' ";
                     else
                         lsSql = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePath','modelid','" + EscapeSqlText(sModelID) + "' ";

@@ -374,9 +374,8 @@ namespace PUB_TEST_FUNC_DLL
 
                 GetCurrTime(out ls_curr_time);
                 ls_CDT = ldt_data.Rows[0]["CDT"].ToString();
-                lts_tmp = new TimeSpan();
                 lts_tmp = Convert.ToDateTime(ls_curr_time) - Convert.ToDateTime(ls_CDT);
-                if (lts_tmp.TotalMinutes > Convert.ToSingle(Convert.ToSingle(mKeyValue_LOSS_TIME_LIMIT) * 60))
+                if (lts_tmp.TotalMinutes > Convert.ToSingle(mKeyValue_LOSS_TIME_LIMIT) * 60)
                 {
                     oErrorMsg = "此治具校準校準信息已經超時,不允許使用!";
                     return false;
@@ -398,7 +397,6 @@ namespace PUB_TEST_FUNC_DLL
             oMsg = "";
             StringBuilder Buffer;
             string sMethodName;
-            int tmp;
             try
             {
                 Buffer = new StringBuilder();
@@ -415,9 +413,7 @@ namespace PUB_TEST_FUNC_DLL
                         return 0;
                 }
 
-                tmp = pIACJ_Interp_SendMsg2Peer(Buffer);
-
-                return tmp;
+                return pIACJ_Interp_SendMsg2Peer(Buffer);
             }
             catch (BaseTools.Log.TCustomException ex)
             {

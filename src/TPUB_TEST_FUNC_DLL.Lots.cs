@@ -50,7 +50,6 @@ namespace PUB_TEST_FUNC_DLL
             oMsg = "";
             try
             {
-                string mCurrentDB = TAttributeCollection.ProductDB;
                 int mPid = int.Parse(TAttributeCollection.ProductID);
                 // Product 809 at station 72 never records part lots, whatever the config table
                 // says.
@@ -103,7 +102,6 @@ namespace PUB_TEST_FUNC_DLL
             oPartLotsType = "";
             try
             {
-                string mCurrentDB = TAttributeCollection.ProductDB;
                 int mPid = int.Parse(TAttributeCollection.ProductID);
                 string mSQL = " select t1.PartType,t2.PartName ";
                 mSQL += " from  FISDB..PART_LOTS_TYPE_PRODUCT t1 ";
@@ -163,7 +161,7 @@ namespace PUB_TEST_FUNC_DLL
             }
             try
             {
-                string mCurrentDB = TAttributeCollection.ProductDB; ;
+                string mCurrentDB = TAttributeCollection.ProductDB;
                 int mPid = int.Parse(TAttributeCollection.ProductID);
                 string mSQL = " select PartLotsNo ";
                 mSQL = mSQL + " from  " + mCurrentDB + "..PART_LOTS_BASIC ";
@@ -233,7 +231,7 @@ namespace PUB_TEST_FUNC_DLL
 
             try
             {
-                string mCurrentDB = TAttributeCollection.ProductDB; ;
+                string mCurrentDB = TAttributeCollection.ProductDB;
                 int mPid = int.Parse(TAttributeCollection.ProductID);
                 int mRework = 0;
                 // Each save for the same unit and part type appends a new row with Rework one

@@ -466,9 +466,9 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
           
           if(!lTable.Rows.Count.Equals(0))
             {
-              oPID=      lTable.Rows[0]["PID"].ToString();;
-              oMAC=      lTable.Rows[0]["MAC"].ToString();;
-              oCustomerSN= lTable.Rows[0]["CustomerSN"].ToString();;
+              oPID=      lTable.Rows[0]["PID"].ToString();
+              oMAC=      lTable.Rows[0]["MAC"].ToString();
+              oCustomerSN= lTable.Rows[0]["CustomerSN"].ToString();
               return true;
             }
           oMsg="輸入的值無法查詢到相關信息!";
@@ -481,11 +481,11 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
 
         case 99:
             oMsg = "無法查詢此輸入序號的相關資料!";
-            return false;;
+            return false;
 
         default:
             oMsg = "發生錯誤!";
-            return false;;
+            return false;
       }
     }
 
@@ -800,7 +800,7 @@ public bool AllocateMAC_SA(string aSNO, out string oAllocatedMAC, out string oMs
             catch (Exception val)
             {
                 BaseTools.Log.TLog.LogOut("pAllocateCustomerSN failed!\n" + val.ToString());
-                oMsg = "pAllocateCustomerSN failed!\n" + val.Message.ToString();
+                oMsg = "pAllocateCustomerSN failed!\n" + val.Message;
 
                 string sDuplicateKey = "Cannot insert duplicate key in object";
                 string sDuplicate = "重復";

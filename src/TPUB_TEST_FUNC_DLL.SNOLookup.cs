@@ -762,7 +762,6 @@ namespace PUB_TEST_FUNC_DLL
 
             Boolean vResult = false;
 
-            string vProductDB = TAttributeCollection.ProductDB;
 
             try
             {
@@ -905,7 +904,6 @@ namespace PUB_TEST_FUNC_DLL
                 string vAllocatedCSN = "";
                 string outputCustomerIdCode = "", outputProductIDCode = "", outputSiteCode = "";
                 string outputYearCode = "", outputWeekCode = "";
-                string vCSNRule = "SA" + vSAOrderID; //取CSN的規則
                 AllocateNumberN.TAllocateNumber vAllocateNumber = new AllocateNumberN.TAllocateNumber();
                 Boolean vResult = vAllocateNumber.AllocatePosSelneliaCustomerSN2(TAttributeCollection.Server,
                                                                                 TAttributeCollection.ProductID,

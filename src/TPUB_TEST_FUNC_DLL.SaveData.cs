@@ -317,14 +317,14 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     mDB.RollBackTransaction("TPUB_TEST_FUNC_DLL");
                     oMsg = "投入失敗！";
-                    if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "RollBackTransaction..., " + ex.Message.ToString());
+                    if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "RollBackTransaction..., " + ex.Message);
 
                     // Any exception other than TCustomException is wrapped and rethrown. The outer
                     // catch receives it, so the station still gets 0 and the caller gets false
                     // with the generic message.
                     if (ex.GetType().Name != "TCustomException")
                     {
-                        ExpAttrib.Message = TAttributeCollection.ProductID + ":TPUB_TEST_FUNC_DLL failed!\n" + ex.Message.ToString();
+                        ExpAttrib.Message = TAttributeCollection.ProductID + ":TPUB_TEST_FUNC_DLL failed!\n" + ex.Message;
                         ExpAttrib.MethodName = "TPUB_TEST_FUNC_DLL";
                         throw new TCustomException(ExpAttrib);
                     }
@@ -353,7 +353,7 @@ namespace PUB_TEST_FUNC_DLL
                     if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "CreateSNOTxtFile:" + aSNO + "/" + vFSN + ", Content=0");
                 }
 
-                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "Exception:" + ex.Message.ToString());
+                if (mLogFlag) SavaPUBDLL_LOG(aSNO, "", "", "", mFuncName, "Exception:" + ex.Message);
                 oMsg = mFuncName + " 出現異常!";
                 return false;
             }

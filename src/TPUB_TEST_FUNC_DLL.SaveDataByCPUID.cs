@@ -471,7 +471,6 @@ namespace PUB_TEST_FUNC_DLL
                 string sSNO = "";
                 bool Result = true;
                 int iReloadCount = 0;
-                string KeyComponent = "";
 
 
                 DataTable table;
@@ -482,7 +481,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     try
                     {
-                        if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                         {
                             SQLCMD1 = " select SNO,CPUID from " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT ";
                             SQLCMD1 = SQLCMD1 + " where CPUID ='" + EscapeSqlText(aCPUID) + "'  ";
@@ -512,7 +511,7 @@ namespace PUB_TEST_FUNC_DLL
 
                         // Station 6N needs no test table: without one it writes no test row and
                         // returns before the insert below.
-                        if (mTest_Table.Trim().Equals("") && !(TAttributeCollection.WS.ToUpper() == "6N".ToUpper()))
+                        if (mTest_Table.Trim().Equals("") && !(TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC))
                         {
                             oMsg = "測試表格不存在,請通知檢查WSFunc表！";
                             SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, oMsg);
@@ -533,14 +532,14 @@ namespace PUB_TEST_FUNC_DLL
                         }
                         // On 6N a failed CheckSN12Ex is ignored, but the message it wrote to oMsg
                         // is kept for now.
-                        if (!CheckSN12Ex(sSNO, out oMsg) && !(TAttributeCollection.WS.ToUpper() == "6N".ToUpper()))
+                        if (!CheckSN12Ex(sSNO, out oMsg) && !(TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC))
                         {
                             oMsg = "CheckSNOAndWS失敗！";
                             SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, oMsg);
                             return false;
                         }
 
-                        if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                         {
                             SQLCMD1 = " Select a.ModelID from  " + TAttributeCollection.ProductDB + "..PACK_MO_LB a with(nolock) ";
                             SQLCMD1 = SQLCMD1 + " join  " + TAttributeCollection.ProductDB + "..PARTS_PA_INPUT b  ";
@@ -566,7 +565,7 @@ namespace PUB_TEST_FUNC_DLL
 
                         // 6N reads the factory image path field; every other station reads the
                         // normal one.
-                        if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                         {
                             SQLCMD1 = " exec " + TAttributeCollection.ProductDB + "..SPmyd_GetExpandFieldValue 'model','ImagePathFAC','modelid','" + EscapeSqlText(ModelID) + "' ";
                         }
@@ -591,7 +590,7 @@ namespace PUB_TEST_FUNC_DLL
                             SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, oMsg);
                             return false;
                         }
-                        if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                         {
                             if (mLogFlag) { SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, "DownLoad 工廠端版本:" + mImagePath); }
                         }
@@ -610,7 +609,7 @@ namespace PUB_TEST_FUNC_DLL
                         table = mDB.ExecuteQueryCommand(SQLCMD2).Tables[0];
                         // For stations other than 6N, this check guarantees a row, so Rows[0]
                         // below cannot be out of range.
-                        if (table.Rows.Count == 0 && !(TAttributeCollection.WS.ToUpper() == "6N".ToUpper()))
+                        if (table.Rows.Count == 0 && !(TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC))
                         {
                             oMsg = "軟件版本不存在";
                             SavaPUBDLL_LOG(sSNO, "", "", "", vPUBDLL_FunctionName, oMsg);
@@ -618,7 +617,7 @@ namespace PUB_TEST_FUNC_DLL
                         }
 
                         string HWREV = "";
-                        if (!(TAttributeCollection.WS.ToUpper() == "6N".ToUpper()))
+                        if (!(TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC))
                         {
                             // 6N leaves HWREV empty; its flow returns before the revision update
                             // is built.
@@ -630,7 +629,7 @@ namespace PUB_TEST_FUNC_DLL
                         string vSQL = "";
                         string ErrorFlag;
 
-                        if (mTest_Table.Trim().Equals("") && TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                        if (mTest_Table.Trim().Equals("") && TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                         {
                             return true;
                         }
@@ -650,13 +649,13 @@ namespace PUB_TEST_FUNC_DLL
 
                         // On 6N the test row is written directly, outside any transaction, and the
                         // call returns. The unit is not moved on and no revision is stored.
-                        if (TAttributeCollection.WS.ToUpper() == "6N".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PADownLoad_FAC)
                         {
                             mDB.ExecuteNoneQueryCommand(SQLCMD1);
                             return true;
                         }
 
-                        if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                         {
                             // P4 also writes a row to the table named by the suffix _2. That row's
                             // rework count comes from its own table.
@@ -676,7 +675,7 @@ namespace PUB_TEST_FUNC_DLL
                         // or NG.
                         ErrorFlag = Result ?  "OK" : "NG";
 
-                        if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                         {
                             DownSql = " exec " + sDB + "..PARTS_SP_Action_Check ";
                             DownSql = DownSql + "'" + EscapeSqlText(sSNO) + "'," + ErrorFlag + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(login_id) + "','" + EscapeSqlText(pc_name) + "'";
@@ -687,7 +686,7 @@ namespace PUB_TEST_FUNC_DLL
                             DownSql = DownSql + "'" + EscapeSqlText(sSNO) + "'," + ErrorFlag + ",'" + EscapeSqlText(TAttributeCollection.WS) + "','" + EscapeSqlText(login_id) + "','" + EscapeSqlText(pc_name) + "'";
                         }
 
-                        if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                        if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                         {
                             SQLCMD2 = " update " + TAttributeCollection.ProductDB + "..PARTS_Product_Status set HWREV = '" + EscapeSqlText(HWREV) + "' Where SNO = '" + EscapeSqlText(sSNO) + "' ";
                         }
@@ -723,7 +722,7 @@ namespace PUB_TEST_FUNC_DLL
                 try
                 {
                     mDB.ExecuteNoneQueryCommand(SQLCMD1);
-                    if (TAttributeCollection.WS.ToUpper() == "P4".ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                     {
                         mDB.ExecuteNoneQueryCommand(DownSql1);
                     }

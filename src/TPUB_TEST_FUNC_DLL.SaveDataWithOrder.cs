@@ -614,8 +614,6 @@ namespace PUB_TEST_FUNC_DLL
             oErrMsg = "";
             string mProductDB = TAttributeCollection.ProductDB;//--output database
             int mProductID = int.Parse(TAttributeCollection.ProductID);//--產品編號
-            var mLoginID = TAttributeCollection.LoginID;//--login id
-            var mPdline = TAttributeCollection.PdLine;//--pd line
 
             //--//check data
             try

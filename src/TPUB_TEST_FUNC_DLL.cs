@@ -52,7 +52,6 @@ namespace PUB_TEST_FUNC_DLL
 
                 mAppFullPath = System.Windows.Forms.Application.StartupPath;
 
-                TFile fnc = new TFile();
                 mComputerName = Dns.GetHostName();
                 // Host names are cut to their first 15 characters after trimming, e.g.
                 // "ASSEMBLY-LINE-STATION-07" becomes "ASSEMBLY-LINE-S"; shorter names are kept
@@ -94,7 +93,7 @@ namespace PUB_TEST_FUNC_DLL
                 //get ws process
                 string sql = "";
                 //當P4工站的,需獲得  FUNCTIONNAME   Test_TableName 資料
-                if (TAttributeCollection.WS.ToUpper() == ("P4").ToUpper())
+                if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                 {
                     sql = (" select FunctionName,Test_TableName from fisdb..Parts_wsfunc ");
                     sql += (" where WS = '" + EscapeSqlText(TAttributeCollection.WS) + "'");
@@ -108,7 +107,7 @@ namespace PUB_TEST_FUNC_DLL
                 if (!dt.Rows.Count.Equals(0))
                 {
                     //已经重复配置WS时只取第一个相关信息
-                    if (TAttributeCollection.WS.ToUpper() == ("P4").ToUpper())
+                    if (TAttributeCollection.WS.ToUpper() == TConst.g_WS_PartsDownLoad)
                     {
                         mTest_Table = dt.Rows[0]["Test_TableName"].ToString();
                     }
@@ -618,7 +617,7 @@ namespace PUB_TEST_FUNC_DLL
 
                
 
-                return true; ;
+                return true;
             }
             catch (System.Exception E)
             {
@@ -874,9 +873,6 @@ namespace PUB_TEST_FUNC_DLL
             if (TAttributeCollection.PdLine == "")
                 TAttributeCollection.PdLine = mFisPubTools.ReadValueFromParamFile("Database", "PdLine", mAppFullPath);
 
-            if (TAttributeCollection.WS == "")
-                TAttributeCollection.WS = mFisPubTools.ReadValueFromParamFile("Database", "WS", mAppFullPath);
-
             if (TAttributeCollection.Area == "")
                 TAttributeCollection.Area = mFisPubTools.ReadValueFromParamFile("Database", "Area", mAppFullPath);
 
@@ -905,9 +901,7 @@ namespace PUB_TEST_FUNC_DLL
                 DateTime mBeginDT = System.Convert.ToDateTime(aBeginDate);
                 DateTime mEndDT = System.Convert.ToDateTime(aEndDate);
 
-                TimeSpan ts;
-                ts = new TimeSpan();
-                ts = mEndDT - mBeginDT;
+                TimeSpan ts = mEndDT - mBeginDT;
 
                 if (ts.TotalSeconds <= TConst.Date_Seconds_Interval)
                     return true;
