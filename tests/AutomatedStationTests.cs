@@ -7,16 +7,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 9: automated stations, found by this computer's IP segment and name in FIS_AT.
+    /// Automated stations, found by this computer's IP segment and name in FIS_AT.
     /// </summary>
     public class AutomatedStationTests : TestBase
     {
         private readonly string mCurrentDirectory = Environment.CurrentDirectory;
         private readonly string mPeerFile;
+        private readonly string mIPSegment;
 
         public AutomatedStationTests()
         {
             string vIP = TSystem.GetLocalIP();
+            mIPSegment = vIP.Substring(0, vIP.LastIndexOf('.'));
             Environment.CurrentDirectory = Folder;
             mPeerFile = Path.Combine(Folder, "peer.txt");
             Environment.SetEnvironmentVariable("IACJ_PEER_FILE", mPeerFile);
@@ -24,7 +26,7 @@ namespace Tests
             Sql("insert into fisdb..template(TemplateID, WS, OKWS, NGWS) values(900, '2A', '2B', '2R'), (900, '6U', '6V', '')");
             Sql("insert into fisdb..Defect(DefectCode, DefectName) values('AB10', 'CAM')");
             Sql("insert into FIS_AT..PRODUCTION_LINE(IPSegment, PdLine, VenderID, ProductID, ProcessID, MO, WorkflowID, Enable) values('"
-                + vIP.Substring(0, vIP.LastIndexOf('.')) + "', 'L1', 1, 900, 2, 0, 1, 1)");
+                + mIPSegment + "', 'L1', 1, 900, 2, 0, 1, 1)");
             Sql("insert into FIS_AT..VENDER(VenderID, VenderLogID, VenderName) values(1, 'D', 'DALBENO')");
             Sql("insert into FIS_AT..WS_CONFIG(ComputerName, ProductID, WS, ImplementID, TestScheme, Enable) values('" + TSystem.GetComputerName() + "', 900, '2A', 1, 'T1', 1)");
             Sql("insert into FIS_AT..WS_Test_RetryCfg(ProductID, WS, Test_RetryAttempts) values(900, '2A', 2)");
@@ -53,7 +55,7 @@ namespace Tests
             Assert.Equal("投入成功！", vMsg);
             Assert.Equal(new[] { "RESULT=FSN1:pass" }, Peer());
             Assert.Equal(1, Count(ProductDB + "..SA_TEST", "SNO = 'SN1' and Pass = 1"));
-            Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from FIS_LOG..PUBDLL_LOG where instr(Remark, '是否自動化=[YES]') > 0")));
+            Assert.Equal(1, Count("FIS_LOG..PUBDLL_LOG", "instr(Remark, '是否自動化=[YES]') > 0"));
         }
 
         [Fact]
@@ -106,7 +108,7 @@ namespace Tests
             Sql("insert into " + ProductDB + "..SYSPARAM(KeyWord, KeyValue) values('LOG_FOR_PUB_TEST_FUNC_DLL', '1')");
             Assert.True(Reopen().SaveDefect("FSN4", "CAM", "", out vMsg));
             Assert.Equal(1, Count(ProductDB + "..DEFECT", "SNO = 'SN4'"));
-            Assert.Equal(1, Convert.ToInt32(Scalar("select count(*) from FIS_LOG..PUBDLL_LOG where instr(Remark, 'retestCount=1,NG_COUNT_LIMIT=1,') > 0")));
+            Assert.Equal(1, Count("FIS_LOG..PUBDLL_LOG", "instr(Remark, 'retestCount=1,NG_COUNT_LIMIT=1,') > 0"));
         }
 
         [Fact]
@@ -122,7 +124,7 @@ namespace Tests
             Assert.False(Directory.Exists(Path.Combine(Folder, "FIS_AUTO_EXCHANGE")));
             Assert.False(Reopen(aAgeSeconds: 2100).CheckOnLine(out vMsg));
             // an automated station does not look at the login's age
-            Sql("update FIS_AT..PRODUCTION_LINE set IPSegment = '" + TSystem.GetLocalIP().Substring(0, TSystem.GetLocalIP().LastIndexOf('.')) + "'");
+            Sql("update FIS_AT..PRODUCTION_LINE set IPSegment = '" + mIPSegment + "'");
             Assert.True(Reopen(aAgeSeconds: 2100).CheckOnLine(out vMsg));
             Assert.True(new PUB_TEST_FUNC_DLL.TPUB_TEST_FUNC_DLL().CheckOnLine(out vMsg));
         }

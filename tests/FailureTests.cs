@@ -5,11 +5,10 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 3: save a failure (SaveDefect, SaveNGResult).
+    /// Save a failure (SaveDefect, SaveNGResult).
     /// </summary>
     public class FailureTests : TestBase
     {
-        private const string PS = ProductDB + "..PRODUCT_STATUS";
 
         public FailureTests()
         {

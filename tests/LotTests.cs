@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 7: part lots, lots and the OQC FA partial check.
+    /// Part lots, lots and the OQC FA partial check.
     /// </summary>
     public class LotTests : TestBase
     {
@@ -27,7 +27,7 @@ namespace Tests
             Sql("insert into fisdb..PRODUCT_CONFIG(ProductID, ConfigType) values(900, 27)");
             Sql("insert into fisdb..PART_LOTS_TYPE_BASIC(PartType, PartName) values(1, 'Cap'), (2, 'Res')");
             Sql("insert into fisdb..PART_LOTS_TYPE_PRODUCT(ProductID, PartType) values(900, 1), (900, 2)");
-            Sql("insert into P900..PART_LOTS_BASIC(PartType, PartLotsNo, Enable) values(1, 'CAP-A', 1), (1, 'CAP-OLD', 0), (1, 'CAP-B', 1)");
+            Sql("insert into " + ProductDB + "..PART_LOTS_BASIC(PartType, PartLotsNo, Enable) values(1, 'CAP-A', 1), (1, 'CAP-OLD', 0), (1, 'CAP-B', 1)");
             var vDll = Open();
             Assert.True(vDll.CheckIfSavePartLots(out string vMsg));
             Assert.True(vDll.GetPartLotsType(out string vTypes, out vMsg));
@@ -36,7 +36,7 @@ namespace Tests
             Assert.Equal("CAP-A,CAP-B,", vNos);
             Assert.True(vDll.SavePartLotsSNO("SN01", "CAP-A", "1", out vMsg));
             Assert.True(vDll.SavePartLotsSNO(" SN01 ", "CAP-B", "1", out vMsg));
-            Assert.Equal("CAP-A:0,CAP-B:1", Scalar("select group_concat(PartLotsNo || ':' || Rework) from P900..PART_LOTS_SNO where SNO='SN01' and LoginID='U001'"));
+            Assert.Equal("CAP-A:0,CAP-B:1", Scalar("select group_concat(PartLotsNo || ':' || Rework) from " + ProductDB + "..PART_LOTS_SNO where SNO='SN01' and LoginID='U001'"));
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace Tests
             Assert.Equal("PartLots不能為空！", vMsg);
             Assert.False(vDll.SavePartLotsSNO(" ", "CAP-A", "1", out vMsg));
             Assert.Equal("SNO不能為空！", vMsg);
-            Assert.Equal(0, Scalar("select count(*) from P900..PART_LOTS_SNO"));
+            Assert.Equal(0, Count(ProductDB + "..PART_LOTS_SNO", "1 = 1"));
         }
 
         [Fact]
@@ -70,7 +70,7 @@ namespace Tests
             Assert.Equal(1, Save(vDll, vLot, "SN01"));
             Assert.True(vDll.GetLotNumUseInfo(vLot, out int vSet, out int vPdt, out int vStatus, out vMsg));
             Assert.Equal(new[] { 2, 1, 0 }, new[] { vSet, vPdt, vStatus });
-            Assert.Equal("2|1|3|4|1|1", Scalar("select SettingLotQty || '|' || SettingSampleQty || '|' || SettingAQLID || '|' || SettingLevelID || '|' || RealSampleQty || '|' || RealLotQty from P900..PRODUCT_LOTNUM"));
+            Assert.Equal("2|1|3|4|1|1", Scalar("select SettingLotQty || '|' || SettingSampleQty || '|' || SettingAQLID || '|' || SettingLevelID || '|' || RealSampleQty || '|' || RealLotQty from " + ProductDB + "..PRODUCT_LOTNUM"));
         }
 
         [Fact]
@@ -78,9 +78,9 @@ namespace Tests
         {
             Sql("insert into fisdb..LotNum_basic(ProductID, LotNum, Depart, CDT) values(900, '" + DateTime.Now.AddDays(-1).ToString("yyMMdd") + "L10007', 'L1', datetime('now', 'localtime', '-1 day'))");
             Sql("insert into fisdb..LotNum_basic(ProductID, LotNum, Depart) values(900, '" + Today + "L20005', 'L2')");
-            Sql("insert into P900..PRODUCT_LOTNUM(LotNum, SettingLotQty) values('" + DateTime.Now.AddDays(-1).ToString("yyMMdd") + "L10007', 2)");
-            Sql("update P900..PRODUCT_LOTNUM set RealLotQty=2, LotStatus=1");
-            Sql("insert into P900..PRODUCT_LOTNUM(LotNum, SettingLotQty) values('" + Today + "L20005', 2)");
+            Sql("insert into " + ProductDB + "..PRODUCT_LOTNUM(LotNum, SettingLotQty) values('" + DateTime.Now.AddDays(-1).ToString("yyMMdd") + "L10007', 2)");
+            Sql("update " + ProductDB + "..PRODUCT_LOTNUM set RealLotQty=2, LotStatus=1");
+            Sql("insert into " + ProductDB + "..PRODUCT_LOTNUM(LotNum, SettingLotQty) values('" + Today + "L20005', 2)");
             var vDll = Open();
             Assert.Equal(1, vDll.CheckIfAllocateLotNum(Today + "L20005", out string vOther, out string vMsg));
             Assert.True(vDll.AllocateNewLotNum(out string vLot, out vMsg));
@@ -91,7 +91,7 @@ namespace Tests
             Assert.Equal(1, Save(vDll, vLot, "SN02"));
             Assert.True(vDll.AllocateNewLotNum(out vLot, out vMsg));
             Assert.Equal(Today + "L10002", vLot);
-            Assert.Equal(3, Scalar("select count(*) from fisdb..LotNum_basic where Depart='L1' and ProductID=900"));
+            Assert.Equal(3, Count("fisdb..LotNum_basic", "Depart='L1' and ProductID=900"));
         }
 
         [Fact]
@@ -108,10 +108,10 @@ namespace Tests
             Assert.Equal(new[] { 2, 2, 1 }, new[] { vSet, vPdt, vStatus });
             Assert.Equal(2, Save(vDll, vLot, "SN03"));
             Assert.Equal(1, vDll.CheckIfAllocateLotNum(vLot, out vOpen, out vMsg));
-            Assert.Equal("SN01,SN02", Scalar("select group_concat(SNO) from P900..LOTNUM_SNO"));
+            Assert.Equal("SN01,SN02", Scalar("select group_concat(SNO) from " + ProductDB + "..LOTNUM_SNO"));
 
             Assert.True(vDll.AllocateNewLotNum(out vLot, out vMsg));
-            Sql("update P900..PRODUCT_LOTNUM set RealLotQty=2 where LotNum='" + vLot + "'");
+            Sql("update " + ProductDB + "..PRODUCT_LOTNUM set RealLotQty=2 where LotNum='" + vLot + "'");
             Assert.Equal(0, vDll.SaveLotInfo(vLot, "SN04", out vMsg));
             Assert.Equal("LotNum:" + vLot + " 此批次已生產完或已被強行中止！", vMsg);
             Assert.False(vDll.LotAbort("", out vMsg));
@@ -122,7 +122,7 @@ namespace Tests
             Assert.Equal(-1, vDll.SaveLotInfo("NOLOT", "SN05", out vMsg));
             // the abort is committed: a new connection still sees it
             Reconnect();
-            Assert.Equal(1, Scalar("select LotStatus from P900..PRODUCT_LOTNUM where LotNum='" + vLot + "'"));
+            Assert.Equal(1, Scalar("select LotStatus from " + ProductDB + "..PRODUCT_LOTNUM where LotNum='" + vLot + "'"));
         }
 
         // the stand-in drops its connection (and any open transaction) when the server changes
@@ -135,19 +135,19 @@ namespace Tests
         [Fact]
         public void OqcPartialCheckRunsAtItsStationWhenFlagged()
         {
-            Sql("insert into P900..SYSPARAM(KeyWord, KeyValue) values('OQC_FA_Partial_Check', '1')");
+            Sql("insert into " + ProductDB + "..SYSPARAM(KeyWord, KeyValue) values('OQC_FA_Partial_Check', '1')");
             Assert.False(Reopen("2A").CheckIfOQCFAPartialCheck());
             Assert.True(Reopen("72").CheckIfOQCFAPartialCheck());
             Assert.True(Reopen("75").CheckIfOQCFAPartialCheck());
-            Sql("insert into P900..SYSPARAM(KeyWord, KeyValue) values('OQCFAPartialCheckWS', '7P')");
+            Sql("insert into " + ProductDB + "..SYSPARAM(KeyWord, KeyValue) values('OQCFAPartialCheckWS', '7P')");
             Assert.False(Reopen("72").CheckIfOQCFAPartialCheck());
             var vDll = Reopen("7P");
             Assert.True(vDll.CheckIfOQCFAPartialCheck());
-            Sql("update P900..SYSPARAM set KeyValue='0' where KeyWord='OQC_FA_Partial_Check'");
+            Sql("update " + ProductDB + "..SYSPARAM set KeyValue='0' where KeyWord='OQC_FA_Partial_Check'");
             Assert.False(vDll.CheckIfOQCFAPartialCheck());
 
-            Sql("insert into P900..PRODUCT_LOTNUM(LotNum, CheckResult, CDT) values('OLD', 1, '2025-01-01'), ('NEW', 0, '2025-02-01'), ('OK', 1, '2025-03-01')");
-            Sql("insert into P900..LOTNUM_SNO(LotNum, SNO) values('OLD', 'SN01'), ('NEW', 'SN01'), ('OK', 'SN02')");
+            Sql("insert into " + ProductDB + "..PRODUCT_LOTNUM(LotNum, CheckResult, CDT) values('OLD', 1, '2025-01-01'), ('NEW', 0, '2025-02-01'), ('OK', 1, '2025-03-01')");
+            Sql("insert into " + ProductDB + "..LOTNUM_SNO(LotNum, SNO) values('OLD', 'SN01'), ('NEW', 'SN01'), ('OK', 'SN02')");
             Assert.False(vDll.CheckOQC_FA_PartialCheckIfPass_AndCanPack("SN01", out string vMsg));
             Assert.Equal("SN01:OQC FA抽檢未過!請聯繫OQC處理!", vMsg);
             Assert.True(vDll.CheckOQC_FA_PartialCheckIfPass_AndCanPack("SN02", out vMsg));
@@ -158,7 +158,7 @@ namespace Tests
         [Fact]
         public void StationSevenOLoadsStageFlowAndPartialCheckForItsProducts()
         {
-            Sql("insert into P900..SYSPARAM(KeyWord, KeyValue) values('OQC_FA_Partial_Check', '1'), ('Import_FA3_StageFlow', '1')");
+            Sql("insert into " + ProductDB + "..SYSPARAM(KeyWord, KeyValue) values('OQC_FA_Partial_Check', '1'), ('Import_FA3_StageFlow', '1')");
             foreach (string vPid in new[] { "924", "933", "943", "944", "945", "900" })
             {
                 if (vPid != "900")

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 5: numbers (BTID, MAC, customer SN) and the label print.
+    /// Numbers (BTID, MAC, customer SN) and the label print.
     /// </summary>
     public class NumberTests : TestBase
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 4: assembly (SA) and final-assembly (FA) work orders.
+    /// Assembly (SA) and final-assembly (FA) work orders.
     /// </summary>
     public class OrderTests : TestBase
     {
@@ -33,10 +33,10 @@ namespace Tests
             Sql("insert into " + P + "PRODUCT_STATUS(SNO, WS, ModelID, MakeOrder, MakeOrderFA) values('" + aSNO + "', '2A', 5, " + aMakeOrder + ", " + aMakeOrderFA + ")");
         }
 
-        private string Row(string aSql) => Convert.ToString(Scalar(aSql));
+        private string ScalarText(string aSql) => Convert.ToString(Scalar(aSql));
 
-        private string Order(string aTable, int aWnID, string aQty) =>
-            Row("select " + aQty + " || ',' || Status || ',' || (OpenDate is not null) || (CloseDate is not null) from " + P + aTable + " where WnID = " + aWnID);
+        private string Order(string aTable, int aWnID, string aQtyColumn) =>
+            ScalarText("select " + aQtyColumn + " || ',' || Status || ',' || (OpenDate is not null) || (CloseDate is not null) from " + P + aTable + " where WnID = " + aWnID);
 
         [Fact]
         public void SaOrderIsListedAndBookedThroughSaveDataWithOrder()
@@ -49,8 +49,8 @@ namespace Tests
             Assert.True(vDll.SaveDataWithOrder("11", "u1", true, out vMsg));
             Assert.Equal("投入成功！", vMsg);
             Assert.Equal("1,O,10", Order("SA_ORDER", 11, "PrintQty"));
-            Assert.Equal("2B,11", Row("select WS || ',' || MakeOrder from " + P + "PRODUCT_STATUS where SNO = 'U1'"));
-            Assert.Equal("1", Row("select count(*) from " + P + "SA_TEST where SNO = 'U1' and Pass = 1"));
+            Assert.Equal("2B,11", ScalarText("select WS || ',' || MakeOrder from " + P + "PRODUCT_STATUS where SNO = 'U1'"));
+            Assert.Equal(1, Count(P + "SA_TEST", "SNO = 'U1' and Pass = 1"));
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace Tests
             Assert.Equal("投入成功！", vMsg);
             Assert.True(vDll.SaveDataWithFAOrderWithOutVersion("21", "U2", true, out vMsg));
             Assert.Equal("2,O,10", Order("FA_ORDER", 21, "FaInputQty"));
-            Assert.Equal("2B,21,R1;2B,21,", Row("select group_concat(WS || ',' || MakeOrderFA || ',' || ifnull(HWRev, ''), ';') from " + P + "PRODUCT_STATUS"));
+            Assert.Equal("2B,21,R1;2B,21,", ScalarText("select group_concat(WS || ',' || MakeOrderFA || ',' || ifnull(HWRev, ''), ';') from " + P + "PRODUCT_STATUS"));
             Assert.True(vDll.GetTPColorCode("U1", out vColor, out vMsg));
             Assert.Equal("WHT", vColor);
         }
@@ -96,7 +96,7 @@ namespace Tests
             Assert.Equal("製令已經用完！", vMsg);
             Assert.False(vDll.SaveSaOrder("11", "U3", out vMsg));
             Assert.Equal("製令已經用完！", vMsg);
-            Assert.Equal("2A,0", Row("select WS || ',' || MakeOrder from " + P + "PRODUCT_STATUS where SNO = 'U3'"));
+            Assert.Equal("2A,0", ScalarText("select WS || ',' || MakeOrder from " + P + "PRODUCT_STATUS where SNO = 'U3'"));
 
             Assert.True(vDll.CheckMakeOrderFa("U1", "21", out vMsg, out bool vAsk));
             Assert.True(vDll.SaveFaInput("21", "U1", "R1", out vMsg));
@@ -146,7 +146,7 @@ namespace Tests
             Assert.True(vDll.SaveFaInput("22", "U1", "R2", out vMsg));
             Assert.Equal("0,O,00", Order("FA_ORDER", 21, "FaInputQty"));
             Assert.Equal("1,O,10", Order("FA_ORDER", 22, "FaInputQty"));
-            Assert.Equal("12,22,R2", Row("select MakeOrder || ',' || MakeOrderFA || ',' || HWRev from " + P + "PRODUCT_STATUS"));
+            Assert.Equal("12,22,R2", ScalarText("select MakeOrder || ',' || MakeOrderFA || ',' || HWRev from " + P + "PRODUCT_STATUS"));
             // the same order again changes no count
             Assert.True(vDll.CheckMakeOrderSa("U1", "12", out vMsg, out vAsk));
             Assert.True(vDll.SaveSaOrder("12", "U1", out vMsg));

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 1: open a station session.
+    /// Open a station session.
     /// </summary>
     public class SessionTests : TestBase
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 8: station services (rights, fixture calibration, air pressure, defect rate, pulling force).
+    /// Station services (rights, fixture calibration, air pressure, defect rate, pulling force).
     /// </summary>
     public class StationServicesTests : TestBase
     {
@@ -74,7 +74,7 @@ namespace Tests
             Assert.Equal(aMessage, vMsg);
             Assert.False(vDll.GetAtmosValue(out float vValue, out vMsg));
             Assert.Equal(aMessage, vMsg);
-            Assert.Equal(0, Scalar("select count(*) from FIS_LOG..ATMOS_DATA"));
+            Assert.Equal(0, Count("FIS_LOG..ATMOS_DATA", "1 = 1"));
         }
 
         [Fact]

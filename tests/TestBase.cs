@@ -24,6 +24,7 @@ namespace Tests
         private readonly Thread mCloser;
         private volatile bool mStop;
         public const string ProductDB = "P900";
+        protected const string PS = ProductDB + "..PRODUCT_STATUS";
 
         protected TestBase()
         {

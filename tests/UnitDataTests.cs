@@ -4,18 +4,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 6: unit data, look-ups and checks.
+    /// Unit data, look-ups and checks.
     /// </summary>
     public class UnitDataTests : TestBase
     {
         private void Units()
         {
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S001', '6N')");
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S002', '7A')");
-            Sql("insert into P900..PSID(SNO, PSID, PID, IMEI, IMEI2, BTID, MAC, CPUID, CustomerSN, CATCustomerSN, EISN, MEID) "
+            Sql("insert into " + ProductDB + "..PRODUCT_STATUS(SNO, WS) values('S001', '6N')");
+            Sql("insert into " + ProductDB + "..PRODUCT_STATUS(SNO, WS) values('S002', '7A')");
+            Sql("insert into " + ProductDB + "..PSID(SNO, PSID, PID, IMEI, IMEI2, BTID, MAC, CPUID, CustomerSN, CATCustomerSN, EISN, MEID) "
                 + "values('S001', 'ABCDEFGHI', 'PID1', '351234567890123', '351234567890456', 'BT1', 'AA:01', 'CPU-A', 'CSN1', 'CAT1', 'EI1', 'A0001')");
-            Sql("insert into P900..PSID(SNO, PID, IMEI, BTID, CPUID, CustomerSN) values('S002', 'PID2', '352222222222222', 'BT2', 'CPU-B', 'CSN2')");
-            Sql("insert into P900..MEID(MEID_Dec, MEID_Hex, MSL, BT_Mac, Lock_Code, A_KEY) values('268', 'A0001', '123456', 'BT1', 'LC', 'AK1')");
+            Sql("insert into " + ProductDB + "..PSID(SNO, PID, IMEI, BTID, CPUID, CustomerSN) values('S002', 'PID2', '352222222222222', 'BT2', 'CPU-B', 'CSN2')");
+            Sql("insert into " + ProductDB + "..MEID(MEID_Dec, MEID_Hex, MSL, BT_Mac, Lock_Code, A_KEY) values('268', 'A0001', '123456', 'BT1', 'LC', 'AK1')");
         }
 
         private static string[] Look(bool aResult, params string[] aOut)
@@ -32,23 +32,23 @@ namespace Tests
             Units();
             var vDll = Open();
             Assert.True(vDll.SaveCHIPID("S001", "CHIP-7", out string vMsg));
-            Assert.Equal("CHIP-7", Scalar("select CHIPID from P900..PSID where SNO = 'S001'"));
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S003', '2A')");
+            Assert.Equal("CHIP-7", Scalar("select CHIPID from " + ProductDB + "..PSID where SNO = 'S001'"));
+            Sql("insert into " + ProductDB + "..PRODUCT_STATUS(SNO, WS) values('S003', '2A')");
             Assert.True(vDll.SaveXMProvision(" S003 ", "MIK-1", "CPUSN-1", out vMsg));
             Assert.True(vDll.SaveXMProvision("S003", "MIK-2", "CPUSN-2", out vMsg));
-            Assert.Equal("CPUSN-2|MIK-2|1|1", Scalar("select p.CPUSN || '|' || e.MIK || '|' || (select count(*) from P900..PSID where SNO = 'S003') || '|' "
-                + "|| (select count(*) from P900..PSID_EX) from P900..PSID p join P900..PSID_EX e on e.SNO = p.SNO"));
+            Assert.Equal("CPUSN-2|MIK-2|1|1", Scalar("select p.CPUSN || '|' || e.MIK || '|' || (select count(*) from " + ProductDB + "..PSID where SNO = 'S003') || '|' "
+                + "|| (select count(*) from " + ProductDB + "..PSID_EX) from " + ProductDB + "..PSID p join " + ProductDB + "..PSID_EX e on e.SNO = p.SNO"));
             Assert.False(vDll.SaveXMProvision("S404", "MIK-1", "", out vMsg));
             Assert.Equal("S404: 號碼無效！", vMsg);
             Assert.False(vDll.SaveXMProvision("S003", "", "", out vMsg));
             Assert.Equal("Provision和CPUSN為空！", vMsg);
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S005', '2A')");
-            Sql("insert into P900..PSID(SNO) values('S005')");
+            Sql("insert into " + ProductDB + "..PRODUCT_STATUS(SNO, WS) values('S005', '2A')");
+            Sql("insert into " + ProductDB + "..PSID(SNO) values('S005')");
             Assert.True(vDll.SaveWIFI("S005", "AA:05", out vMsg));
-            Assert.Equal("AA:05", Scalar("select MAC from P900..PSID where SNO = 'S005'"));
+            Assert.Equal("AA:05", Scalar("select MAC from " + ProductDB + "..PSID where SNO = 'S005'"));
             Assert.False(vDll.SaveWIFI("S404", "AA:99", out vMsg));
             Assert.Equal("CheckSNOAndWS失敗！", vMsg);
-            Assert.Equal(0, Scalar("select count(*) from P900..PSID where MAC = 'AA:99'"));
+            Assert.Equal(0, Count(ProductDB + "..PSID", "MAC = 'AA:99'"));
         }
 
         [Fact]
@@ -68,9 +68,9 @@ namespace Tests
             Assert.Equal(Look(true, "S002"), Look(vDll.GetSNOByCustomerSN("CSN2", out vSNO, out vMsg), vSNO));
             Assert.Equal(Look(true, "S001", "AA:01"), Look(vDll.GetSnoMacByEISN("EI1", out vSNO, out vMAC, out vMsg), vSNO, vMAC));
             Assert.Equal(Look(true, "CSN2"), Look(vDll.GetCustomerSNBySNO("S002", out vCSN, out vMsg), vCSN));
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S006', '2A')");
+            Sql("insert into " + ProductDB + "..PRODUCT_STATUS(SNO, WS) values('S006', '2A')");
             Assert.Equal(Look(false, "此SNO(S006)未對應BTID！"), Look(vDll.GetBTIDBySNO("S006", out string vBTID, out vMsg), vMsg));
-            Sql("insert into P900..PSID(SNO, BTID, CustomerSN) values('S404', 'BT4', 'CSN4')");
+            Sql("insert into " + ProductDB + "..PSID(SNO, BTID, CustomerSN) values('S404', 'BT4', 'CSN4')");
             Assert.Equal(Look(false, "此SNO(S404)不存在！"), Look(vDll.GetBTIDBySNO("S404", out vBTID, out vMsg), vMsg));
             Assert.Equal(Look(false, "此SNO(S404)不存在！"), Look(vDll.GetCustomerSNBySNO("S404", out vCSN, out vMsg), vMsg));
             Assert.Equal(Look(true, "AK1"), Look(vDll.GetAKey("S001", out string vKey, out vMsg), vKey));
@@ -123,11 +123,11 @@ namespace Tests
         public void ProductWithoutTheColumnIsNotSupported()
         {
             Units();
-            Sql("alter table P900..PSID drop column BTID");
-            Sql("alter table P900..PSID drop column EISN");
-            Sql("alter table P900..PSID drop column IMEI2");
-            Sql("alter table P900..PSID drop column CPUSN");
-            Sql("alter table P900..PSID_EX drop column MIK");
+            Sql("alter table " + ProductDB + "..PSID drop column BTID");
+            Sql("alter table " + ProductDB + "..PSID drop column EISN");
+            Sql("alter table " + ProductDB + "..PSID drop column IMEI2");
+            Sql("alter table " + ProductDB + "..PSID drop column CPUSN");
+            Sql("alter table " + ProductDB + "..PSID_EX drop column MIK");
             var vDll = Open();
             Assert.Equal(Look(false, "此機種不支持BTID！"), Look(vDll.GETSNOByBTID("BT1", out string vSNO, out string vMsg), vMsg));
             Assert.Equal(Look(false, "此機種不支持BTID！"), Look(vDll.CheckBTID("S001", "BT1", out vMsg), vMsg));
@@ -141,13 +141,13 @@ namespace Tests
         [Fact]
         public void ImeiRangeCheckAndNgRecord()
         {
-            Sql("insert into P900..IMEI_RANGE(FromIMEI, ToIMEI) values('351234567890000 ', '351234567899999 ')");
+            Sql("insert into " + ProductDB + "..IMEI_RANGE(FromIMEI, ToIMEI) values('351234567890000 ', '351234567899999 ')");
             var vDll = Open();
             Assert.True(vDll.SAVVY_CheckIMEIRange("351234567895555", out string vMsg));
             Assert.Equal(Look(false, "IMEI:351234567800000不在號段中！"), Look(vDll.SAVVY_CheckIMEIRange("351234567800000", out vMsg), vMsg));
             Assert.True(vDll.SAVVY_SaveIMEIRageCheckNG("S001", "351234567800000", out vMsg));
             Assert.True(vDll.SAVVY_SaveIMEIRageCheckNG("S001", "351234567800000", out vMsg));
-            Assert.Equal(1, Scalar("select count(*) from P900..IMEI_RANGE_CHECK_NG where SNO = 'S001' and IMEI = '351234567800000'"));
+            Assert.Equal(1, Count(ProductDB + "..IMEI_RANGE_CHECK_NG", "SNO = 'S001' and IMEI = '351234567800000'"));
         }
 
         [Fact]
@@ -157,14 +157,14 @@ namespace Tests
             Sql("insert into fisdb..wsfunc(WS, FunctionName, Test_SPName, Test_TableName, ProcessID) values('6N', 'DownLoad', '', 'DL_TEST', 1)");
             Sql("insert into fisdb..template(TemplateID, ProductID, WS, ListIndex) values(900, 900, '6L', 5)");
             Sql("insert into fisdb..template(TemplateID, ProductID, WS, ListIndex) values(900, 900, '7A', 7)");
-            Sql("update P900..PSID set PSID = null");
-            Sql("insert into P900..PRODUCT_STATUS(SNO, WS) values('S003', '6N'), ('S004', '6N')");
-            Sql("insert into P900..PSID(SNO, CPUID) values('S003', 'CPU-C'), ('S004', 'CPU-D')");
+            Sql("update " + ProductDB + "..PSID set PSID = null");
+            Sql("insert into " + ProductDB + "..PRODUCT_STATUS(SNO, WS) values('S003', '6N'), ('S004', '6N')");
+            Sql("insert into " + ProductDB + "..PSID(SNO, CPUID) values('S003', 'CPU-C'), ('S004', 'CPU-D')");
             foreach (string vRow in new[] { "'S001', 'M1'", "'S003', 'M3'" })
-                Sql("insert into P900..PA_INPUT(SNO, PackMO) values(" + vRow + ")");
-            Sql("insert into P900..PACK_MO(PackMO, ModelID) values('M1', 11)");
-            Sql("insert into P900..PACK_MO(PackMO, ModelID) values('M3', 12)");
-            Sql("insert into P900..EXPAND_FIELD_VALUE(TableName, FieldName, KeyName, KeyValue, FieldValue) values('model', 'ImagePathFAC', 'modelid', '11', 'IMG1')");
+                Sql("insert into " + ProductDB + "..PA_INPUT(SNO, PackMO) values(" + vRow + ")");
+            Sql("insert into " + ProductDB + "..PACK_MO(PackMO, ModelID) values('M1', 11)");
+            Sql("insert into " + ProductDB + "..PACK_MO(PackMO, ModelID) values('M3', 12)");
+            Sql("insert into " + ProductDB + "..EXPAND_FIELD_VALUE(TableName, FieldName, KeyName, KeyValue, FieldValue) values('model', 'ImagePathFAC', 'modelid', '11', 'IMG1')");
             var vDll = Open("6N");
             Assert.Equal(Look(true, "IMG1"), Look(vDll.CheckCPUID("CPU-A", out string vPath, out string vMsg), vPath));
             Assert.Equal(Look(false, "CPUID不存在( CPU-X)"), Look(vDll.CheckCPUID("CPU-A, CPU-X", out vPath, out vMsg), vMsg));
@@ -172,11 +172,11 @@ namespace Tests
             Assert.Equal(Look(false, "ImagePath沒有設定"), Look(vDll.CheckCPUID("CPU-A,CPU-C", out vPath, out vMsg), vMsg));
             // a unit without a pack order has no model, also after one that has
             Assert.Equal(Look(false, "ImagePath沒有設定"), Look(vDll.CheckCPUID("CPU-A,CPU-D", out vPath, out vMsg), vMsg));
-            Sql("insert into P900..EXPAND_FIELD_VALUE(TableName, FieldName, KeyName, KeyValue, FieldValue) values('model', 'ImagePathFAC', 'modelid', '12', 'IMG2')");
+            Sql("insert into " + ProductDB + "..EXPAND_FIELD_VALUE(TableName, FieldName, KeyName, KeyValue, FieldValue) values('model', 'ImagePathFAC', 'modelid', '12', 'IMG2')");
             Assert.Equal(Look(false, "設置的版本路徑不一致,請聯繫PE檢查!"), Look(vDll.CheckCPUID("CPU-A,CPU-C", out vPath, out vMsg), vMsg));
-            Sql("insert into P900..PSID(SNO, CPUID) values('S009', 'CPU-C')");
+            Sql("insert into " + ProductDB + "..PSID(SNO, CPUID) values('S009', 'CPU-C')");
             Assert.Equal(Look(false, "CPUID重號(CPU-C)-(S003,S009)"), Look(vDll.CheckCPUID("CPU-C", out vPath, out vMsg), vMsg));
-            Sql("update P900..PSID set PSID = 'P1' where SNO = 'S001'");
+            Sql("update " + ProductDB + "..PSID set PSID = 'P1' where SNO = 'S001'");
             Assert.Equal(Look(false, "CPUID不存在(CPU-A)"), Look(vDll.CheckCPUID("CPU-A", out vPath, out vMsg), vMsg));
         }
 
@@ -195,7 +195,7 @@ namespace Tests
             Assert.Equal(Look(false, "禁止線外操作！"), Look(vDll.CheckCPUID("CPU-A", out vOut, out vMsg), vMsg));
             Assert.Equal(Look(false, "禁止線外操作！"), Look(vDll.GetSPCCode("S001", out vOut, out vMsg), vMsg));
             Assert.Equal(Look(false, "禁止線外操作！"), Look(vDll.GetSPCCode_2("A0001", out vOut, out vMsg), vMsg));
-            Assert.Equal("AA:01|", Scalar("select MAC || '|' || ifnull(CHIPID, '') from P900..PSID where SNO = 'S001'"));
+            Assert.Equal("AA:01|", Scalar("select MAC || '|' || ifnull(CHIPID, '') from " + ProductDB + "..PSID where SNO = 'S001'"));
         }
     }
 }

@@ -7,11 +7,10 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 2: check a unit at the station and save its pass.
+    /// Check a unit at the station and save its pass.
     /// </summary>
     public class UnitFlowTests : TestBase
     {
-        private const string PS = ProductDB + "..PRODUCT_STATUS";
 
         public UnitFlowTests()
         {
