@@ -152,7 +152,7 @@ namespace BaseTools.DBControl
             conn.Open();
             RegisterFunctions(conn);
             mConn = conn;
-            mMaxAttached = SQLitePCL.raw.sqlite3_limit(conn.Handle, 7 /* SQLITE_LIMIT_ATTACHED */, -1);
+            mMaxAttached = SQLitePCL.raw.sqlite3_limit(conn.Handle, SQLitePCL.raw.SQLITE_LIMIT_ATTACHED, -1);
             var others = Directory.GetFiles(folder, "*.db").Select(f => Path.GetFileNameWithoutExtension(f).ToLowerInvariant())
                 .Where(n => n != "fisdb" && !mFixedDbs.Contains(n)).OrderBy(n => n);
             foreach (var n in mFixedDbs.Concat(others).Take(mMaxAttached)) EnsureAttached(new[] { n });
@@ -473,8 +473,8 @@ namespace BaseTools.DBControl
             c.CreateFunction("getdate", () => DateTime.Now.ToString(DATE_FORMAT, INV));
             c.CreateFunction("t_isnull", (object a, object b) => IsNull(a) ? b : a, true);
             c.CreateFunction("len", (object a) => IsNull(a) ? null : (object)Convert.ToString(a, INV).TrimEnd(' ').Length, true);
-            c.CreateFunction("t_left", (object a, object n) => IsNull(a) || IsNull(n) ? null : Left(Convert.ToString(a, INV), Convert.ToInt32(n), false), true);
-            c.CreateFunction("t_right", (object a, object n) => IsNull(a) || IsNull(n) ? null : Left(Convert.ToString(a, INV), Convert.ToInt32(n), true), true);
+            c.CreateFunction("t_left", (object a, object n) => IsNull(a) || IsNull(n) ? null : LeftOrRight(Convert.ToString(a, INV), Convert.ToInt32(n), false), true);
+            c.CreateFunction("t_right", (object a, object n) => IsNull(a) || IsNull(n) ? null : LeftOrRight(Convert.ToString(a, INV), Convert.ToInt32(n), true), true);
             c.CreateFunction("datepart", (string p, object d) => IsNull(d) ? null : (object)DatePart(Part(p), ToDate(d)), true);
             c.CreateFunction("datename", (string p, object d) => IsNull(d) ? null : DateName(Part(p), ToDate(d)), true);
             c.CreateFunction("datediff", (string p, object a, object b) => IsNull(a) || IsNull(b) ? null : (object)DateDiff(Part(p), ToDate(a), ToDate(b)), true);
@@ -485,7 +485,7 @@ namespace BaseTools.DBControl
 
         static bool IsNull(object o) { return o == null || o is DBNull; }
 
-        static object Left(string s, int n, bool aFromRight)
+        static object LeftOrRight(string s, int n, bool aFromRight)
         {
             n = Math.Max(0, Math.Min(n, s.Length));
             return aFromRight ? s.Substring(s.Length - n) : s.Substring(0, n);

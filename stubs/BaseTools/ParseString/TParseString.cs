@@ -25,8 +25,7 @@ namespace BaseTools.ParseString
 
         public static bool IsNumeric(string aText)
         {
-            double vValue;
-            return double.TryParse(aText, NumberStyles.Float, CultureInfo.InvariantCulture, out vValue);
+            return double.TryParse(aText, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
         }
 
         public static string ConvertDateTimeToString(DateTime aDateTime)
