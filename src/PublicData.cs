@@ -144,7 +144,7 @@ namespace PUB_TEST_FUNC_DLL
                 {
                     _fis_auto_path += "\\";
                 }
-                _fis_auto_path += "FIS_AUTO_EXCHANGE\\";
+                _fis_auto_path += TConst.FIS_AUTO_EXCHANGE_PATH + "\\";
                 #endregion
 
                 #region 讀取當前電腦的PL_LINE_PRODUCT

@@ -1,7 +1,7 @@
 namespace PUB_TEST_FUNC_DLL
 {
     /// <summary>
-    /// Holds shared constants. Only VENDER_CHROMA and VENDER_BOJAY are used by PublicData.
+    /// Holds shared constants.
     /// </summary>
     class TConst
     {
@@ -34,8 +34,7 @@ namespace PUB_TEST_FUNC_DLL
         public const string DEFECT_CODE_NULL = "M1 Tool input Error Code is NULL";
         #region WS名稱
         /// <summary>
-        /// This matches the folder name that PublicData builds, but PublicData uses its own
-        /// literal, so changing only this constant does not move the folder.
+        /// The exchange folder that PublicData builds for automated stations.
         /// </summary>
         public const string FIS_AUTO_EXCHANGE_PATH = "FIS_AUTO_EXCHANGE";
         #region SA
